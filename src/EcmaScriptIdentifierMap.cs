@@ -6,7 +6,7 @@ using EcmaScript;
 
 namespace EcmaScript
 {
-	[AttributeUsage(AttributeTargets.Enum | AttributeTargets.Field | AttributeTargets.Property, AllowMultiple = false)]
+	[AttributeUsage(AttributeTargets.Enum | AttributeTargets.Field | AttributeTargets.Property | AttributeTargets.Class | AttributeTargets.Struct, AllowMultiple = false)]
 	public class ExposedMemberAttribute : Attribute
 	{
 		public ExposedMemberAttribute()

@@ -1,8 +1,6 @@
 using EcmaScript;
 using Common;
 using Common.Xml;
-using Common.Unity.Drawing;
-using Explorer.Scripting;
 using Explorer.Camera;
 using UnityEngine;
 

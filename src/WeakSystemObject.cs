@@ -1,6 +1,5 @@
 using System;
 using Common.Xml;
-using Common.Data;
 using Common;
 
 namespace Explorer.Objects {

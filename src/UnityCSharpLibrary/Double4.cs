@@ -162,7 +162,7 @@ namespace Precise {
 
 		// Normalized
 		public static Double4 Normalized(Double3 a) {
-			return (Double4)((Double3)a / Magnitude((Double3)a));
+			return (Double4)((Double3)a / ((Double3)a).magnitude);
 		}
 		public Double4 normalized {
 			get {
@@ -215,9 +215,6 @@ namespace Precise {
 		}
 		public static implicit operator Double4(Quaternion a) {
 			return FromQuaternion(a);
-		}
-		public static implicit operator Quaternion(Double4 a) {
-			return a.ToQuaternion();
 		}
 		public static explicit operator Double4(UnityEngine.Vector4 a) {
 			return FromUnityVector4(a);

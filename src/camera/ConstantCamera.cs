@@ -32,7 +32,7 @@ namespace Explorer.Camera
       return orientation;
     }
 
-    public override void TryUpdate(bool ignoreUser)
+    public override void TryUpdate(bool ignoreUser = false)
     {
     }
 

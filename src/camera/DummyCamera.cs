@@ -113,7 +113,7 @@ namespace Explorer.Camera
       base.Dispose(disposing);
     }
 
-    public override void TryUpdate(bool ignoreUser)
+    public override void TryUpdate(bool ignoreUser = false)
     {
       if (followTarget != null)
       {

@@ -70,7 +70,7 @@ namespace Explorer{
 			if ( traceback )
 				Debug.Log(message);
 			else
-				System.Console.WriteLine(message.ToString());
+				System.Console.WriteLine(message);
 		}
 		
 		/*
@@ -121,6 +121,8 @@ namespace Explorer{
 		}
 
 		public void Remote(string command) {
+			if (!command.EndsWith(";") && !command.EndsWith("}"))
+				command += ";";
 
 			script.ReParse(command);
 
@@ -224,7 +226,7 @@ namespace Explorer{
 						Write("Null object!");
 					}
 					else {
-						EcmaScript.IdentifierEnvironment identEnv = EcmaScript.TypeLibrary.Get().GetTypeDefinition(result.GetType());
+						EcmaScript.IdentifierEnvironment identEnv = result as EcmaScript.IdentifierEnvironment ?? EcmaScript.TypeLibrary.Get().GetTypeDefinition(result.GetType());
 
 						if (identEnv == null) {
 							Write("No definition identifier environment found!");
@@ -295,6 +297,7 @@ namespace Explorer{
 					Write(message);
 				}
 				multiTreadedWrites.Clear();
+				lockHeld = false;
 			}
 		}
 		

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Security.Cryptography;
-using Explorer.CelestialObjects;
 
 namespace Explorer
 {

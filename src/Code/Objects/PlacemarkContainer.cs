@@ -5,10 +5,8 @@ using UnityEngine;
 
 using Common.Xml;
 
-using CubeSphere.Spheroid;
 
 using Explorer.Camera;
-using Explorer.Projection;
 
 namespace Explorer.Objects
 {

@@ -211,7 +211,11 @@ namespace Explorer
           }
           else
           {
-            state.Close();
+            // the peer has sent all it will: close once the commands it sent have run
+            lock (NetworkManager.Get().networkCommands)
+            {
+              NetworkManager.Get().finished.Add(state);
+            }
           }
         }
         catch (Exception e)
@@ -274,6 +278,7 @@ namespace Explorer
     private List<SocketState> receivers;
     private List<SocketState> rcons;
     private List<SocketState> quitters;
+    private List<SocketState> finished = new List<SocketState>();
     public bool hasRecievers
     {
       get
@@ -474,6 +479,11 @@ namespace Explorer
             }
           }
           networkCommands.Clear();
+          foreach (SocketState state in finished)
+          {
+            state.Close();
+          }
+          finished.Clear();
         }
       }
     }

@@ -1,12 +1,10 @@
 using System;
-using Common.Config;
 using Common.Time;
 using Common.Xml;
 using EcmaScript;
 using Explorer.Animation;
 using Explorer.Animation.Spice;
 using Explorer.Camera;
-using Explorer.Library;
 using Explorer.Utility;
 using UnityEngine;
 

@@ -1,10 +1,7 @@
 using UnityEngine;
 using Explorer;
-using Explorer.Frames;
 using Explorer.Objects;
-using Explorer.Objects.Mnav.Data;
 using Common.Xml;
-using Carbon;
 
 namespace Precise.UnityObjectOperators
 {

@@ -3,11 +3,8 @@ using System.Collections.Generic;
 
 using UnityEngine;
 using Explorer;
-using Explorer.Frames;
 using Explorer.Objects;
-using Explorer.Objects.Mnav.Data;
 using Common.Xml;
-using Carbon;
 
 namespace Precise.UnityObjectOperators
 {

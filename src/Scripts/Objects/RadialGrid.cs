@@ -33,7 +33,7 @@ namespace Explorer.Objects
         private Mesh[] meshes;
         private MeshRenderer[] renderers;
         private UnityEngine.Vector3[][] vertices;
-        private Vector2[][] uvs;
+        private UnityEngine.Vector2[][] uvs;
         private UnityEngine.Vector3[][] normals;
         private Color[][] colors;
         private int[][] indices;
@@ -400,7 +400,7 @@ namespace Explorer.Objects
                 meshes = ArrayUtil<Mesh>.Create(meshCount);
                 renderers = ArrayUtil<MeshRenderer>.Create(meshCount);
                 vertices = ArrayUtil<UnityEngine.Vector3[]>.Create(meshCount);
-                uvs = ArrayUtil<Vector2[]>.Create(meshCount);
+                uvs = ArrayUtil<UnityEngine.Vector2[]>.Create(meshCount);
                 normals = ArrayUtil<UnityEngine.Vector3[]>.Create(meshCount);
                 colors = ArrayUtil<Color[]>.Create(meshCount);
                 indices = ArrayUtil<int[]>.Create(meshCount);
@@ -419,11 +419,11 @@ namespace Explorer.Objects
             for (int i = 0; i < _radialSegments; ++i)
             {
                 vertices[i] = new UnityEngine.Vector3[(_circularSegments + 2) * _spokeCount];
-                uvs[i] = new Vector2[vertices[i].Length];
+                uvs[i] = new UnityEngine.Vector2[vertices[i].Length];
                 for (int j = 0; j < _circularSegments; ++j)
                 {
-                    uvs[i][j * 2] = Vector2.zero;
-                    uvs[i][j * 2 + 1] = Vector2.zero;
+                    uvs[i][j * 2] = UnityEngine.Vector2.zero;
+                    uvs[i][j * 2 + 1] = UnityEngine.Vector2.zero;
                 }
                 normals[i] = new UnityEngine.Vector3[vertices[i].Length];
                 for (int j = 0; j < vertices[i].Length; ++j)
@@ -461,13 +461,13 @@ namespace Explorer.Objects
             {
                 int k = i + _radialSegments;
                 vertices[k] = new UnityEngine.Vector3[4];
-                uvs[k] = new Vector2[4];
+                uvs[k] = new UnityEngine.Vector2[4];
                 normals[k] = new UnityEngine.Vector3[4];
                 colors[k] = new Color[4];
                 indices[k] = new Int32[6];
                 for (int j = 0; j < 4; ++j)
                 {
-                    uvs[k][j] = Vector2.zero;
+                    uvs[k][j] = UnityEngine.Vector2.zero;
                     normals[k][j] = UnityEngine.Vector3.up;
                     colors[k][j] = Color.gray;
                 }

@@ -27,7 +27,7 @@ namespace Explorer.Utility {
     /// Contains a database of meta-data for all items in the universe with
     /// extra support for indexable entries.
     /// </summary>
-    public class MetaDatabase : Explorer.Common.IIdentifiable {
+    public class MetaDatabase : Common.IIdentifiable {
         // --- Constants ---
 
         private const int MAGIC = 0x45584F30;
@@ -523,16 +523,16 @@ namespace Explorer.Utility {
             position = position.Replace(")", string.Empty);
             position = position.Replace(" ", string.Empty);
             string[] x = position.Split(',');
-            Vector3 a = new Vector3(float.Parse(x[0]), float.Parse(x[1]), float.Parse(x[2]));
+            UnityEngine.Vector3 a = new UnityEngine.Vector3(float.Parse(x[0]), float.Parse(x[1]), float.Parse(x[2]));
             // Get it's POSITION
             string position2 = doc2.GetAttribute("position").ToString();
             position2 = position2.Replace("(", string.Empty);
             position2 = position2.Replace(")", string.Empty);
             position2 = position2.Replace(" ", string.Empty);
             string[] y = position2.Split(',');
-            Vector3 b = new Vector3(float.Parse(y[0]), float.Parse(y[1]), float.Parse(y[2]));
+            UnityEngine.Vector3 b = new UnityEngine.Vector3(float.Parse(y[0]), float.Parse(y[1]), float.Parse(y[2]));
 
-            return Vector3.Distance(a, b).ToString();
+            return UnityEngine.Vector3.Distance(a, b).ToString();
         }
 
         [ExposedFunction]
@@ -688,7 +688,7 @@ namespace Explorer.Utility {
                             );
                             break;
                         case 0x07:
-                            obj[header.name] = new Vector3(
+                            obj[header.name] = new UnityEngine.Vector3(
                                 dataReader.ReadSingle(),
                                 dataReader.ReadSingle(),
                                 dataReader.ReadSingle()

@@ -74,11 +74,11 @@ namespace EcmaScript
         [ExposedFunction]
         public static object Vector3dToVector3f(Vector3d inValue)
         {
-            return (Vector3)inValue;
+            return (UnityEngine.Vector3)inValue;
         }
 
         [ExposedFunction]
-        public static object Vector3fToVector3d(Vector3 inValue)
+        public static object Vector3fToVector3d(UnityEngine.Vector3 inValue)
         {
             return (Vector3d)inValue;
         }

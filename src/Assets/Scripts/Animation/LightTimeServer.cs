@@ -21,6 +21,7 @@ namespace Explorer.Animation
         [ExposedMember]public Vector3d _worldPosition = Vector3d.zero;
         private float lastUpdateTime = float.NegativeInfinity;
 		[ExposedMember]public float updateDelay = 1.0f;
+		[ExposedMember]public string observablesUrl = "http://ltd.jpl.nasa.gov/getObservables/";
       
         public LightTimeServer(SystemObject parentBody) : base(parentBody)
         {
@@ -48,6 +49,7 @@ namespace Explorer.Animation
             if (rootElem != null)
             {
                 _objectName = XmlParser.ParseStringAttribute("objectName", rootElem, _objectName);
+                observablesUrl = XmlParser.ParseStringAttribute("observablesUrl", rootElem, observablesUrl);
 
                 base.Parse(rootElem);
             }
@@ -63,7 +65,7 @@ namespace Explorer.Animation
 				//Ask JPL for new position
 				string sampleStart = TimeUtil.J2000SecondsToFormattedString(TimeManager.Get().time, "yyyy-MM-ddTHH:mm:ss.f");
 				string sampleStop = TimeUtil.J2000SecondsToFormattedString(TimeManager.Get().time + 10, "yyyy-MM-ddTHH:mm:ss.f");		//A few seconds later
-				string url = "http://ltd.jpl.nasa.gov/getObservables/DSS14/" + _objectName + "/DSS14/" + sampleStart + "/" + sampleStop + "/1?raw=y";
+				string url = observablesUrl + "DSS14/" + _objectName + "/DSS14/" + sampleStart + "/" + sampleStop + "/1?raw=y";
 				DownloadManager.Get().AddDownload(DownloadQueueLocation.Front, DownloadPriority.Urgent, url, null, OnLtdDownloadDone, null, 3, false);
 				lastUpdateTime = Time.realtimeSinceStartup;
 			}

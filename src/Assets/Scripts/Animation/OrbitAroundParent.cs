@@ -22,7 +22,7 @@ namespace Explorer.Animation
             v2 = UnityEngine.Random.onUnitSphere;
 
             //double-cross product: just double up the perpendicular lines: no need for a third rotation axis
-            v2 = Vector3d.Cross(v1, v2);
+            v2 = Vector3d.Cross(v1, v2).normalized;
         }
 
         [ExposedMember]

@@ -5,7 +5,6 @@ using Explorer;
 using Explorer.Document;
 using Common;
 using Common.Xml;
-using Task = Explorer.Task;
 
 [Serializable]
 public class SystemObjectAgent : MonoBehaviour

@@ -78,7 +78,7 @@ public class DownloadManager
 				return;
 			}
 			string newcache = value;
-			newcache = newcache.Replace('/', '\\');
+			newcache = newcache.Replace('/', System.IO.Path.DirectorySeparatorChar);
 			_cache = newcache;
 			
 			if (!System.IO.Directory.Exists(newcache))
@@ -350,7 +350,7 @@ public class DownloadManager
 		string url,
 		DownloadStartDelegate startDelegate,
 		DownloadDoneDelegate doneDelegate,
-		DownloadFailDelegate failDelegate,
+		DownloadFailDelegate failDelegate = null,
 		int retries = 3,
 		bool neverCache=false)
 	{

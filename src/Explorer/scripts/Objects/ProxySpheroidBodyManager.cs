@@ -54,7 +54,7 @@ namespace Explorer.Objects
 			{
 				if (weakComponent.isGood && weakComponent.Target == (object)target)
 				{
-					targets.Remove((WeakComponent)(Component)target);
+					targets.Remove(weakComponent);
 					break;
 				}
 			}
@@ -98,6 +98,7 @@ namespace Explorer.Objects
 			{
 				return;
 			}
+			target.Unassign();
 		}
 	}
 }

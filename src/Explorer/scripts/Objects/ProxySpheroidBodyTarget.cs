@@ -153,6 +153,7 @@ namespace Explorer.Objects
 			equatorialRadius = target.equatorialRadius;
 
 			target.Assign(this);
+			_Show();
 		}
 		public void Unassign()
 		{

@@ -1,7 +1,5 @@
 using Common;
-using Common.Math;
 using Explorer.Camera;
-using Explorer.Transitions;
 using UnityEngine;
 
 namespace Explorer

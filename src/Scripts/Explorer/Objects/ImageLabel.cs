@@ -1,11 +1,8 @@
 using System;
 using Common;
-using Common.Math;
 using Common.Time;
 using Common.Xml;
 using Explorer.Camera;
-using Explorer.Transitions;
-using Explorer.UI;
 using EcmaScript;
 using UnityEngine;
 

@@ -1,12 +1,10 @@
 using System;
-using System.Xml;
 using UnityEngine;
 using EcmaScript;
 using Common;
 using Common.Animation;
 using Common.Xml;
 using Explorer.Document;
-using Explorer.System;
 using Explorer.Document.Content;
 
 namespace Explorer.Document.Content

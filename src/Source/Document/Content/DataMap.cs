@@ -4,7 +4,6 @@ using Common.Xml;
 using EcmaScript;
 using Common;
 using Explorer.Document;
-using Explorer.System;
 
 namespace Explorer.Document.Content
 {

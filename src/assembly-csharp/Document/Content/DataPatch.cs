@@ -144,7 +144,7 @@ namespace Explorer.Document.Content
 
 			patch.name = id;
 			
-			DownloadManager.Get().AddDownload(Common.DownloadQueueLocation.Immediate, Common.DownloadPriority.Urgent, thumbnailUrl, null, patch.ThumbnailDownloaded, null, 3, false);
+			DownloadManager.Get().AddDownload(DownloadQueueLocation.Immediate, DownloadPriority.Urgent, thumbnailUrl, null, patch.ThumbnailDownloaded, null, 3, false);
 
 			return patch;
 		}
@@ -199,11 +199,11 @@ namespace Explorer.Document.Content
 
 			if(textureURL.EndsWith(".unity3d"))
 			{
-				DownloadManager.Get().AddDownload(Common.DownloadQueueLocation.Immediate, Common.DownloadPriority.Urgent, textureURL, null, TextureDownloadedAsAsset, null, 3, false);
+				DownloadManager.Get().AddDownload(DownloadQueueLocation.Immediate, DownloadPriority.Urgent, textureURL, null, TextureDownloadedAsAsset, null, 3, false);
 			}
 			else
 			{		
-				DownloadManager.Get().AddDownload(Common.DownloadQueueLocation.Immediate, Common.DownloadPriority.Urgent, textureURL, null, TextureDownloadedAsImage, null, 3, false);
+				DownloadManager.Get().AddDownload(DownloadQueueLocation.Immediate, DownloadPriority.Urgent, textureURL, null, TextureDownloadedAsImage, null, 3, false);
 			}
 		}
 		

@@ -64,7 +64,7 @@ public class FreeRollController : IDisposable, IMouseLookController
 	}
 	#endregion
 	
-	public void Update(global::Camera explorerCamera, bool ignoreUser)
+	public void Update(Camera explorerCamera, bool ignoreUser)
 	{
 		oldTransformPosition = targetTransform.position;
 		oldTransformOrientation = targetTransform.rotation;
@@ -96,7 +96,7 @@ public class FreeRollController : IDisposable, IMouseLookController
 		UpdateSmoothing();
 	}
 
-	public void SettleDuringTransition(global::Camera explorerCamera)
+	public void SettleDuringTransition(Camera explorerCamera)
 	{
 		UpdateSmoothing();
 	}

@@ -9,7 +9,7 @@ namespace Explorer.Camera
 [Serializable]
 public class OrbitCamera : CameraState, IHasCameraLookTarget
 {
-	public OrbitCamera(global::Camera parent, SystemObject target, bool inheritRotation, Quaternion orientation, float zoomLevel) : base(parent)
+	public OrbitCamera(Camera parent, SystemObject target, bool inheritRotation, Quaternion orientation, float zoomLevel) : base(parent)
 	{
 		_target = target;
 		if (this.target == null)
@@ -25,10 +25,10 @@ public class OrbitCamera : CameraState, IHasCameraLookTarget
 		
 		zoomController = new ZoomController(zoomLevel);
 		zoomController.minZoomLevel = 1.05f;
-		zoomController.maxZoomLevel = (float)(global::Camera.maxDistance / targetOrbitRadius);
+		zoomController.maxZoomLevel = (float)(Camera.maxDistance / targetOrbitRadius);
 	}
 	
-	public OrbitCamera(global::Camera parent, SystemObject target, bool inheritRotation, Vector3d localPosition) : base(parent)
+	public OrbitCamera(Camera parent, SystemObject target, bool inheritRotation, Vector3d localPosition) : base(parent)
 	{
 		_target = target;
 		if (this.target == null)
@@ -44,7 +44,7 @@ public class OrbitCamera : CameraState, IHasCameraLookTarget
 		
 		zoomController = new ZoomController((float)(localPosition.magnitude / targetOrbitRadius));
 		zoomController.minZoomLevel = 1.05f;
-		zoomController.maxZoomLevel = (float)(global::Camera.maxDistance / targetOrbitRadius);
+		zoomController.maxZoomLevel = (float)(Camera.maxDistance / targetOrbitRadius);
 	}
 	
 	#region Public properties
@@ -251,7 +251,7 @@ public class OrbitCamera : CameraState, IHasCameraLookTarget
 		return str;
 	}
 	
-	public static CameraState Decode(string str, global::Camera parent)
+	public static CameraState Decode(string str, Camera parent)
 	{
 		string[] components = str.Split(new char[]{','});
 		string target = components[0];

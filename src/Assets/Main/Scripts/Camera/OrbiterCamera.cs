@@ -9,7 +9,7 @@ namespace Explorer.Camera
 [Serializable]
 public class OrbiterCamera : CameraState, IHasCameraLookTarget
 {
-	public OrbiterCamera(global::Camera parent, SystemObject target, bool inheritRotation, Vector3d localPosition) : base(parent)
+	public OrbiterCamera(Camera parent, SystemObject target, bool inheritRotation, Vector3d localPosition) : base(parent)
 	{
 		_target = target;
 		if (this.target == null)
@@ -21,7 +21,7 @@ public class OrbiterCamera : CameraState, IHasCameraLookTarget
 		
 		zoomController = new ZoomController( (float)(localPosition.magnitude / targetOrbitRadius) );
 		zoomController.minZoomLevel = 1.05f;
-		zoomController.maxZoomLevel = (float)(global::Camera.maxDistance / targetOrbitRadius);  
+		zoomController.maxZoomLevel = (float)(Camera.maxDistance / targetOrbitRadius);  
 	}
 	
 	#region Public properties

@@ -8,7 +8,7 @@ namespace Explorer.Camera
 [Serializable]
 public class OverShoulderCamera : CameraState
 {
-	public OverShoulderCamera(global::Camera parent, SystemObject followTarget) : base(parent)
+	public OverShoulderCamera(Camera parent, SystemObject followTarget) : base(parent)
 	{
 		freeLook = new FreeLookController(parent.transform.rotation, true);
 		
@@ -18,10 +18,10 @@ public class OverShoulderCamera : CameraState
 		
 		zoomController = new ZoomController(1.0f);
 		zoomController.minZoomLevel = 0.5f;
-		zoomController.maxZoomLevel = (float)(global::Camera.maxDistance / shoulderRadius);
+		zoomController.maxZoomLevel = (float)(Camera.maxDistance / shoulderRadius);
 	}
 	
-	public OverShoulderCamera(global::Camera parent, SystemObject followTarget, Quaternion orientation) : base(parent)
+	public OverShoulderCamera(Camera parent, SystemObject followTarget, Quaternion orientation) : base(parent)
 	{
 		freeLook = new FreeLookController(orientation, true);
 		
@@ -31,10 +31,10 @@ public class OverShoulderCamera : CameraState
 		
 		zoomController = new ZoomController(1.0f);
 		zoomController.minZoomLevel = 0.5f;
-		zoomController.maxZoomLevel = (float)(global::Camera.maxDistance / shoulderRadius);
+		zoomController.maxZoomLevel = (float)(Camera.maxDistance / shoulderRadius);
 	}
 	
-	public OverShoulderCamera(global::Camera parent, SystemObject followTarget, SystemObject lookTargetDuringTransition) : base(parent)
+	public OverShoulderCamera(Camera parent, SystemObject followTarget, SystemObject lookTargetDuringTransition) : base(parent)
 	{
 		freeLook = new FreeLookController(parent.transform.rotation, true);
 		
@@ -46,7 +46,7 @@ public class OverShoulderCamera : CameraState
 		
 		zoomController = new ZoomController(1.0f);
 		zoomController.minZoomLevel = 0.5f;
-		zoomController.maxZoomLevel = (float)(global::Camera.maxDistance / shoulderRadius);
+		zoomController.maxZoomLevel = (float)(Camera.maxDistance / shoulderRadius);
 		
 		LookTargetDuringTransition = lookTargetDuringTransition;
 	}
@@ -187,7 +187,7 @@ public class OverShoulderCamera : CameraState
 		return str;
 	}
 	
-	public static CameraState Decode(string str, global::Camera parent)
+	public static CameraState Decode(string str, Camera parent)
 	{
 		string[] components = str.Split(new char[]{','});
 		

@@ -9,7 +9,7 @@ namespace Explorer.Camera
 [Serializable]
 public class PovCamera : CameraState
 {
-	public PovCamera(global::Camera parent, SystemObject followTarget, SystemObject lookTarget) : base(parent)
+	public PovCamera(Camera parent, SystemObject followTarget, SystemObject lookTarget) : base(parent)
 	{
 		freeRoll = new FreeRollController(parent.transform.rotation, false);
 		
@@ -20,7 +20,7 @@ public class PovCamera : CameraState
 		
 		zoomController = new ZoomController(1.0f);
 		zoomController.minZoomLevel = 0.5f;
-		zoomController.maxZoomLevel = (float)(global::Camera.maxDistance / shoulderRadius);
+		zoomController.maxZoomLevel = (float)(Camera.maxDistance / shoulderRadius);
 	}
 	
 	#region Public properties
@@ -186,7 +186,7 @@ public class PovCamera : CameraState
 		return str;
 	}
 	
-	public static CameraState Decode(string str, global::Camera parent)
+	public static CameraState Decode(string str, Camera parent)
 	{
 		string[] components = str.Split(new char[]{','});
 		

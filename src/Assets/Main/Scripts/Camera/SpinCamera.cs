@@ -8,13 +8,13 @@ namespace Explorer.Camera
 
 public class SpinCamera : CameraState
 {
-	public SpinCamera(global::Camera parent)
+	public SpinCamera(Camera parent)
 		: base(parent)
 	{
 		target = parent.lookTarget;
 	}
 
-	public SpinCamera(global::Camera parent, SystemObject target)
+	public SpinCamera(Camera parent, SystemObject target)
 		: base(parent)
 	{
 		this.target = target;

@@ -6,7 +6,7 @@ namespace Explorer.Camera
 
 public class TrackCamera : CameraState  
 {
-	public TrackCamera(global::Camera parent, Common.Animation.AnimationTrack animationTrack, Common.Time.ITimeSource timeSource) : base(parent)
+	public TrackCamera(Camera parent, Common.Animation.AnimationTrack animationTrack, Common.Time.ITimeSource timeSource) : base(parent)
 	{
 		this._animationTrack = animationTrack;
 		this._timeSource = timeSource;

@@ -162,7 +162,7 @@ public class SpiceOrientation : AnimationSource
 		{
 			if (disposing)
 			{
-				SpiceManager.Get().ReleasePositionChannel (_orientationData.bodyId);
+				SpiceManager.Get().ReleaseOrientationChannel (_orientationData.bodyId);
 				
 				_orientationData = null;
 			}

@@ -39,7 +39,7 @@ namespace Common.Animation
                 Vector3d prevPos = prevKey.positionKey.GetPosition(parentTrack, index - 1);
                 Vector3d nextPos = nextKey.positionKey.GetPosition(parentTrack, index + 1);
 
-                Vector3d catmullRomTangent = (nextPos - prevPos) * (nextTime - prevTime);
+                Vector3d catmullRomTangent = (nextPos - prevPos) / (nextTime - prevTime);
 
                 Vector3d transformedVelocity = catmullRomTangent * this.multiplier;
                 return transformedVelocity;

@@ -63,8 +63,8 @@ namespace Common.Animation
 
             spline.pointA = p0;
             spline.pointB = p1;
-            spline.tangentA = v0;
-            spline.tangentB = v1;
+            spline.tangentA = v0 * timeInterval;
+            spline.tangentB = v1 * timeInterval;
         }
 		
 		// Implement IDisposable.

@@ -9,8 +9,6 @@ using EcmaScript;
 using Explorer;
 using Explorer.Document;
 using Explorer.Camera;
-using Explorer.Scripting;
-using Task = Explorer.Task;
 using Math = System.Math;
 
 namespace Explorer.Objects

@@ -1,6 +1,6 @@
 using EcmaScript;
-using Explorer.Common.Animation;
-using Explorer.Common.Xml;
+using Common.Animation;
+using Common.Xml;
 using UnityEngine;
 
 namespace Explorer.Document.Interface.Custom

@@ -1,6 +1,6 @@
 using EcmaScript;
-using Explorer.Common.Time;
-using Explorer.Common.Xml;
+using Common.Time;
+using Common.Xml;
 using UnityEngine;
 
 namespace Explorer.Document.Interface.Custom

@@ -1,8 +1,8 @@
 using System.Collections;
 using EcmaScript;
-using Explorer.Common.Animation;
-using Explorer.Common.Time;
-using Explorer.Common.Xml;
+using Common.Animation;
+using Common.Time;
+using Common.Xml;
 using Explorer.Document.Data;
 using UnityEngine;
 

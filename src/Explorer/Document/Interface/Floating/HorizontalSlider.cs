@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using EcmaScript;
-using e = EcmaScript.ECMAScript;
 using Xml = Common.Xml;
 
 namespace Explorer.Document.Interface.Floating

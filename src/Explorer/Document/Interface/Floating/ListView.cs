@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using UnityEngine;
 using EcmaScript;
-using e = EcmaScript.ECMAScript;
 using Xml = Common.Xml;
 
 namespace Explorer.Document.Interface.Floating

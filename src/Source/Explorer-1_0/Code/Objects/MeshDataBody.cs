@@ -11,7 +11,6 @@ using EcmaScript;
 using Explorer.Camera;
 using Explorer.Document;
 using Explorer.Document.Content;
-using Explorer.Math;
 
 namespace Explorer.Objects
 {

@@ -4,8 +4,6 @@ using UnityEngine;
 
 using Explorer;
 using Explorer.Camera;
-using Explorer.Level;
-using Explorer.SolarSystems;
 
 namespace Explorer.Objects
 {

@@ -2,10 +2,7 @@ using UnityEngine;
 
 using Explorer;
 using Explorer.Camera;
-using Explorer.SolarSystems;
 
-using uFrame.IoC;
-using IxneNor.Misc;
 
 namespace Explorer.Objects
 {

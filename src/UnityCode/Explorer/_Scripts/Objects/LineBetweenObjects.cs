@@ -2,7 +2,6 @@ using UnityEngine;
 
 using Explorer;
 using Explorer.Camera;
-using Explorer.SolarSystems;
 
 namespace Explorer.Objects
 {

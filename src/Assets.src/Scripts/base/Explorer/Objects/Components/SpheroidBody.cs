@@ -7,7 +7,6 @@ using CubeSphere;
 using Explorer.Document;
 using Explorer.Camera;
 using Explorer.Document.Content;
-using GLOW.Scripting;
 
 namespace Explorer.Objects
 {
@@ -180,7 +179,7 @@ namespace Explorer.Objects
 
     private void BuildCubeSphere()
     {
-      _meshSet = new MeshSet(segments, /*precomputeMmd*/ false);
+      _meshSet = new MeshSet(segments, /*precomputeMmd*/ false, false);
       var objSetName = parent.id + " Spheroid Body";
       var materialSet = _defaultCubeMap == null ? null : _defaultCubeMap.materialSet;
 

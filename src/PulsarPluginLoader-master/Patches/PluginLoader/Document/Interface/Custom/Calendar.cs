@@ -85,7 +85,7 @@ namespace Explorer.Document.Interface.Custom
 		public override void Parse (XmlElement rootElem)
 		{
 			if (rootElem != null) {
-				onChangeScriptId = Parser.ParseEvent("onChange", rootElem, parentDocument, onChangeScriptId);
+				onChangeScriptId = Explorer.Document.Parser.ParseEvent("onChange", rootElem, parentDocument, onChangeScriptId);
 				base.Parse (rootElem);
 			}
 		}

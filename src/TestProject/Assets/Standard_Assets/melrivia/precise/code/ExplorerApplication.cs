@@ -103,7 +103,7 @@ namespace Precise
 			_explorerPoseDefinitionList = new ArrayList();
 		}
 
-		public static Matrix3x3 UnityQuaternionToRotationMatrix(Quaternion unityQuaternion)
+		public static Matrix3x3 UnityQuaternionToRotationMatrix(UnityEngine.Quaternion unityQuaternion)
 		{
 			UnityEngine.Vector3 unityRight = unityQuaternion * UnityEngine.Vector3.right;
 			UnityEngine.Vector3 unityUp = unityQuaternion * UnityEngine.Vector3.up;
@@ -174,21 +174,21 @@ namespace Precise
 			_sunLight.intensity = _explorer.sunLight.intensity;
 			if (_explorer.settings.isMovieLightOn)
 			{
-				_sunLight.transform.rotation = Quaternion.Euler(0, 90, 0);
+				_sunLight.transform.rotation = UnityEngine.Quaternion.Euler(0, 90, 0);
 			}
 			else
 			{
 				Ranger.Vector3 position = (Ranger.Vector3)PoseDB.Get().GetChangeTransform(camera.frameName, "ssb", "j2000", camera.poseName).GetColumn(3);
 				if (position != Ranger.Vector3.zero && position.magnitude < 1e20)
 				{
-					_sunLight.transform.rotation = Quaternion.LookRotation((UnityEngine.Vector3)position, UnityEngine.Vector3.up);
+					_sunLight.transform.rotation = UnityEngine.Quaternion.LookRotation((UnityEngine.Vector3)position, UnityEngine.Vector3.up);
 				}					//careful, if you're too far away it fails; so asserting position != Vector3.zero isn't enough
 			}
 			renderer.sunDirection = _sunLight.transform.rotation;
 			
 			_missionLight.enabled = _explorer.missionLight.enabled;
 			_missionLight.intensity = _explorer.missionLight.intensity;
-			_missionLight.transform.rotation = Quaternion.Euler(0, 90, 0);
+			_missionLight.transform.rotation = UnityEngine.Quaternion.Euler(0, 90, 0);
 		}
 		
 		public void UpdateFramePoseDefinitions()

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Common.Log;
 using Common.Time;
 using Common.Xml;
 using EcmaScript;
-using Explorer.Networking;
 
 namespace Explorer.Unique
 {

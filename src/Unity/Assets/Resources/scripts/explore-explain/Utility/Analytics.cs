@@ -247,10 +247,10 @@ namespace Explorer.Utility
                 SubmitEvent("Referrer: " + Application.Get().referrer);
 
             //Track resolution and refresh rate (note all resolutions supported by the device)
-            Resolution maxRes = new Resolution();
+            UnityEngine.Resolution maxRes = new UnityEngine.Resolution();
             int maxResPixels = -1;
 
-            foreach (Resolution res in Screen.resolutions)
+            foreach (UnityEngine.Resolution res in Screen.resolutions)
             {
                 if ((res.width * res.height) > maxResPixels)
                 {

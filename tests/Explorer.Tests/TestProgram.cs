@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Explorer.Tests
+{
+	// The program, started once for all tests as the player starts it: the scene's components
+	// (ApplicationAgent, DownloadManagerAgent, DownloadManagerDebug), then frames.
+	public static class TestProgram
+	{
+		// the socket of the tests' program, beside the player's 44555
+		public const int port = 44601;
+
+		private static Player.Scene scene = null;
+
+		public static Player.Scene Start()
+		{
+			if (scene == null)
+			{
+				Explorer.NetworkManager.port = port;
+				scene = new Player.Scene();
+				scene.Build();
+				scene.Frame(1f / 60f);
+			}
+			return scene;
+		}
+
+		public static void Frames(int count)
+		{
+			Start();
+			for (int i = 0; i < count; i++)
+			{
+				scene.Frame(1f / 60f);
+			}
+		}
+
+		// Runs frames until the condition holds (downloads finish in the background), at most about ten seconds.
+		public static void FramesUntil(Func<bool> condition)
+		{
+			Start();
+			DateTime end = DateTime.Now.AddSeconds(10);
+			while (!condition() && DateTime.Now < end)
+			{
+				scene.Frame(1f / 60f);
+				System.Threading.Thread.Sleep(1);
+			}
+		}
+
+		// Runs a line as the socket's `exec` does and returns what the console wrote.
+		public static string Exec(string line)
+		{
+			Start();
+			TextWriter original = System.Console.Out;
+			StringWriter output = new StringWriter();
+			System.Console.SetOut(output);
+			try
+			{
+				Explorer.Console.Get().Remote(line);
+			}
+			finally
+			{
+				System.Console.SetOut(original);
+			}
+			return output.ToString();
+		}
+
+		// A new folder for a test's files, as a file:// URL base (no trailing slash) and its path.
+		public static string NewFolder(out string url)
+		{
+			string path = Path.Combine(Path.GetTempPath(), "explorer-tests", Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(path);
+			url = "file://" + path;
+			return path;
+		}
+	}
+}
