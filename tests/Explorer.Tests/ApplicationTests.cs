@@ -46,7 +46,7 @@ namespace Explorer.Tests
 			using (TcpClient client = new TcpClient("127.0.0.1", TestProgram.port))
 			{
 				byte[] lines = Encoding.UTF8.GetBytes("SetMaxDownloads 5\nSetLookSpeed 2.5\nSetScrollSpeed x\nSetMinimumStarBrightness 0.25\n" +
-					"SetLocation $APPTEST~file:///data\nAddDocumentGlobalVariable appTestVariable=a%20b\n");
+					"SetLocation $APPTEST~file:///data\nAddDocumentGlobalVariable appTestVariable=a%20b\nSetWindowed 800,600\nSetFullScreen 800,600\n");
 				client.GetStream().Write(lines, 0, lines.Length);
 				TestProgram.FramesUntil(() => DownloadManager.Get().maxDownloads == 5 && DocumentManager.Get().launcher.environmentVariables.ContainsKey("appTestVariable"));
 			}
@@ -58,6 +58,8 @@ namespace Explorer.Tests
 				Assert.Equal(0.25f, SettingsManager.Get().minStarBrightnessMultiplier);
 				Assert.Equal("file:///data/x.xml", Application.Get().ProcessUrl("$APPTEST/x.xml"));
 				Assert.Equal("a b", DocumentManager.Get().launcher.environmentVariables["appTestVariable"]);
+				Assert.True(UnityEngine.Screen.fullScreen);
+				Assert.Equal(800, UnityEngine.Screen.width);
 			}
 			finally
 			{
@@ -65,6 +67,7 @@ namespace Explorer.Tests
 				input.lookSpeedSetting = lookSpeed;
 				SettingsManager.Get().minStarBrightnessMultiplier = starBrightness;
 				DocumentManager.Get().launcher.environmentVariables.Remove("appTestVariable");
+				SettingsManager.Get().SetWindowed(1024, 768);
 			}
 		}
 
