@@ -144,7 +144,7 @@ namespace Explorer
 			documentToLoadLauncher.Launch();
 		}
 
-		// The scene definition: <scene> with its cube maps, objects and <precise> part.
+		// The scene definition: <scene> with its cube maps, objects, background stars and <precise> part.
 		public void LoadSceneDefinition(XmlElement rootElem)
 		{
 			XmlElement sceneElem = rootElem.GetFirstElem("scene");
@@ -159,6 +159,9 @@ namespace Explorer
 							break;
 						case "object":
 							SystemObject.Parse(elem, true);
+							break;
+						case "stars":
+							stars = new Explorer.Environment.Stars(XmlParser.ParseStringAttribute("id", elem, "stars"), ProcessUrl(XmlParser.ParseUrlAttribute("url", elem, string.Empty)));
 							break;
 						case "precise":
 							break;

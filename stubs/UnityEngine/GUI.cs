@@ -197,6 +197,14 @@ namespace UnityEngine
 			_offset = Vector2.zero;
 			_skin = null;
 			color = Color.white;
+			tooltip = "";
+		}
+
+		// A control under the mouse makes its content's tooltip GUI.tooltip (the last one drawn, the topmost, wins).
+		static void Hover(Rect rect, GUIContent content)
+		{
+			if (!string.IsNullOrEmpty(content.tooltip) && rect.Contains(mouse))
+				tooltip = content.tooltip;
 		}
 
 		static int NextId()
@@ -237,21 +245,21 @@ namespace UnityEngine
 
 		public static void Label(Rect position, string text) { }
 		public static void Label(Rect position, string text, GUIStyle style) { }
-		public static void Label(Rect position, GUIContent content) { }
-		public static void Label(Rect position, GUIContent content, GUIStyle style) { }
+		public static void Label(Rect position, GUIContent content) { Hover(position, content); }
+		public static void Label(Rect position, GUIContent content, GUIStyle style) { Hover(position, content); }
 		public static void Box(Rect position, string text) { }
 		public static void Box(Rect position, string text, GUIStyle style) { }
-		public static void Box(Rect position, GUIContent content) { }
-		public static void Box(Rect position, GUIContent content, GUIStyle style) { }
+		public static void Box(Rect position, GUIContent content) { Hover(position, content); }
+		public static void Box(Rect position, GUIContent content, GUIStyle style) { Hover(position, content); }
 		public static void DrawTexture(Rect position, Texture image) { }
 
 		public static bool Button(Rect position, string text, GUIStyle style) { return Click(position, NextId()); }
-		public static bool Button(Rect position, GUIContent content) { return Click(position, NextId()); }
-		public static bool Button(Rect position, GUIContent content, GUIStyle style) { return Click(position, NextId()); }
+		public static bool Button(Rect position, GUIContent content) { Hover(position, content); return Click(position, NextId()); }
+		public static bool Button(Rect position, GUIContent content, GUIStyle style) { Hover(position, content); return Click(position, NextId()); }
 
 		// True while the mouse, gone down on it, is held over it.
-		public static bool RepeatButton(Rect position, GUIContent content) { return Repeat(position, NextId()); }
-		public static bool RepeatButton(Rect position, GUIContent content, GUIStyle style) { return Repeat(position, NextId()); }
+		public static bool RepeatButton(Rect position, GUIContent content) { Hover(position, content); return Repeat(position, NextId()); }
+		public static bool RepeatButton(Rect position, GUIContent content, GUIStyle style) { Hover(position, content); return Repeat(position, NextId()); }
 
 		static bool Repeat(Rect rect, int id)
 		{
@@ -259,8 +267,8 @@ namespace UnityEngine
 			return GUIUtility.hotControl == id && rect.Contains(mouse);
 		}
 
-		public static bool Toggle(Rect position, bool value, GUIContent content) { return Click(position, NextId()) ? !value : value; }
-		public static bool Toggle(Rect position, bool value, GUIContent content, GUIStyle style) { return Click(position, NextId()) ? !value : value; }
+		public static bool Toggle(Rect position, bool value, GUIContent content) { Hover(position, content); return Click(position, NextId()) ? !value : value; }
+		public static bool Toggle(Rect position, bool value, GUIContent content, GUIStyle style) { Hover(position, content); return Click(position, NextId()) ? !value : value; }
 
 		public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue)
 		{
@@ -350,8 +358,8 @@ namespace UnityEngine
 		// Controls inside a group are placed from its corner.
 		public static void BeginGroup(Rect position) { Push(position.x, position.y); }
 		public static void BeginGroup(Rect position, GUIStyle style) { BeginGroup(position); }
-		public static void BeginGroup(Rect position, GUIContent content) { BeginGroup(position); }
-		public static void BeginGroup(Rect position, GUIContent content, GUIStyle style) { BeginGroup(position); }
+		public static void BeginGroup(Rect position, GUIContent content) { Hover(position, content); BeginGroup(position); }
+		public static void BeginGroup(Rect position, GUIContent content, GUIStyle style) { Hover(position, content); BeginGroup(position); }
 		public static void EndGroup() { _offset = _offsets.Pop(); }
 
 		static void Push(float x, float y)
@@ -377,6 +385,7 @@ namespace UnityEngine
 		public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content) { return Window(id, clientRect, func, content, GUIStyle.none); }
 		public static Rect Window(int id, Rect clientRect, WindowFunction func, GUIContent content, GUIStyle style)
 		{
+			Hover(clientRect, content);
 			BeginGroup(clientRect);
 			func(id);
 			EndGroup();
@@ -385,9 +394,11 @@ namespace UnityEngine
 		public static void DragWindow() { }
 	}
 
-	// Layout is not computed: layout controls answer as unclicked ones.
+	// Layout is not computed: a text field fills its area (typed keys reach it once clicked); other layout controls
+	// answer as unclicked ones.
 	public static class GUILayout
 	{
+		static Rect _area;
 		public static GUILayoutOption Width(float width) { return new GUILayoutOption("width", width); }
 		public static GUILayoutOption Height(float height) { return new GUILayoutOption("height", height); }
 		public static GUILayoutOption MinWidth(float minWidth) { return new GUILayoutOption("minWidth", minWidth); }
@@ -397,7 +408,7 @@ namespace UnityEngine
 		public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption("expandWidth", expand); }
 		public static GUILayoutOption ExpandHeight(bool expand) { return new GUILayoutOption("expandHeight", expand); }
 
-		public static void BeginArea(Rect screenRect) { GUI.BeginGroup(screenRect); }
+		public static void BeginArea(Rect screenRect) { _area = screenRect; GUI.BeginGroup(screenRect); }
 		public static void EndArea() { GUI.EndGroup(); }
 		public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { }
 		public static void EndVertical() { }
@@ -407,6 +418,9 @@ namespace UnityEngine
 		}
 		public static void EndScrollView() { }
 		public static string TextArea(string text, GUIStyle style, params GUILayoutOption[] options) { return text; }
-		public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) { return text; }
+		public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options)
+		{
+			return GUI.TextField(new Rect(0f, 0f, _area.width, _area.height), text, style);
+		}
 	}
 }

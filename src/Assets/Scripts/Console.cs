@@ -99,6 +99,14 @@ namespace Explorer{
 		public void Render() {
 			
 			UpdateWrites();
+
+			// a line that yielded goes on once a frame
+			if (Event.current.type == EventType.Repaint && EcmaScript.Grammar.Statement.IsResuming(script) && !script.Execute()) {
+				Write("Runtime Errors:");
+				foreach (string item in script.errors) {
+					Write(item);
+				}
+			}
 			
 			if (isVisible) {
 				

@@ -270,7 +270,7 @@ namespace Explorer
 
         public ShaderStringBuilder(string objName)
         {
-            randomNumber = new System.Random(objName.GetHashCode());
+            randomNumber = new System.Random(System.Linq.Enumerable.Aggregate(objName, 0, (hash, c) => unchecked(hash * 31 + c)));
         }
 
         public void BuildShaderString(string shaderType)

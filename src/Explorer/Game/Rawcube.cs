@@ -572,6 +572,7 @@ namespace Explorer.Objects
 
                         if (disposing)
                         {
+                            rawcube.allrawcube.Remove(this);
                             this.nhat_o = null;
                             this.center_oo = null;
                             this.current = null;

@@ -717,6 +717,7 @@ namespace Explorer.Objects
 			{ "orbitAroundParent", OrbitAroundParent.Parse },
 			{ "lightTimeServer", LightTimeServer.Parse },
 			{ "poseDBPosition", PoseDBPosition.Parse },
+			{ "positionAndOrientComparisonModel", PositionAndOrientComparisonModel.Parse },
 		};
 
 		private static readonly Dictionary<string, Func<XmlElement, SystemObject, AnimationSource>> orientationSourceTags = new Dictionary<string, Func<XmlElement, SystemObject, AnimationSource>>

@@ -83,6 +83,7 @@ namespace Precise
                 {
                     UnityObject unityObject = new UnityObject(name, frameName, poseName);
                     unityObject.ParseUpdate(rootElem);
+                    unityObject.LoadPostProcess();
                     return unityObject;
                 }
             }

@@ -78,7 +78,7 @@ namespace Explorer.Animation
 			Vector3d Xpp = (Yperp * Math.Cos(omega) + Y * Math.Sin(omega)).normalized;
 			Vector3d Ypp = Vector3d.Cross(Xpp, Xperp).normalized;
 
-			periapsisDirection = (Xperp * Math.Cos(w) + -Xpp * Math.Sin(w)).normalized;
+			periapsisDirection = (Xperp * Math.Cos(w) + Xpp * Math.Sin(w)).normalized;
 			semiLatusRectumDirection = Vector3d.Cross(periapsisDirection, Ypp).normalized;
 			
 			Debug.DrawRay(Vector3.zero, X * 2, Color.red * 0.25f);

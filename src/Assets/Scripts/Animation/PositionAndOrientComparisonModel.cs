@@ -16,6 +16,15 @@ namespace Explorer.Animation
             position = Vector3d.zero;
         }
 
+		// A comparison model (a car, a person...) from the scene definition, registered with ComparisonManager by its object's id.
+		public static PositionAndOrientComparisonModel Parse(XmlElement rootElem, SystemObject parentSystemObject)
+		{
+			PositionAndOrientComparisonModel source = new PositionAndOrientComparisonModel(parentSystemObject);
+			source.Parse(rootElem);
+			ComparisonManager.Get().AddComparisonObject(parentSystemObject.id, parentSystemObject);
+			return source;
+		}
+
 
         private static bool attachHasBeenInitialized = false;
         [ExposedMember]public static SystemObject targetObject = null;

@@ -85,8 +85,8 @@ namespace Explorer
         [ExposedFunction]
         public String DecodeState(String encodedState)
         {
-            String prefix = encodedState.Substring(0, 2);
-            encodedState = encodedState.Substring(2);
+            String prefix = encodedState.Substring(0, 1);
+            encodedState = encodedState.Substring(1);
 
             Console.Log(prefix + " : " + encodedState, false);
 

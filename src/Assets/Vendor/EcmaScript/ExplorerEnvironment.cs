@@ -62,7 +62,7 @@ namespace EcmaScript
 		// types that their declaring type's definition already holds.
 		private static bool IsScriptType(Type type)
 		{
-			if (type.Namespace == "EcmaScript" || type.ContainsGenericParameters || type.IsDefined(typeof(ExposedMemberAttribute), false))
+			if (type.Namespace == "EcmaScript" || type.ContainsGenericParameters || (type.IsNested && type.IsDefined(typeof(ExposedMemberAttribute), false)))
 			{
 				return false;
 			}

@@ -187,6 +187,7 @@ namespace Explorer.Objects
 							points[i] = (Vector3)body.referenceEllipsoid.CentricLatLonAltToCentricVector(new Vector3d(lat  * Mathf.Deg2Rad, lon * Mathf.Deg2Rad,0));
 							
 						}	
+						new DataFin(parentSystemObject, XmlParser.ParseStringAttribute("id", hurricaneItem, string.Empty), points, XmlParser.ParseUrlAttribute("url", hurricaneItem, string.Empty), null).GenerateFinMesh();
 					}
 				}	
 			}

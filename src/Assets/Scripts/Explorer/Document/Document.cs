@@ -308,10 +308,18 @@ namespace Explorer.Document
 
 		#region Frame
 
-		// Runs the onLoad script the first time, then updates content and elements; true once the document is done.
+		// Resumes the scripts that yielded on an earlier frame, runs the onLoad script the first time, then updates
+		// content and elements; true once the document is done.
 		public bool Update()
 		{
 			PreReadyUpdate();
+			foreach (Script script in new List<Script>(_scripts.Values))
+			{
+				if (EcmaScript.Grammar.Statement.IsResuming(script))
+				{
+					Helper.ExecuteScript(script.id, this, script);
+				}
+			}
 			if (!_isLoaded)
 			{
 				_isLoaded = true;

@@ -37,7 +37,8 @@ namespace EcmaScript.Grammar
 
 		internal bool holdsYield = false;
 
-		protected static bool IsResuming(Script script)
+		// True while the script has yielded: its next Execute goes on after the yield.
+		public static bool IsResuming(Script script)
 		{
 			SourceElement[] program;
 			return yielded.TryGetValue(script, out program) && program == script.sourceElements;

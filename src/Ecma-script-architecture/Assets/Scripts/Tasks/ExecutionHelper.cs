@@ -143,6 +143,8 @@ namespace EcmaScript
 				return (((bool)obj) ? 1.0 : 0.0);
 			if (obj.GetType() == typeof(int))
 				return (int)obj;
+			if (obj.GetType() == typeof(long))
+				return (long)obj;
 			if (obj.GetType() == typeof(float))
 				return (float)obj;
 			if (obj.GetType() == typeof(double))

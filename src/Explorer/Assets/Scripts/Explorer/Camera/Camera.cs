@@ -2272,7 +2272,6 @@ namespace Explorer.Camera
             */
             string[] headerMouthful = mouthful.Split(",".ToCharArray(), 2);
             Console.Log(headerMouthful[0], false);
-            Console.Log(headerMouthful[1], false);
             switch (headerMouthful[0])
             {
                 case "a":

@@ -1,0 +1,45 @@
+#!/usr/bin/env python3
+# Stands for JPL's observables service (http://ltd.jpl.nasa.gov/getObservables/), which LightTimeServer polls:
+#   GET <base>/<station>/<object>/<station>/<start>/<stop>/<step>?raw=y
+# answers one line of comma-separated fields, of which LightTimeServer reads fields 7, 8 and 9 (from 0): the object's
+# right ascension and declination (degrees) and range (km) at <start>; an unknown object or a time outside the table
+# answers a line starting with "Error".
+# The answers come from a table file of lines "object,utc,ra,dec,range", linearly between the object's times.
+# usage: python3 stubs/observables/observables.py PORT TABLE   (listens on 127.0.0.1:PORT)
+import sys, datetime, http.server
+
+def utc(text):
+	return datetime.datetime.fromisoformat(text)
+
+table = {}
+for line in open(sys.argv[2]):
+	if line.strip():
+		name, time, *values = [field.strip() for field in line.split(',')]
+		table.setdefault(name, []).append((utc(time), [float(value) for value in values]))
+
+def observe(name, time):
+	rows = sorted(table.get(name, []))
+	for (t0, v0), (t1, v1) in zip(rows, rows[1:]):
+		if t0 <= time <= t1:
+			f = (time - t0) / (t1 - t0)
+			return [a + (b - a) * f for a, b in zip(v0, v1)]
+	return None
+
+class Handler(http.server.BaseHTTPRequestHandler):
+	def log_message(self, *args):
+		pass
+
+	def do_GET(self):
+		station, name, _, start, stop, step = self.path.split('?')[0].strip('/').split('/')[-6:]
+		values = observe(name, utc(start))
+		if values is None:
+			answer = "Error: no observables of %s at %s" % (name, start)
+		else:
+			answer = ",".join([start, stop, step, station, name, station, "0"] + ["%.10f" % v for v in values])
+		body = (answer + "\n").encode()
+		self.send_response(200)
+		self.send_header("Content-Length", str(len(body)))
+		self.end_headers()
+		self.wfile.write(body)
+
+http.server.HTTPServer(("127.0.0.1", int(sys.argv[1])), Handler).serve_forever()
