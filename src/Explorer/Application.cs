@@ -307,6 +307,10 @@ namespace Explorer
 		[ExposedMember]
 		public string shortcutURI = string.Empty;
 
+		// The analytics session: a script sets its baseURL (the event collector) and calls GetSession.
+		[ExposedMember]
+		public Analytics analytics = new Analytics();
+
 		#endregion
 
 		#region Services
@@ -542,6 +546,7 @@ namespace Explorer
 		// The player is closing: the documents and the scene are disposed.
 		public void Quit()
 		{
+			analytics.EndSession();
 			foreach (Explorer.Document.Document document in DocumentManager.Get().activeDocuments)
 			{
 				document.Dispose();

@@ -26,6 +26,10 @@ def observe(name, time):
 	return None
 
 class Handler(http.server.BaseHTTPRequestHandler):
+	def end_headers(self):  # each answer closes its connection, and says so, so that no client reuses it
+		self.send_header("Connection", "close")
+		super().end_headers()
+
 	def log_message(self, *args):
 		pass
 

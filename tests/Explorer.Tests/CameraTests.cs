@@ -406,23 +406,6 @@ namespace Explorer.Tests
 			}
 		}
 
-		// What the program writes to the console while the frames run.
-		static string Output(int frames)
-		{
-			TextWriter original = System.Console.Out;
-			StringWriter output = new StringWriter();
-			System.Console.SetOut(output);
-			try
-			{
-				TestProgram.Frames(frames);
-			}
-			finally
-			{
-				System.Console.SetOut(original);
-			}
-			return output.ToString();
-		}
-
 		[Fact]
 		public void ClickOnAnObjectPicksSelectsItAndRunsTheDocumentsScript()
 		{
@@ -451,7 +434,7 @@ namespace Explorer.Tests
 					UnityEngine.Input.mousePosition = new Vector3(point.x * Screen.width, point.y * Screen.height, 0f);
 					TestProgram.Frames(1);
 					UnityEngine.Input.SetMouseButton(0, true);
-					Assert.Contains("clicked camP", Output(1));
+					Assert.Contains("clicked camP", TestProgram.Output(() => TestProgram.Frames(1)));
 					UnityEngine.Input.SetMouseButton(0, false);
 					TestProgram.Frames(1);
 					Assert.Same(Get("camP"), SelectionManager.Get().selected);
@@ -460,7 +443,7 @@ namespace Explorer.Tests
 					UnityEngine.Input.mousePosition = new Vector3(0.9f * Screen.width, 0.5f * Screen.height, 0f);
 					TestProgram.Frames(1);
 					UnityEngine.Input.SetMouseButton(0, true);
-					string output = Output(1);
+					string output = TestProgram.Output(() => TestProgram.Frames(1));
 					Assert.Contains("background", output);
 					Assert.DoesNotContain("clicked", output);
 				}

@@ -160,7 +160,7 @@ namespace Explorer.Tests
 		private static string FramesUntilOutput(string text)
 		{
 			TextWriter original = System.Console.Out;
-			StringWriter output = new StringWriter();
+			TestProgram.ThreadWriter output = new TestProgram.ThreadWriter(original);
 			System.Console.SetOut(output);
 			try
 			{

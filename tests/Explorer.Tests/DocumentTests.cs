@@ -25,23 +25,6 @@ namespace Explorer.Tests
 			return DocumentManager.Get().GetDocumentById(id);
 		}
 
-		// What the program writes to the console while the action runs.
-		static string Output(Action action)
-		{
-			TextWriter original = System.Console.Out;
-			StringWriter output = new StringWriter();
-			System.Console.SetOut(output);
-			try
-			{
-				action();
-			}
-			finally
-			{
-				System.Console.SetOut(original);
-			}
-			return output.ToString();
-		}
-
 		static void Has(string text, string part)
 		{
 			Assert.True(text.Contains(part), "'" + part + "' not in:\n" + text);
@@ -60,7 +43,7 @@ namespace Explorer.Tests
 		public void LoadRunsScriptsAndKeepsDocumentsApart()
 		{
 			Document first = null;
-			string output = Output(() => first = Launch("docLoadA", "<document onLoad='loads = loads + 1; Print(\"loaded \" + document.id); while (steps &lt; 3) { yield; steps = steps + 1; }'>"
+			string output = TestProgram.Output(() => first = Launch("docLoadA", "<document onLoad='loads = loads + 1; Print(\"loaded \" + document.id); while (steps &lt; 3) { yield; steps = steps + 1; }'>"
 				+ "<int name='loads' value='0'/><int name='steps' value='0'/></document>"));
 			Has(output, "loaded docLoadA");
 			// the onLoad script yielded: it goes on one step a frame
@@ -78,7 +61,7 @@ namespace Explorer.Tests
 			Assert.Contains(second, DocumentManager.Get().activeDocuments);
 
 			Document bad = null;
-			output = Output(() => bad = Launch("docLoadBad", "<document><window id='w'></document>"));
+			output = TestProgram.Output(() => bad = Launch("docLoadBad", "<document><window id='w'></document>"));
 			Has(output, "Document 'docLoadBad' (");
 			Has(output, "is not well formed");
 			Assert.Same(first, DocumentManager.Get().GetDocumentById("docLoadA"));
@@ -144,7 +127,7 @@ namespace Explorer.Tests
 			double timeRate = TimeManager.Get().timeRate;
 			try
 			{
-				Assert.Equal("ok", Output(() => Click(115, 115)).Trim());
+				Assert.Equal("ok", TestProgram.Output(() => Click(115, 115)).Trim());
 				Assert.Equal(1, doc.GetIdentifier("clicks"));
 				Click(115, 155);
 				Assert.True(doc.GetElementById("tog").state);
@@ -272,7 +255,7 @@ namespace Explorer.Tests
 			File.WriteAllBytes(Path.Combine(path, "beep.wav"), new byte[] { 82, 73, 70, 70 });
 			File.WriteAllText(Path.Combine(path, "part.xml"), "<document><label id='imported' text='part' width='10' height='10'/></document>");
 			Document doc = null;
-			string output = Output(() =>
+			string output = TestProgram.Output(() =>
 			{
 				doc = Launch("docAll", "<document onLoad='snd.Play();'><image id='img' url='" + url + "/pic.png'/><audio id='snd' url='" + url + "/beep.wav'/>"
 					+ "<import url='" + url + "/part.xml'/><style id='s'><font name='Futura' size='12'/><normal background='img'/></style>"

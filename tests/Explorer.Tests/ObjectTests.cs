@@ -16,23 +16,7 @@ namespace Explorer.Tests
 		public static string Load(string scene)
 		{
 			TestProgram.Start();
-			return Output(() => Application.Get().LoadSceneDefinition(XmlParser.Parse("<scene>" + scene + "</scene>", "test://scene.xml", false)));
-		}
-
-		public static string Output(Action action)
-		{
-			TextWriter original = System.Console.Out;
-			StringWriter output = new StringWriter();
-			System.Console.SetOut(output);
-			try
-			{
-				action();
-			}
-			finally
-			{
-				System.Console.SetOut(original);
-			}
-			return output.ToString();
+			return TestProgram.Output(() => Application.Get().LoadSceneDefinition(XmlParser.Parse("<scene>" + scene + "</scene>", "test://scene.xml", false)));
 		}
 
 		public static SystemObject Get(string id)

@@ -140,6 +140,9 @@ namespace Explorer.Tests
 		public void UnityObjectsArePlacedAndOperatedEachFrame()
 		{
 			TestProgram.Start();
+			// a camera standing still, so that poses set ahead of it stay ahead of it through the frame
+			Explorer.Camera.Camera camera = Application.Get().mainCamera;
+			camera.SetPositionAndOrientation(camera.position, camera.rotation);
 			Application.Get().LoadSceneDefinition(XmlParser.Parse("<scene><precise>" +
 				"<unityObject name=\"ptProbe\" frame=\"ptProbeFrame\" pose=\"ptNear\">" +
 				"<loadPostProcess><addUnitCube/><invertMeshNormals/><addMeshRenderer/></loadPostProcess>" +
@@ -221,18 +224,7 @@ namespace Explorer.Tests
 		[Fact]
 		public void PoseDBSelfTestPrintsSuccess()
 		{
-			TextWriter original = System.Console.Out;
-			StringWriter output = new StringWriter();
-			System.Console.SetOut(output);
-			try
-			{
-				global::PoseDB.posedb.Main();
-			}
-			finally
-			{
-				System.Console.SetOut(original);
-			}
-			Assert.Equal("Success.\n", output.ToString());
+			Assert.Equal("Success.\n", TestProgram.Output(() => global::PoseDB.posedb.Main()));
 		}
 	}
 }

@@ -14,23 +14,6 @@ namespace Explorer.Tests
 			TestProgram.Frames(1);
 		}
 
-		// What the console writes while the action runs.
-		static string Output(Action action)
-		{
-			TextWriter original = System.Console.Out;
-			StringWriter output = new StringWriter();
-			System.Console.SetOut(output);
-			try
-			{
-				action();
-			}
-			finally
-			{
-				System.Console.SetOut(original);
-			}
-			return output.ToString();
-		}
-
 		// Holds the key for a frame, then lets it go for a frame.
 		static void Press(KeyCode key)
 		{
@@ -101,11 +84,11 @@ namespace Explorer.Tests
 		public void YieldedScriptGoesOnNextFrame()
 		{
 			Assert.EndsWith(";\nstep 1\n", TestProgram.Exec("var k = 0; while (k < 2) { k++; Print(\"step \" + k); yield; } Print(\"done\")"));
-			string second = Output(() => TestProgram.Frames(1));
+			string second = TestProgram.Output(() => TestProgram.Frames(1));
 			Assert.Contains("step 2\n", second);
 			Assert.DoesNotContain("done", second);
-			Assert.Contains("done\n", Output(() => TestProgram.Frames(1)));
-			Assert.DoesNotContain("done", Output(() => TestProgram.Frames(1)));
+			Assert.Contains("done\n", TestProgram.Output(() => TestProgram.Frames(1)));
+			Assert.DoesNotContain("done", TestProgram.Output(() => TestProgram.Frames(1)));
 		}
 
 		[Fact]
@@ -126,18 +109,18 @@ namespace Explorer.Tests
 				TestProgram.Frames(1);
 				UnityEngine.Input.Type("Print(6 * 7)");
 				TestProgram.Frames(1);
-				Assert.Contains("> Print(6 * 7);\n42\nnull\n", Output(() => Press(KeyCode.Return)));
+				Assert.Contains("> Print(6 * 7);\n42\nnull\n", TestProgram.Output(() => Press(KeyCode.Return)));
 
 				Press(KeyCode.UpArrow);
-				Assert.Contains("> Print(6 * 7);\n42\n", Output(() => Press(KeyCode.Return)));
+				Assert.Contains("> Print(6 * 7);\n42\n", TestProgram.Output(() => Press(KeyCode.Return)));
 
 				// up then down gives the empty line again
 				Press(KeyCode.UpArrow);
 				Press(KeyCode.DownArrow);
 				UnityEngine.Input.Type("DownloadManager.maxDown");
 				TestProgram.Frames(1);
-				Assert.Contains("DownloadManager.\n  maxDownloads\n", Output(() => Press(KeyCode.Tab)));
-				Assert.Contains("> DownloadManager.maxDownloads;\nSystem.Int32\n" + DownloadManager.Get().maxDownloads + "\n", Output(() => Press(KeyCode.Return)));
+				Assert.Contains("DownloadManager.\n  maxDownloads\n", TestProgram.Output(() => Press(KeyCode.Tab)));
+				Assert.Contains("> DownloadManager.maxDownloads;\nSystem.Int32\n" + DownloadManager.Get().maxDownloads + "\n", TestProgram.Output(() => Press(KeyCode.Return)));
 			}
 			finally
 			{

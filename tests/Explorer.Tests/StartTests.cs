@@ -30,6 +30,14 @@ namespace Explorer.Tests
 					return received.ToString().Contains("42\n");
 				});
 				Assert.Contains("< Print(40 + 2);\n42\n", received.ToString());
+
+				// `close` ends the connection from the program's side, so no later line is mirrored to it
+				byte[] close = Encoding.UTF8.GetBytes("close\n");
+				stream.Write(close, 0, close.Length);
+				stream.ReadTimeout = 5000;
+				while (stream.Read(buffer, 0, buffer.Length) > 0)
+				{
+				}
 			}
 		}
 	}

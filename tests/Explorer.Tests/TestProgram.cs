@@ -52,18 +52,43 @@ namespace Explorer.Tests
 		public static string Exec(string line)
 		{
 			Start();
+			return Output(() => Explorer.Console.Get().Remote(line));
+		}
+
+		// What the program writes to the console while the action runs (its own thread's lines: the lines that socket
+		// threads and finalizers write meanwhile go on to the real console).
+		public static string Output(Action action)
+		{
 			TextWriter original = System.Console.Out;
-			StringWriter output = new StringWriter();
+			ThreadWriter output = new ThreadWriter(original);
 			System.Console.SetOut(output);
 			try
 			{
-				Explorer.Console.Get().Remote(line);
+				action();
 			}
 			finally
 			{
 				System.Console.SetOut(original);
 			}
 			return output.ToString();
+		}
+
+		public sealed class ThreadWriter : StringWriter
+		{
+			private readonly int thread = System.Environment.CurrentManagedThreadId;
+			private readonly TextWriter other;
+
+			public ThreadWriter(TextWriter other)
+			{
+				this.other = other;
+			}
+
+			private bool mine { get { return System.Environment.CurrentManagedThreadId == thread; } }
+
+			public override void Write(char value) { if (mine) base.Write(value); else other.Write(value); }
+			public override void Write(string value) { if (mine) base.Write(value); else other.Write(value); }
+			public override void Write(char[] buffer, int index, int count) { if (mine) base.Write(buffer, index, count); else other.Write(buffer, index, count); }
+			public override void WriteLine(string value) { if (mine) base.WriteLine(value); else other.WriteLine(value); }
 		}
 
 		// A new folder for a test's files, as a file:// URL base (no trailing slash) and its path.

@@ -48,6 +48,7 @@ namespace Explorer.Unique
 			
 			private byte [] buffer;
 			private int bufferPosition;
+			private string pending; // the latest state, sent once the socket is free
 			
 			public SyncState(string target, int port)
 			{
@@ -62,6 +63,7 @@ namespace Explorer.Unique
 			{
 				lock (this)
 				{
+					pending = data;
 					if (socket == null)
 					{
 						try
@@ -80,17 +82,19 @@ namespace Explorer.Unique
 					{
 						buffer = Encoding.UTF8.GetBytes(data + "\n");
 						bufferPosition = 0;
-						socket.BeginConnect(target, port, new System.AsyncCallback(ConnectCallback), this);
+						pending = null;
 						connecting = true;
+						socket.BeginConnect(target, port, new System.AsyncCallback(ConnectCallback), this);
 					}
 					else if (socket.Connected && !sending)
 					{
 						buffer = Encoding.UTF8.GetBytes(data + "\n");
 						bufferPosition = 0;
+						pending = null;
 						try
 						{
-							socket.BeginSend(buffer, 0, (int)buffer.Length, 0, new System.AsyncCallback(SendCallback), this);
 							sending = true;
+							socket.BeginSend(buffer, 0, (int)buffer.Length, 0, new System.AsyncCallback(SendCallback), this);
 						}
 						catch (System.Exception e)
 						{
@@ -124,8 +128,8 @@ namespace Explorer.Unique
 					}
 					try
 					{
-						state.socket.BeginSend(state.buffer, 0, (int)state.buffer.Length, 0, new System.AsyncCallback(SendCallback), state);
 						state.sending = true;
+						state.socket.BeginSend(state.buffer, 0, (int)state.buffer.Length, 0, new System.AsyncCallback(SendCallback), state);
 					}
 					catch (System.Exception e)
 					{
@@ -152,6 +156,10 @@ namespace Explorer.Unique
 						else
 						{
 							state.sending = false;
+							if (state.pending != null)
+							{
+								state.Update(state.pending);
+							}
 						}
 					}
 					catch (System.Exception e)

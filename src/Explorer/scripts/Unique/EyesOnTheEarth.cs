@@ -447,6 +447,11 @@ namespace Explorer.Unique
         }
 
 
+        // The URL shortener's address, to which CreateShortcutURI appends the long URL.
+        [EcmaScript.ExposedMember]
+        public string urlShortener = "http://api.bitly.com/v3/shorten?login=sampleuser&apiKey=YOUR_BITLY_API_KEY" +
+                 "&format=txt&longUrl=";
+
         [EcmaScript.ExposedFunction]
         public void CreateShortcutURI()
         {
@@ -539,8 +544,7 @@ namespace Explorer.Unique
 
 
 
-            string urlshortener = "http://api.bitly.com/v3/shorten?login=sampleuser&apiKey=YOUR_BITLY_API_KEY" +
-                 "&format=txt&longUrl=";
+            string urlshortener = this.urlShortener;
             string longURL = urlshortener + outputURI.Replace(" ", "%20").Replace("#", "%23").Replace("$", "%24").Replace("%", "%25").Replace("&", "%26").Replace("@", "%40").Replace("=", "%3D").Replace("?", "%3F");
             Application.Get().shortcutIsReady = false;
             DownloadManager.Get().AddDownload(DownloadQueueLocation.Immediate, DownloadPriority.Urgent, longURL, null, new DownloadDoneDelegate(Application.Get().ShortcutURIShorteningDone), null, 3, false);           

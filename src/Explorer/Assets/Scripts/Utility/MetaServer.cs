@@ -6,14 +6,17 @@ using UnityEngine;
 public static class metaserver {
 
   static System.Random rngen = new System.Random();
-  static string[] file_providers = {  
+  // the file stores asked for content-addressed names (sha256z...)
+  [EcmaScript.ExposedMember]
+  public static string[] file_providers = {  
     "http://filestore.example/file/"
   };
 
   //
   // on-disk cache
   //
-  static string cachepath = userhomedir() + "/.explorer.cache/";
+  [EcmaScript.ExposedMember]
+  public static string cachepath = userhomedir() + "/.explorer.cache/";
   
   static string userhomedir() {
     var home = Environment.GetEnvironmentVariable("HOMEDRIVE");
@@ -72,6 +75,7 @@ public static class metaserver {
           FileStream wf = null;
           try {
             string tname = local_path + "_temp";
+            Directory.CreateDirectory(cachepath);
             wf = File.OpenWrite(tname); 
             wf.Write(data, 0, data.Length);
             wf.Close(); wf = null;

@@ -34,7 +34,8 @@ namespace Explorer.Utility
         }
         
         //Path to the analytics server
-        private string baseURL = "http://analytics.example/analytics/event";
+        [EcmaScript.ExposedMember]
+        public string baseURL = "http://analytics.example/analytics/event";
 
         //Number of events tracked
         private int sequenceCount = 0;
@@ -131,6 +132,7 @@ namespace Explorer.Utility
          * This constructs what may be a unique identifier from the MAC address of the fastest
          * active network adapter.
          */
+        [EcmaScript.ExposedFunction]
         public void GetSession()
         {
 			string id = "ip";
@@ -165,6 +167,7 @@ namespace Explorer.Utility
         /**
          * Submit all pending analytics data, and end any queries for a session token.
          */
+        [EcmaScript.ExposedFunction]
         public void EndSession()
         {
             if (sessionEnded)
@@ -273,6 +276,7 @@ namespace Explorer.Utility
             }
         }
 
+        [EcmaScript.ExposedFunction]
         public void OnBenchmark(float startTime, int benchmarkHash)
         {
 
