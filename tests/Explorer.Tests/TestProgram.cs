@@ -10,8 +10,17 @@ namespace Explorer.Tests
 	// (ApplicationAgent, DownloadManagerAgent, DownloadManagerDebug), then frames.
 	public static class TestProgram
 	{
-		// the socket of the tests' program, beside the player's 44555
-		public const int port = 44601;
+		// the socket of the tests' program: a free port, beside the player's 44555 and other test runs
+		public static readonly int port = FreePort();
+
+		private static int FreePort()
+		{
+			System.Net.Sockets.TcpListener listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			listener.Start();
+			int free = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return free;
+		}
 
 		private static Player.Scene scene = null;
 
