@@ -270,7 +270,13 @@ namespace Explorer
 
         public ShaderStringBuilder(string objName)
         {
-            randomNumber = new System.Random(System.Linq.Enumerable.Aggregate(objName, 0, (hash, c) => unchecked(hash * 31 + c)));
+            // the name's own hash, the same in every run (string.GetHashCode differs from run to run)
+            int seed = 0;
+            foreach (char c in objName)
+            {
+                seed = unchecked(seed * 31 + c);
+            }
+            randomNumber = new System.Random(seed);
         }
 
         public void BuildShaderString(string shaderType)

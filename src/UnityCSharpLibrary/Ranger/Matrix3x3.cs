@@ -1,28 +1,21 @@
 namespace Ranger
 {
-	// A 3x3 matrix of doubles that multiplies column vectors
+	// A 3x3 matrix of doubles that multiplies column vectors, row after row
 	public struct Matrix3x3
 	{
-		[System.Runtime.CompilerServices.InlineArray(9)]
-		private struct Elements
-		{
-			private double e;
-		}
-
-		// Row after row: element (row, column) is m[3 * row + column]
-		private Elements m;
+		public double m00, m01, m02, m10, m11, m12, m20, m21, m22;
 
 		public Matrix3x3(double m00, double m01, double m02, double m10, double m11, double m12, double m20, double m21, double m22)
 		{
-			m[0] = m00; m[1] = m01; m[2] = m02;
-			m[3] = m10; m[4] = m11; m[5] = m12;
-			m[6] = m20; m[7] = m21; m[8] = m22;
-		}
-
-		internal double this[int row, int column]
-		{
-			get { return m[3 * row + column]; }
-			set { m[3 * row + column] = value; }
+			this.m00 = m00;
+			this.m01 = m01;
+			this.m02 = m02;
+			this.m10 = m10;
+			this.m11 = m11;
+			this.m12 = m12;
+			this.m20 = m20;
+			this.m21 = m21;
+			this.m22 = m22;
 		}
 
 		public static Matrix3x3 identity
@@ -37,87 +30,105 @@ namespace Ranger
 
 		public Matrix3x3 transpose
 		{
-			get
-			{
-				Matrix3x3 result = new Matrix3x3();
-				for (int i = 0; i < 9; i++)
-				{
-					result[i % 3, i / 3] = this[i / 3, i % 3];
-				}
-				return result;
-			}
+			get { return new Matrix3x3(m00, m10, m20, m01, m11, m21, m02, m12, m22); }
 		}
 
 		public Vector3 GetColumn(int column)
 		{
-			return new Vector3(this[0, column], this[1, column], this[2, column]);
+			if (column == 0)
+			{
+				return new Vector3(m00, m10, m20);
+			}
+			if (column == 1)
+			{
+				return new Vector3(m01, m11, m21);
+			}
+			return new Vector3(m02, m12, m22);
 		}
 
 		public void SetColumn(int column, Vector3 v)
 		{
-			this[0, column] = v.x;
-			this[1, column] = v.y;
-			this[2, column] = v.z;
+			if (column == 0)
+			{
+				m00 = v.x;
+				m10 = v.y;
+				m20 = v.z;
+			}
+			else if (column == 1)
+			{
+				m01 = v.x;
+				m11 = v.y;
+				m21 = v.z;
+			}
+			else
+			{
+				m02 = v.x;
+				m12 = v.y;
+				m22 = v.z;
+			}
 		}
 
 		public static Matrix3x3 FromColumnVectors(Vector3 column0, Vector3 column1, Vector3 column2)
 		{
-			Matrix3x3 result = new Matrix3x3();
-			result.SetColumn(0, column0);
-			result.SetColumn(1, column1);
-			result.SetColumn(2, column2);
-			return result;
+			return new Matrix3x3(column0.x, column1.x, column2.x, column0.y, column1.y, column2.y, column0.z, column1.z, column2.z);
 		}
 
 		// The rotation of this (orthonormal) matrix
 		public UnityEngine.Quaternion ToUnityQuaternion()
 		{
 			double w, x, y, z, s;
-			double trace = this[0, 0] + this[1, 1] + this[2, 2];
+			double trace = m00 + m11 + m22;
 			if (trace > 0)
 			{
 				s = 2 * System.Math.Sqrt(1 + trace);
-				w = s / 4; x = (this[2, 1] - this[1, 2]) / s; y = (this[0, 2] - this[2, 0]) / s; z = (this[1, 0] - this[0, 1]) / s;
+				w = s / 4;
+				x = (m21 - m12) / s;
+				y = (m02 - m20) / s;
+				z = (m10 - m01) / s;
 			}
-			else if (this[0, 0] > this[1, 1] && this[0, 0] > this[2, 2])
+			else if (m00 > m11 && m00 > m22)
 			{
-				s = 2 * System.Math.Sqrt(1 + this[0, 0] - this[1, 1] - this[2, 2]);
-				w = (this[2, 1] - this[1, 2]) / s; x = s / 4; y = (this[0, 1] + this[1, 0]) / s; z = (this[0, 2] + this[2, 0]) / s;
+				s = 2 * System.Math.Sqrt(1 + m00 - m11 - m22);
+				w = (m21 - m12) / s;
+				x = s / 4;
+				y = (m01 + m10) / s;
+				z = (m02 + m20) / s;
 			}
-			else if (this[1, 1] > this[2, 2])
+			else if (m11 > m22)
 			{
-				s = 2 * System.Math.Sqrt(1 + this[1, 1] - this[0, 0] - this[2, 2]);
-				w = (this[0, 2] - this[2, 0]) / s; x = (this[0, 1] + this[1, 0]) / s; y = s / 4; z = (this[1, 2] + this[2, 1]) / s;
+				s = 2 * System.Math.Sqrt(1 + m11 - m00 - m22);
+				w = (m02 - m20) / s;
+				x = (m01 + m10) / s;
+				y = s / 4;
+				z = (m12 + m21) / s;
 			}
 			else
 			{
-				s = 2 * System.Math.Sqrt(1 + this[2, 2] - this[0, 0] - this[1, 1]);
-				w = (this[1, 0] - this[0, 1]) / s; x = (this[0, 2] + this[2, 0]) / s; y = (this[1, 2] + this[2, 1]) / s; z = s / 4;
+				s = 2 * System.Math.Sqrt(1 + m22 - m00 - m11);
+				w = (m10 - m01) / s;
+				x = (m02 + m20) / s;
+				y = (m12 + m21) / s;
+				z = s / 4;
 			}
 			return new UnityEngine.Quaternion((float)x, (float)y, (float)z, (float)w);
 		}
 
 		public override string ToString()
 		{
-			return string.Format("{0:g}, {1:g}, {2:g}, {3:g}, {4:g}, {5:g}, {6:g}, {7:g}, {8:g}", m[0], m[1], m[2], m[3], m[4], m[5], m[6], m[7], m[8]);
+			return string.Format("{0:g}, {1:g}, {2:g}, {3:g}, {4:g}, {5:g}, {6:g}, {7:g}, {8:g}", m00, m01, m02, m10, m11, m12, m20, m21, m22);
 		}
 
 		public static Matrix3x3 operator *(Matrix3x3 a, Matrix3x3 b)
 		{
-			Matrix3x3 result = new Matrix3x3();
-			for (int j = 0; j < 3; j++)
-			{
-				result.SetColumn(j, a * b.GetColumn(j));
-			}
-			return result;
+			return FromColumnVectors(a * b.GetColumn(0), a * b.GetColumn(1), a * b.GetColumn(2));
 		}
 
 		public static Vector3 operator *(Matrix3x3 a, Vector3 v)
 		{
 			return new Vector3(
-				a[0, 0] * v.x + a[0, 1] * v.y + a[0, 2] * v.z,
-				a[1, 0] * v.x + a[1, 1] * v.y + a[1, 2] * v.z,
-				a[2, 0] * v.x + a[2, 1] * v.y + a[2, 2] * v.z);
+				a.m00 * v.x + a.m01 * v.y + a.m02 * v.z,
+				a.m10 * v.x + a.m11 * v.y + a.m12 * v.z,
+				a.m20 * v.x + a.m21 * v.y + a.m22 * v.z);
 		}
 	}
 }

@@ -121,7 +121,7 @@ namespace Common.Time
         _time += DeltaTimeManager.dt;
 
         //if last _time increment has set us over the limit, trip isPlaying flag
-        if (_time >= endingTime)
+        if (_time > endingTime)
         {
           _time = endingTime;
           isPlaying = false;

@@ -16,7 +16,7 @@ namespace CubeSphere
 		{
 			this.meshSet = meshSet;
 			int n = meshSet.segments;
-			Dictionary<(int, int, int), List<int>> points = new Dictionary<(int, int, int), List<int>>();
+			Dictionary<int, List<int>> points = new Dictionary<int, List<int>>();
 			for (int face = 0; face < 6; face++)
 			{
 				for (int y = 0; y <= n; y++)
@@ -27,10 +27,12 @@ namespace CubeSphere
 						{
 							continue;
 						}
-						// the grid point on the cube, in whole steps
+						// the grid point on the cube, in whole steps (0 to n on each axis), as one number
 						Vector3 u = meshSet.unitVectors[face, x, y];
 						Vector3 onCube = u / Mathf.Max(Mathf.Abs(u.x), Mathf.Max(Mathf.Abs(u.y), Mathf.Abs(u.z)));
-						(int, int, int) key = (Mathf.RoundToInt((onCube.x + 1) * n * 0.5f), Mathf.RoundToInt((onCube.y + 1) * n * 0.5f), Mathf.RoundToInt((onCube.z + 1) * n * 0.5f));
+						int key = Mathf.RoundToInt((onCube.x + 1) * n * 0.5f);
+						key = key * (n + 1) + Mathf.RoundToInt((onCube.y + 1) * n * 0.5f);
+						key = key * (n + 1) + Mathf.RoundToInt((onCube.z + 1) * n * 0.5f);
 						List<int> vertices;
 						if (!points.TryGetValue(key, out vertices))
 						{

@@ -48,7 +48,8 @@ namespace EcmaScript.Grammar
 		{
 			if (resuming)
 			{
-				yielded.AddOrUpdate(script, script.sourceElements);
+				yielded.Remove(script);
+				yielded.Add(script, script.sourceElements);
 			}
 			else
 			{
@@ -74,7 +75,15 @@ namespace EcmaScript.Grammar
 				holdsYield = true;
 				throw;
 			}
-			catch (Exception e) when (!(e is EcmaException || e is ApplicationException))
+			catch (EcmaException)
+			{
+				throw;
+			}
+			catch (ApplicationException)
+			{
+				throw;
+			}
+			catch (Exception e)
 			{
 				throw ExecutionHelper.WrapException(e, characterPosition);
 			}
