@@ -94,25 +94,11 @@ public class FreeLookController : IDisposable, IMouseLookController
 		oldOrientation = orientation;
 
 		Vector3 turn = Vector3.zero;
-		if (explorerCamera.pixelViewport.Contains(InputManager.Get().mousePosition3)
-			&& GUIUtility.hotControl == 0
-			&& Input.GetMouseButton(0)
-			&& explorerCamera.isMouseControllable
-			&& !ignoreUser)
+		if (FreeRollController.IsDragging(explorerCamera, 0, ignoreUser) && explorerCamera.isMouseControllable)
 		{
 			// Yaw and pitch (radians)
-			float speed = explorerCamera.lookSpeed;
-			float speedMultiplier = InputManager.Get().lookSpeedMultiplier;
-			Vector3 movement;
-			if (InputManager.Get().useCustomMouseMovement)
-			{
-				movement = CustomMouseMovement.GetMouseMovement() * speedMultiplier;
-			}
-			else
-			{
-				movement = new Vector3(Input.GetAxis("Mouse X"), Input.GetAxis("Mouse Y"), 0f);
-			}
-			turn = new Vector3(-movement.y, movement.x, 0f) * (speed * speedMultiplier);
+			Vector3 movement = FreeRollController.MouseDrag(explorerCamera);
+			turn = new Vector3(-movement.y, movement.x, 0f);
 		}
 		if (explorerCamera.isKeyboardControllable && !ignoreUser)
 		{
@@ -131,15 +117,7 @@ public class FreeLookController : IDisposable, IMouseLookController
 
 	private void UpdateSmoothing()
 	{
-		if (smooth)
-		{
-			float dt = Common.Time.DeltaTimeManager.dt;
-			orientation = Quaternion.Slerp(orientation, targetTransform.rotation, 10f * dt);
-		}
-		else
-		{
-			orientation = targetTransform.rotation;
-		}
+		orientation = FreeRollController.Smoothed(smooth, orientation, targetTransform.rotation);
 	}
 
 	private GameObject transformGameObject;

@@ -70,25 +70,33 @@ public class FreeRollController : IDisposable, IMouseLookController
 		oldTransformOrientation = targetTransform.rotation;
 		oldOrientation = orientation;
 		
-		if (explorerCamera.pixelViewport.Contains(InputManager.Get().mousePosition3)
-			&& GUIUtility.hotControl == 0
-			&& Input.GetMouseButton(0)
-			&& !ignoreUser)
+		if (IsDragging(explorerCamera, 0, ignoreUser))
 		{
 			// Yaw
-			float speed = explorerCamera.lookSpeed;
-			float speedMultiplier = InputManager.Get().lookSpeedMultiplier;
-			float yaw = speedMultiplier;
-			if (InputManager.Get().useCustomMouseMovement)
-			{
-				yaw *= CustomMouseMovement.GetMouseMovement().x * speed * speedMultiplier;
-			}
-			else
-			{
-				yaw *= Input.GetAxis("Mouse X") * speed;
-			}
+			float yaw = MouseDrag(explorerCamera).x;
 			targetTransform.RotateAround(targetTransform.forward, yaw);
 		}
+	}
+
+	// True while the mouse button drags in the camera's viewport, over no GUI control
+	internal static bool IsDragging(Camera explorerCamera, int mouseButton, bool ignoreUser)
+	{
+		return explorerCamera.pixelViewport.Contains(InputManager.Get().mousePosition3)
+			&& GUIUtility.hotControl == 0
+			&& Input.GetMouseButton(mouseButton)
+			&& !ignoreUser;
+	}
+
+	// The mouse's movement this frame times the look speeds (radians)
+	internal static Vector3 MouseDrag(Camera explorerCamera)
+	{
+		float speed = explorerCamera.lookSpeed;
+		float speedMultiplier = InputManager.Get().lookSpeedMultiplier;
+		if (InputManager.Get().useCustomMouseMovement)
+		{
+			return CustomMouseMovement.GetMouseMovement() * speed * speedMultiplier * speedMultiplier;
+		}
+		return new Vector3(Input.GetAxis("Mouse X"), Input.GetAxis("Mouse Y"), 0f) * speed * speedMultiplier;
 	}
 	
 	public void PostPositioningUpdate()
@@ -103,15 +111,18 @@ public class FreeRollController : IDisposable, IMouseLookController
 	
 	private void UpdateSmoothing()
 	{
+		orientation = Smoothed(smooth, orientation, targetTransform.rotation);
+	}
+
+	// The orientation a frame closer to the target, or the target itself when not smooth
+	internal static Quaternion Smoothed(bool smooth, Quaternion orientation, Quaternion target)
+	{
 		if (smooth)
 		{
 			float dt = Common.Time.DeltaTimeManager.dt;
-			orientation = Quaternion.Slerp(orientation, targetTransform.rotation, 10f * dt);
+			return Quaternion.Slerp(orientation, target, 10f * dt);
 		}
-		else
-		{
-			orientation = targetTransform.rotation;
-		}		
+		return target;
 	}
 	
 	private GameObject transformGameObject;

@@ -9,24 +9,13 @@ namespace Explorer.Camera
 // Stays at the point of the target's frame where it started and looks at the target (up: the target's up);
 // a drag turns the view away from the target within the pitch limits.
 [Serializable]
-public class LocalPointLimitedLookAtCamera : CameraState, IHasCameraLookTarget
+public class LocalPointLimitedLookAtCamera : OrbiterCamera
 {
-	public LocalPointLimitedLookAtCamera(Camera parent, SystemObject target) : base(parent)
+	public LocalPointLimitedLookAtCamera(Camera parent, SystemObject target) : base(parent, target, false, Vector3d.zero)
 	{
-		_target = target;
-		if (this.target == null)
-		{
-			throw new ApplicationException("Error: Local point camera can not be created with an invalid target");
-		}
 		localPoint = Vector3d.InverseTransformAsDirection(target.transform, parent.position - target.worldPosition);
-		offsetLook = new PitchYawLookController(Quaternion.identity, true, true);
+		pitchYawLook = new PitchYawLookController(Quaternion.identity, true, true);
 		UpdatePosition();
-	}
-
-	[ExposedMember]
-	public SystemObject target
-	{
-		get { return _target; }
 	}
 
 	public override Vector3d GetPosition()
@@ -36,34 +25,23 @@ public class LocalPointLimitedLookAtCamera : CameraState, IHasCameraLookTarget
 
 	public override Quaternion GetOrientation()
 	{
-		return lookAtOrientation * offsetLook.GetOrientation();
-	}
-
-	protected override void Dispose(bool disposing)
-	{
-		if (!disposed && disposing)
-		{
-			offsetLook.Dispose();
-			_target = null;
-		}
-		base.Dispose(disposing);
+		return lookAtOrientation * pitchYawLook.GetOrientation();
 	}
 
 	public override void TryUpdate(bool ignoreUser)
 	{
 		if (target == null)
 		{
-			Console.Get().Write("Warning: Local point camera lost target", false);
-			parent.SetFreeFly();
+			base.TryUpdate(ignoreUser);
 			return;
 		}
-		offsetLook.Update(parent, ignoreUser);
+		pitchYawLook.Update(parent, ignoreUser);
 		UpdatePosition();
 	}
 
 	public override void Restore()
 	{
-		offsetLook.Restore();
+		pitchYawLook.Restore();
 		TryUpdate(true);
 	}
 
@@ -77,10 +55,6 @@ public class LocalPointLimitedLookAtCamera : CameraState, IHasCameraLookTarget
 	[ExposedMember]
 	public Vector3d localPoint;
 
-	[ExposedMember]
-	public PitchYawLookController offsetLook;
-
-	private WeakSystemObject _target;
 	private Vector3d position = Vector3d.zero;
 	private Quaternion lookAtOrientation = Quaternion.identity;
 }

@@ -55,7 +55,7 @@ public class OrbiterCamera : CameraState, IHasCameraLookTarget
 	}
 
 	[ExposedMember]
-	public Quaternion correctionRotation
+	public virtual Quaternion correctionRotation
 	{
 		get
 		{

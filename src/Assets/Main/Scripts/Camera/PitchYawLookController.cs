@@ -67,24 +67,9 @@ public class PitchYawLookController : IDisposable
 		oldPitch = pitch;
 		oldOrientation = orientation;
 
-		if (explorerCamera.pixelViewport.Contains(InputManager.Get().mousePosition3)
-			&& GUIUtility.hotControl == 0
-			&& Input.GetMouseButton(mouseButton)
-			&& explorerCamera.isMouseControllable
-			&& !ignoreUser)
+		if (FreeRollController.IsDragging(explorerCamera, mouseButton, ignoreUser) && explorerCamera.isMouseControllable)
 		{
-			float speed = explorerCamera.lookSpeed;
-			float speedMultiplier = InputManager.Get().lookSpeedMultiplier;
-			Vector3 movement;
-			if (InputManager.Get().useCustomMouseMovement)
-			{
-				movement = CustomMouseMovement.GetMouseMovement() * speedMultiplier;
-			}
-			else
-			{
-				movement = new Vector3(Input.GetAxis("Mouse X"), Input.GetAxis("Mouse Y"), 0f);
-			}
-			movement *= speed * speedMultiplier * Mathf.Rad2Deg;
+			Vector3 movement = FreeRollController.MouseDrag(explorerCamera) * Mathf.Rad2Deg;
 			yaw += movement.x;
 			pitch -= movement.y;
 		}
@@ -116,15 +101,7 @@ public class PitchYawLookController : IDisposable
 
 	private void UpdateSmoothing()
 	{
-		if (smooth)
-		{
-			float dt = Common.Time.DeltaTimeManager.dt;
-			orientation = Quaternion.Slerp(orientation, targetOrientation, 10f * dt);
-		}
-		else
-		{
-			orientation = targetOrientation;
-		}
+		orientation = FreeRollController.Smoothed(smooth, orientation, targetOrientation);
 	}
 
 	private WeakSystemObject _frameParent;
