@@ -357,9 +357,7 @@ namespace Explorer
 
 			primaryCamera = new GameObject("Primary Camera").AddComponent<UnityEngine.Camera>();
 
-			// the pose CameraManager.CreateCamera gives a new camera (it refuses the id "main")
-			mainCamera = new Explorer.Camera.Camera("main", Vector3d.up * 1.083626e+10, Quaternion.Euler(90f, 0f, 0f));
-			CameraManager.Get().AddCamera(mainCamera);
+			mainCamera = CameraManager.Get().CreateCamera("main");
 			CameraManager.Get().activeCamera = mainCamera;
 
 			// the precise scene draws in Unity layers of its own, beside those of Explorer.Layers
@@ -528,10 +526,22 @@ namespace Explorer
 				{
 					switch (current.keyCode)
 					{
-						case KeyCode.Return: console.SubmitInput(); current.Use(); break;
-						case KeyCode.Tab: console.AutoComplete(); current.Use(); break;
-						case KeyCode.UpArrow: console.PreviousInCommandHistory(); current.Use(); break;
-						case KeyCode.DownArrow: console.NextInCommandHistory(); current.Use(); break;
+						case KeyCode.Return:
+							console.SubmitInput();
+							current.Use();
+							break;
+						case KeyCode.Tab:
+							console.AutoComplete();
+							current.Use();
+							break;
+						case KeyCode.UpArrow:
+							console.PreviousInCommandHistory();
+							current.Use();
+							break;
+						case KeyCode.DownArrow:
+							console.NextInCommandHistory();
+							current.Use();
+							break;
 					}
 				}
 			}

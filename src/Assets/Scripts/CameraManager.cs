@@ -81,7 +81,7 @@ namespace Explorer
 
 		[ExposedFunction]
 		public Explorer.Camera.Camera CreateCamera(string id) {
-			if (id == "main") {
+			if (id == "main" && GetCameraById(id) != null) {
 				Console.Get().Write("Cannot replace main camera!", false);
 				return null;
 			}

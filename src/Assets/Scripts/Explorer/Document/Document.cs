@@ -275,8 +275,16 @@ namespace Explorer.Document
 		{
 			_pendingAssetBundles++;
 			DownloadManager.Get().AddDownload(DownloadQueueLocation.Front, DownloadPriority.High, Application.Get().ProcessUrl(url), null,
-				(download, webObject) => { _assetBundles.Add(webObject.assetBundle); _pendingAssetBundles--; },
-				download => { Console.Get().Write("Document '" + _id + "' failed to download asset bundle " + url, true); _pendingAssetBundles--; },
+				(download, webObject) =>
+				{
+					_assetBundles.Add(webObject.assetBundle);
+					_pendingAssetBundles--;
+				},
+				download =>
+				{
+					Console.Get().Write("Document '" + _id + "' failed to download asset bundle " + url, true);
+					_pendingAssetBundles--;
+				},
 				3, false);
 		}
 
@@ -292,8 +300,16 @@ namespace Explorer.Document
 					_imports[i] = import;
 					string url = import.url;
 					DownloadManager.Get().AddDownload(DownloadQueueLocation.Front, DownloadPriority.High, Application.Get().ProcessUrl(url), null,
-						(download, webObject) => { Parser.Parse(this, webObject.text, DownloadManager.Get().GetURL(webObject)); RemoveImport(url); },
-						download => { Console.Get().Write("Document '" + _id + "' failed to import " + url, true); RemoveImport(url); },
+						(download, webObject) =>
+						{
+							Parser.Parse(this, webObject.text, DownloadManager.Get().GetURL(webObject));
+							RemoveImport(url);
+						},
+						download =>
+						{
+							Console.Get().Write("Document '" + _id + "' failed to import " + url, true);
+							RemoveImport(url);
+						},
 						3, false);
 				}
 			}
