@@ -1,7 +1,7 @@
 // Part of the Unity engine stand-in: the camera's projection maths (it draws nothing).
 namespace UnityEngine
 {
-	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+	public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3 }
 
 	public sealed class Camera : Behaviour
 	{

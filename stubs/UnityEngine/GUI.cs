@@ -155,11 +155,9 @@ namespace UnityEngine
 		}
 	}
 
+	// The layout draws nothing: an option holds nothing.
 	public sealed class GUILayoutOption
 	{
-		internal readonly string type;
-		internal readonly object value;
-		internal GUILayoutOption(string type, object value) { this.type = type; this.value = value; }
 	}
 
 	public static class GUIUtility
@@ -399,14 +397,14 @@ namespace UnityEngine
 	public static class GUILayout
 	{
 		static Rect _area;
-		public static GUILayoutOption Width(float width) { return new GUILayoutOption("width", width); }
-		public static GUILayoutOption Height(float height) { return new GUILayoutOption("height", height); }
-		public static GUILayoutOption MinWidth(float minWidth) { return new GUILayoutOption("minWidth", minWidth); }
-		public static GUILayoutOption MinHeight(float minHeight) { return new GUILayoutOption("minHeight", minHeight); }
-		public static GUILayoutOption MaxWidth(float maxWidth) { return new GUILayoutOption("maxWidth", maxWidth); }
-		public static GUILayoutOption MaxHeight(float maxHeight) { return new GUILayoutOption("maxHeight", maxHeight); }
-		public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption("expandWidth", expand); }
-		public static GUILayoutOption ExpandHeight(bool expand) { return new GUILayoutOption("expandHeight", expand); }
+		public static GUILayoutOption Width(float width) { return new GUILayoutOption(); }
+		public static GUILayoutOption Height(float height) { return new GUILayoutOption(); }
+		public static GUILayoutOption MinWidth(float minWidth) { return new GUILayoutOption(); }
+		public static GUILayoutOption MinHeight(float minHeight) { return new GUILayoutOption(); }
+		public static GUILayoutOption MaxWidth(float maxWidth) { return new GUILayoutOption(); }
+		public static GUILayoutOption MaxHeight(float maxHeight) { return new GUILayoutOption(); }
+		public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption(); }
+		public static GUILayoutOption ExpandHeight(bool expand) { return new GUILayoutOption(); }
 
 		public static void BeginArea(Rect screenRect) { _area = screenRect; GUI.BeginGroup(screenRect); }
 		public static void EndArea() { GUI.EndGroup(); }

@@ -28,8 +28,6 @@ namespace UnityEngine
 
 		// Screen coordinates, y up.
 		public static Vector3 mousePosition { get; set; }
-		// The characters typed this frame.
-		public static string inputString { get; private set; } = "";
 
 		// For tests: hold or release a key or mouse button (Mouse0 is the left button), type characters, turn an axis.
 		public static void SetKey(KeyCode key, bool held)
@@ -138,7 +136,6 @@ namespace UnityEngine
 			float scroll = GetAxis("Mouse ScrollWheel");
 			if (scroll != 0f)
 				events.Add(new Event { type = EventType.ScrollWheel, delta = new Vector2(0f, -scroll * 30f), mousePosition = guiMouse });
-			inputString = _typed;
 			_typed = "";
 			_lastHeld.Clear();
 			_lastHeld.UnionWith(_held);
@@ -151,7 +148,7 @@ namespace UnityEngine
 
 	public enum EventType
 	{
-		MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8, Used = 12
+		MouseDown = 0, MouseUp = 1, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Used = 12
 	}
 
 	public class Event

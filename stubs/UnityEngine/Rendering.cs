@@ -5,10 +5,10 @@ using StbImageSharp;
 
 namespace UnityEngine
 {
-	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12 }
-	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1 }
+	public enum TextureFormat { Alpha8 = 1, RGB24 = 3 }
+	public enum RenderTextureFormat { Depth = 1 }
 	public enum TextureWrapMode { Repeat, Clamp }
-	public enum FilterMode { Point, Bilinear, Trilinear }
+	public enum FilterMode { Bilinear = 1 }
 
 	public class Texture : Object
 	{
@@ -332,7 +332,7 @@ namespace UnityEngine
 	}
 
 	public enum LightType { Spot = 0, Directional = 1, Point = 2 }
-	public enum LightShadows { None = 0, Hard = 1, Soft = 2 }
+	public enum LightShadows { None = 0 }
 
 	public sealed class Light : Behaviour
 	{

@@ -164,8 +164,8 @@ namespace UnityEngine
 		}
 	}
 
-	public enum AudioType { UNKNOWN = 0, ACC = 1, AIFF = 2, IT = 10, MOD = 12, MPEG = 13, OGGVORBIS = 14, S3M = 17, WAV = 20, XM = 21 }
-	public enum AudioRolloffMode { Logarithmic, Linear, Custom }
+	public enum AudioType { UNKNOWN = 0, AIFF = 2, MPEG = 13, OGGVORBIS = 14, WAV = 20 }
+	public enum AudioRolloffMode { Logarithmic }
 
 	// A blank clip: no samples.
 	public sealed class AudioClip : Object

@@ -4,8 +4,6 @@ using System.IO;
 // The disk cache that blob downloads are kept in (DownloadManager.cache).
 public class CacheManager
 {
-	private string directory = null;
-
 	// The default cache folder; DownloadManager uses it only when it exists (SetCache chooses another).
 	public static string GetCacheDirectory()
 	{
@@ -21,18 +19,16 @@ public class CacheManager
 			string probe = Path.Combine(cache, ".probe");
 			File.WriteAllText(probe, string.Empty);
 			File.Delete(probe);
-			directory = cache;
 			return true;
 		}
 		catch (Exception)
 		{
-			directory = null;
 			return false;
 		}
 	}
 
+	// Nothing is held open between downloads.
 	public void Close()
 	{
-		directory = null;
 	}
 }
