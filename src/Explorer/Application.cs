@@ -207,6 +207,13 @@ namespace Explorer
 			}
 		}
 
+		// The state string that SetApplicationState reads: its parts A, B, C and D from their encoders.
+		[ExposedMember]
+		public string applicationState
+		{
+			get { return mainCamera.Encode() + clock.Encode() + LayerManager.Get().EncodeState() + settings.EncodeState(); }
+		}
+
 		#endregion
 
 		#region Scene
@@ -256,6 +263,7 @@ namespace Explorer
 
 		public Light missionLight = null;
 
+		[ExposedMember]
 		public Precise.ExplorerApplication preciseApplication = null;
 
 		[ExposedMember]

@@ -106,7 +106,9 @@ namespace Explorer.Tests
 			clock.timeRate = 2;
 			LayerManager.Get().DisableLayer("Planets");
 			SettingsManager.Get().doShowLabels = false;
-			string state = camera.Encode() + clock.Encode() + LayerManager.Get().EncodeState() + SettingsManager.Get().EncodeState();
+			// the state's line is the last that the script prints
+			string[] lines = TestProgram.Exec("Print(Application.applicationState)").Split('\n');
+			string state = lines[lines.Length - 2];
 			try
 			{
 				camera.SetPositionAndOrientation(new Vector3d(-1, -1, -1), UnityEngine.Quaternion.identity);
@@ -116,7 +118,7 @@ namespace Explorer.Tests
 				SettingsManager.Get().doShowLabels = true;
 				TestProgram.Frames(2);
 
-				Application.Get().SetApplicationState(state);
+				TestProgram.Exec("Application.SetApplicationState(\"" + state + "\")");
 				TestProgram.Frames(2);
 
 				Assert.Equal(1000, camera.position.x, 3);

@@ -407,6 +407,26 @@ namespace Explorer.Tests
 		}
 
 		[Fact]
+		public void TransitionRelativeToAnObjectEndsAtTheOffsetAndFollowsIt()
+		{
+			using (new Scene())
+			{
+				Vector3d offset = new Vector3d(0, 3000, 4000);
+				int frames = 0;
+				TestProgram.Exec("Application.mainCamera.TransitionCameraRelativeTo(Application.GetObjectById(\"camA\"), CreateVector3(0, 3000, 4000), "
+					+ "CreateQuaternion(0, 0.70710678, 0, 0.70710678), 2)");
+				TestProgram.FramesUntil(() => frames++ > 1 && !main.isTransitioning);
+				Assert.InRange(frames, 100, 140);
+				Near(0, (From("camA") - offset).magnitude, 1e-6);
+				Near(0, Turn(main.rotation, Quaternion.Euler(0f, 90f, 0f)), 0.05);
+				// it stays at the offset while the object moves
+				Get("camA").localPosition += new Vector3d(500, 0, 0);
+				TestProgram.Frames(2);
+				Near(0, (From("camA") - offset).magnitude, 1e-6);
+			}
+		}
+
+		[Fact]
 		public void ClickOnAnObjectPicksSelectsItAndRunsTheDocumentsScript()
 		{
 			string url;

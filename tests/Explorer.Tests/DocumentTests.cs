@@ -102,6 +102,21 @@ namespace Explorer.Tests
 			Close(doc);
 		}
 
+		[Fact]
+		public void ScriptsDriveTransitionControllers()
+		{
+			Document doc = null;
+			string output = TestProgram.Output(() => doc = Launch("docControl", "<document onLoad='grow.widthControl.TransitionTo(300, 2); "
+				+ "Print(Application.mainCamera.fieldOfViewControl.GetValue());'><label id='grow' text='grows' width='100' height='20'/></document>"));
+			Assert.EndsWith(Application.Get().mainCamera.fieldOfView + "\n", output);
+			Label grow = (Label)doc.GetElementById("grow");
+			TestProgram.Frames(10);
+			Assert.InRange(grow.width, 101f, 299f);
+			TestProgram.Frames(30);
+			Assert.Equal(300f, grow.width);
+			Close(doc);
+		}
+
 		// The mouse moves to a point of the GUI (y down), then clicks there (a click spans two frames).
 		static void Click(float x, float y)
 		{

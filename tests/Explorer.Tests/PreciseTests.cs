@@ -128,6 +128,33 @@ namespace Explorer.Tests
 			Application.Get().GetObjectById("xpShadow").Dispose();
 		}
 
+		[Fact]
+		public void ScriptsReadTheRoversPlaceFromThePreciseScene()
+		{
+			// the rover 1 km from the planet's centre, which stands for "mars" in its frame "iau_mars"
+			AnimationTests.Load("<object id=\"psPlanet\"/><object id=\"psRover\" position=\"1,0,0\"/>" +
+				"<precise><explorerPose x=\"mars\" s=\"j2000\" y=\"ssb\" systemObjectId=\"psPlanet\"/>" +
+				"<explorerFrame s=\"j2000\" r=\"iau_mars\" systemObjectId=\"psPlanet\"/>" +
+				"<explorerPose x=\"psRoverPose\" s=\"j2000\" y=\"ssb\" systemObjectId=\"psRover\"/>" +
+				"<unityObject name=\"rover\" frame=\"j2000\" pose=\"psRoverPose\"/></precise>");
+			try
+			{
+				TestProgram.Frames(2);
+				// the altitude is the distance from the centre less the length of a fixed point near the landing site
+				string output = TestProgram.Exec("Print(Application.preciseApplication.mslAltitude); Print(Application.preciseApplication.world.GetObjectByName(\"rover\").isEnabled)");
+				string[] lines = output.Split('\n');
+				Near(1000 - new Ranger.Vector3(-2488592.94375696, 2287501.90768004, -271645.948788953).magnitude, double.Parse(lines[1], CultureInfo.InvariantCulture), 1e-6);
+				Assert.Equal("True", lines[2]);
+			}
+			finally
+			{
+				World world = Application.Get().preciseApplication.world;
+				world.RemoveObject(world.GetObjectByName("rover"));
+				Application.Get().GetObjectById("psPlanet").Dispose();
+				Application.Get().GetObjectById("psRover").Dispose();
+			}
+		}
+
 		// A pose 'km' kilometres ahead of the main camera, in precise metres.
 		private static void PoseAheadOfCamera(string pose, double km)
 		{

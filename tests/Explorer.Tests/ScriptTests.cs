@@ -81,6 +81,23 @@ namespace Explorer.Tests
 		}
 
 		[Fact]
+		public void ScriptsReadVectorsAndComputeWithThem()
+		{
+			ObjectTests.Load("<object id='vecEarth' position='1000, 0, 0'/><object id='vecMars' position='4000, 4000, 0'/>");
+			try
+			{
+				string output = TestProgram.Exec("var earth = Application.GetObjectById(\"vecEarth\"); var mars = Application.GetObjectById(\"vecMars\"); "
+					+ "Print(earth.worldPosition.x); Print((earth.worldPosition - mars.worldPosition).magnitude); "
+					+ "Print((earth.worldPosition - mars.worldPosition * 0.25).normalized.y); Print(earth.worldPosition + mars.worldPosition)");
+				Assert.EndsWith(";\n1000\n5000\n-1\n(5000, 4000, 0)\n", output);
+			}
+			finally
+			{
+				ObjectTests.Dispose("vecEarth", "vecMars");
+			}
+		}
+
+		[Fact]
 		public void YieldedScriptGoesOnNextFrame()
 		{
 			Assert.EndsWith(";\nstep 1\n", TestProgram.Exec("var k = 0; while (k < 2) { k++; Print(\"step \" + k); yield; } Print(\"done\")"));

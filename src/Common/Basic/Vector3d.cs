@@ -1,11 +1,15 @@
 using System;
 using UnityEngine;
+using EcmaScript;
 
 // A double-precision 3-D vector; converts implicitly both ways with UnityEngine.Vector3.
 public struct Vector3d : IEquatable<Vector3d>
 {
+	[ExposedMember]
 	public double x;
+	[ExposedMember]
 	public double y;
+	[ExposedMember]
 	public double z;
 
 	public Vector3d(double x, double y, double z)
@@ -50,8 +54,10 @@ public struct Vector3d : IEquatable<Vector3d>
 
 	public double sqrMagnitude { get { return x * x + y * y + z * z; } }
 
+	[ExposedMember]
 	public double magnitude { get { return Math.Sqrt(x * x + y * y + z * z); } }
 
+	[ExposedMember]
 	public Vector3d normalized
 	{
 		get
@@ -152,9 +158,13 @@ public struct Vector3d : IEquatable<Vector3d>
 		return v + t * qw + Cross(q, t);
 	}
 
+	// the operators scripts use (ExecutionHelper finds them by the left value's type)
+	[ExposedFunction]
 	public static Vector3d operator +(Vector3d a, Vector3d b) { return new Vector3d(a.x + b.x, a.y + b.y, a.z + b.z); }
+	[ExposedFunction]
 	public static Vector3d operator -(Vector3d a, Vector3d b) { return new Vector3d(a.x - b.x, a.y - b.y, a.z - b.z); }
 	public static Vector3d operator -(Vector3d a) { return new Vector3d(-a.x, -a.y, -a.z); }
+	[ExposedFunction]
 	public static Vector3d operator *(Vector3d a, double d) { return new Vector3d(a.x * d, a.y * d, a.z * d); }
 	public static Vector3d operator *(double d, Vector3d a) { return new Vector3d(a.x * d, a.y * d, a.z * d); }
 	public static Vector3d operator /(Vector3d a, double d) { return new Vector3d(a.x / d, a.y / d, a.z / d); }

@@ -40,6 +40,11 @@ namespace EcmaScript
 
         public IdentifierEnvironment GetTypeDefinition(Type type)
         {
+            // a closed generic type (TransitionController<float> ...) gets its definition from its exposed members
+            if (type.IsGenericType && !type.ContainsGenericParameters && !typeLibrary.ContainsKey(type))
+            {
+                new IdentifierEnvironment(type.Name, type);
+            }
             Type keyType = type;
             while (keyType != null)
             {

@@ -1861,7 +1861,11 @@ namespace Explorer.Camera
         [ExposedFunction]
         public void TransitionCameraRelativeTo(SystemObject relativeObject, Vector3d endingRelativePosition, Quaternion endingOrientation, double transitionLength)
         {
-
+            // as TransitionCameraTo, to an end that follows the object
+            Vector3d endingPosition = relativeObject.worldPosition + endingRelativePosition;
+            TransitionCameraTo(endingPosition, endingOrientation, transitionLength);
+            SetNextState(new DummyCamera(this, endingPosition, relativeObject, endingOrientation));
+            _followTarget = relativeObject;
         }
 
 
