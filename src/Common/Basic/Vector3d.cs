@@ -22,11 +22,8 @@ public struct Vector3d : IEquatable<Vector3d>
 	public static Vector3d zero { get { return new Vector3d(0, 0, 0); } }
 	public static Vector3d one { get { return new Vector3d(1, 1, 1); } }
 	public static Vector3d up { get { return new Vector3d(0, 1, 0); } }
-	public static Vector3d down { get { return new Vector3d(0, -1, 0); } }
 	public static Vector3d forward { get { return new Vector3d(0, 0, 1); } }
-	public static Vector3d back { get { return new Vector3d(0, 0, -1); } }
 	public static Vector3d right { get { return new Vector3d(1, 0, 0); } }
-	public static Vector3d left { get { return new Vector3d(-1, 0, 0); } }
 
 	public double this[int index]
 	{
@@ -44,9 +41,15 @@ public struct Vector3d : IEquatable<Vector3d>
 		{
 			switch (index)
 			{
-				case 0: x = value; break;
-				case 1: y = value; break;
-				case 2: z = value; break;
+				case 0:
+					x = value;
+					break;
+				case 1:
+					y = value;
+					break;
+				case 2:
+					z = value;
+					break;
 				default: throw new IndexOutOfRangeException("Invalid Vector3d index " + index);
 			}
 		}
@@ -87,11 +90,6 @@ public struct Vector3d : IEquatable<Vector3d>
 	public static Vector3d Cross(Vector3d a, Vector3d b)
 	{
 		return new Vector3d(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
-	}
-
-	public static double Distance(Vector3d a, Vector3d b)
-	{
-		return (a - b).magnitude;
 	}
 
 	public static Vector3d Lerp(Vector3d a, Vector3d b, double t)
@@ -151,7 +149,10 @@ public struct Vector3d : IEquatable<Vector3d>
 	{
 		double qx = rotation.x, qy = rotation.y, qz = rotation.z, qw = rotation.w;
 		double norm = Math.Sqrt(qx * qx + qy * qy + qz * qz + qw * qw);
-		qx /= norm; qy /= norm; qz /= norm; qw /= norm;
+		qx /= norm;
+		qy /= norm;
+		qz /= norm;
+		qw /= norm;
 		// v' = v + 2w(q x v) + 2 q x (q x v)
 		Vector3d q = new Vector3d(qx, qy, qz);
 		Vector3d t = Cross(q, v) * 2.0;
@@ -166,7 +167,6 @@ public struct Vector3d : IEquatable<Vector3d>
 	public static Vector3d operator -(Vector3d a) { return new Vector3d(-a.x, -a.y, -a.z); }
 	[ExposedFunction]
 	public static Vector3d operator *(Vector3d a, double d) { return new Vector3d(a.x * d, a.y * d, a.z * d); }
-	public static Vector3d operator *(double d, Vector3d a) { return new Vector3d(a.x * d, a.y * d, a.z * d); }
 	public static Vector3d operator /(Vector3d a, double d) { return new Vector3d(a.x / d, a.y / d, a.z / d); }
 	public static bool operator ==(Vector3d a, Vector3d b) { return a.x == b.x && a.y == b.y && a.z == b.z; }
 	public static bool operator !=(Vector3d a, Vector3d b) { return !(a == b); }
