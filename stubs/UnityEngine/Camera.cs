@@ -25,11 +25,26 @@ namespace UnityEngine
 
 		public Rect pixelRect
 		{
-			get { Vector2 s = target; return new Rect(_rect.x * s.x, _rect.y * s.y, _rect.width * s.x, _rect.height * s.y); }
-			set { Vector2 s = target; _rect = new Rect(value.x / s.x, value.y / s.y, value.width / s.x, value.height / s.y); }
+			get
+			{
+				Vector2 s = target;
+				return new Rect(_rect.x * s.x, _rect.y * s.y, _rect.width * s.x, _rect.height * s.y);
+			}
+			set
+			{
+				Vector2 s = target;
+				_rect = new Rect(value.x / s.x, value.y / s.y, value.width / s.x, value.height / s.y);
+			}
 		}
 
-		public float aspect { get { Rect r = pixelRect; return r.width / r.height; } }
+		public float aspect
+		{
+			get
+			{
+				Rect r = pixelRect;
+				return r.width / r.height;
+			}
+		}
 
 		public Matrix4x4 projectionMatrix
 		{

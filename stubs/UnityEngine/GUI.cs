@@ -252,12 +252,28 @@ namespace UnityEngine
 		public static void DrawTexture(Rect position, Texture image) { }
 
 		public static bool Button(Rect position, string text, GUIStyle style) { return Click(position, NextId()); }
-		public static bool Button(Rect position, GUIContent content) { Hover(position, content); return Click(position, NextId()); }
-		public static bool Button(Rect position, GUIContent content, GUIStyle style) { Hover(position, content); return Click(position, NextId()); }
+		public static bool Button(Rect position, GUIContent content)
+		{
+			Hover(position, content);
+			return Click(position, NextId());
+		}
+		public static bool Button(Rect position, GUIContent content, GUIStyle style)
+		{
+			Hover(position, content);
+			return Click(position, NextId());
+		}
 
 		// True while the mouse, gone down on it, is held over it.
-		public static bool RepeatButton(Rect position, GUIContent content) { Hover(position, content); return Repeat(position, NextId()); }
-		public static bool RepeatButton(Rect position, GUIContent content, GUIStyle style) { Hover(position, content); return Repeat(position, NextId()); }
+		public static bool RepeatButton(Rect position, GUIContent content)
+		{
+			Hover(position, content);
+			return Repeat(position, NextId());
+		}
+		public static bool RepeatButton(Rect position, GUIContent content, GUIStyle style)
+		{
+			Hover(position, content);
+			return Repeat(position, NextId());
+		}
 
 		static bool Repeat(Rect rect, int id)
 		{
@@ -265,8 +281,16 @@ namespace UnityEngine
 			return GUIUtility.hotControl == id && rect.Contains(mouse);
 		}
 
-		public static bool Toggle(Rect position, bool value, GUIContent content) { Hover(position, content); return Click(position, NextId()) ? !value : value; }
-		public static bool Toggle(Rect position, bool value, GUIContent content, GUIStyle style) { Hover(position, content); return Click(position, NextId()) ? !value : value; }
+		public static bool Toggle(Rect position, bool value, GUIContent content)
+		{
+			Hover(position, content);
+			return Click(position, NextId()) ? !value : value;
+		}
+		public static bool Toggle(Rect position, bool value, GUIContent content, GUIStyle style)
+		{
+			Hover(position, content);
+			return Click(position, NextId()) ? !value : value;
+		}
 
 		public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue)
 		{
@@ -356,8 +380,16 @@ namespace UnityEngine
 		// Controls inside a group are placed from its corner.
 		public static void BeginGroup(Rect position) { Push(position.x, position.y); }
 		public static void BeginGroup(Rect position, GUIStyle style) { BeginGroup(position); }
-		public static void BeginGroup(Rect position, GUIContent content) { Hover(position, content); BeginGroup(position); }
-		public static void BeginGroup(Rect position, GUIContent content, GUIStyle style) { Hover(position, content); BeginGroup(position); }
+		public static void BeginGroup(Rect position, GUIContent content)
+		{
+			Hover(position, content);
+			BeginGroup(position);
+		}
+		public static void BeginGroup(Rect position, GUIContent content, GUIStyle style)
+		{
+			Hover(position, content);
+			BeginGroup(position);
+		}
 		public static void EndGroup() { _offset = _offsets.Pop(); }
 
 		static void Push(float x, float y)
@@ -406,7 +438,11 @@ namespace UnityEngine
 		public static GUILayoutOption ExpandWidth(bool expand) { return new GUILayoutOption(); }
 		public static GUILayoutOption ExpandHeight(bool expand) { return new GUILayoutOption(); }
 
-		public static void BeginArea(Rect screenRect) { _area = screenRect; GUI.BeginGroup(screenRect); }
+		public static void BeginArea(Rect screenRect)
+		{
+			_area = screenRect;
+			GUI.BeginGroup(screenRect);
+		}
 		public static void EndArea() { GUI.EndGroup(); }
 		public static void BeginVertical(GUIStyle style, params GUILayoutOption[] options) { }
 		public static void EndVertical() { }

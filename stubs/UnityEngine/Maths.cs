@@ -37,7 +37,11 @@ namespace UnityEngine
 		public static float Clamp01(float v) { return Clamp(v, 0f, 1f); }
 		public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
 		public static float Repeat(float t, float length) { return t - Floor(t / length) * length; }
-		public static float PingPong(float t, float length) { t = Repeat(t, length * 2f); return length - Abs(t - length); }
+		public static float PingPong(float t, float length)
+		{
+			t = Repeat(t, length * 2f);
+			return length - Abs(t - length);
+		}
 		public static bool Approximately(float a, float b)
 		{
 			return Abs(b - a) < Max(1E-06f * Max(Abs(a), Abs(b)), 1.1210387E-44f);
@@ -48,7 +52,11 @@ namespace UnityEngine
 	{
 		public float x, y;
 
-		public Vector2(float x, float y) { this.x = x; this.y = y; }
+		public Vector2(float x, float y)
+		{
+			this.x = x;
+			this.y = y;
+		}
 
 		public static Vector2 zero { get { return new Vector2(0f, 0f); } }
 		public static Vector2 one { get { return new Vector2(1f, 1f); } }
@@ -57,7 +65,11 @@ namespace UnityEngine
 		public float this[int i]
 		{
 			get { return i == 0 ? x : y; }
-			set { if (i == 0) x = value; else y = value; }
+			set
+			{
+				if (i == 0) x = value;
+				else y = value;
+			}
 		}
 
 		public static Vector2 Scale(Vector2 a, Vector2 b) { return new Vector2(a.x * b.x, a.y * b.y); }
@@ -71,7 +83,13 @@ namespace UnityEngine
 		public static implicit operator Vector2(Vector3 v) { return new Vector2(v.x, v.y); }
 		public static implicit operator Vector3(Vector2 v) { return new Vector3(v.x, v.y, 0f); }
 
-		public override bool Equals(object o) { return o is Vector2 v && x.Equals(v.x) && y.Equals(v.y); }
+		public override bool Equals(object o)
+		{
+			if (!(o is Vector2))
+				return false;
+			Vector2 v = (Vector2)o;
+			return x.Equals(v.x) && y.Equals(v.y);
+		}
 		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2); }
 		public override string ToString() { return string.Format("({0:F1}, {1:F1})", x, y); }
 	}
@@ -80,7 +98,12 @@ namespace UnityEngine
 	{
 		public float x, y, z;
 
-		public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
+		public Vector3(float x, float y, float z)
+		{
+			this.x = x;
+			this.y = y;
+			this.z = z;
+		}
 
 		public static Vector3 zero { get { return new Vector3(0f, 0f, 0f); } }
 		public static Vector3 one { get { return new Vector3(1f, 1f, 1f); } }
@@ -97,13 +120,27 @@ namespace UnityEngine
 		public float this[int i]
 		{
 			get { return i == 0 ? x : i == 1 ? y : z; }
-			set { if (i == 0) x = value; else if (i == 1) y = value; else z = value; }
+			set
+			{
+				if (i == 0) x = value;
+				else if (i == 1) y = value;
+				else z = value;
+			}
 		}
 
 		public void Normalize() { this = Normalize(this); }
-		public void Set(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
+		public void Set(float x, float y, float z)
+		{
+			this.x = x;
+			this.y = y;
+			this.z = z;
+		}
 
-		public static Vector3 Normalize(Vector3 v) { float m = v.magnitude; return m > 1E-05f ? v / m : zero; }
+		public static Vector3 Normalize(Vector3 v)
+		{
+			float m = v.magnitude;
+			return m > 1E-05f ? v / m : zero;
+		}
 		public static float Dot(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
 		public static Vector3 Cross(Vector3 a, Vector3 b)
 		{
@@ -120,7 +157,11 @@ namespace UnityEngine
 		{
 			return Mathf.Acos(Mathf.Clamp(Dot(from.normalized, to.normalized), -1f, 1f)) * Mathf.Rad2Deg;
 		}
-		public static Vector3 Lerp(Vector3 a, Vector3 b, float t) { t = Mathf.Clamp01(t); return a + (b - a) * t; }
+		public static Vector3 Lerp(Vector3 a, Vector3 b, float t)
+		{
+			t = Mathf.Clamp01(t);
+			return a + (b - a) * t;
+		}
 		public static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Min(a.z, b.z)); }
 		public static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(Mathf.Max(a.x, b.x), Mathf.Max(a.y, b.y), Mathf.Max(a.z, b.z)); }
 
@@ -158,7 +199,13 @@ namespace UnityEngine
 		public static bool operator ==(Vector3 a, Vector3 b) { return (a - b).sqrMagnitude < 9.99999944E-11f; }
 		public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
 
-		public override bool Equals(object o) { return o is Vector3 v && x.Equals(v.x) && y.Equals(v.y) && z.Equals(v.z); }
+		public override bool Equals(object o)
+		{
+			if (!(o is Vector3))
+				return false;
+			Vector3 v = (Vector3)o;
+			return x.Equals(v.x) && y.Equals(v.y) && z.Equals(v.z);
+		}
 		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2); }
 		public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1})", x, y, z); }
 	}
@@ -167,7 +214,13 @@ namespace UnityEngine
 	{
 		public float x, y, z, w;
 
-		public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+		public Vector4(float x, float y, float z, float w)
+		{
+			this.x = x;
+			this.y = y;
+			this.z = z;
+			this.w = w;
+		}
 
 		public static Vector4 zero { get { return new Vector4(0f, 0f, 0f, 0f); } }
 
@@ -177,7 +230,13 @@ namespace UnityEngine
 		public static implicit operator Vector4(Vector3 v) { return new Vector4(v.x, v.y, v.z, 0f); }
 		public static implicit operator Vector3(Vector4 v) { return new Vector3(v.x, v.y, v.z); }
 
-		public override bool Equals(object o) { return o is Vector4 v && x.Equals(v.x) && y.Equals(v.y) && z.Equals(v.z) && w.Equals(v.w); }
+		public override bool Equals(object o)
+		{
+			if (!(o is Vector4))
+				return false;
+			Vector4 v = (Vector4)o;
+			return x.Equals(v.x) && y.Equals(v.y) && z.Equals(v.z) && w.Equals(v.w);
+		}
 		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1); }
 		public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w); }
 	}
@@ -186,14 +245,26 @@ namespace UnityEngine
 	{
 		public float x, y, z, w;
 
-		public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+		public Quaternion(float x, float y, float z, float w)
+		{
+			this.x = x;
+			this.y = y;
+			this.z = z;
+			this.w = w;
+		}
 
 		public static Quaternion identity { get { return new Quaternion(0f, 0f, 0f, 1f); } }
 
 		public float this[int i]
 		{
 			get { return i == 0 ? x : i == 1 ? y : i == 2 ? z : w; }
-			set { if (i == 0) x = value; else if (i == 1) y = value; else if (i == 2) z = value; else w = value; }
+			set
+			{
+				if (i == 0) x = value;
+				else if (i == 1) y = value;
+				else if (i == 2) z = value;
+				else w = value;
+			}
 		}
 
 		public static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
@@ -345,7 +416,13 @@ namespace UnityEngine
 			return v + q.w * t + Vector3.Cross(u, t);
 		}
 
-		public override bool Equals(object o) { return o is Quaternion q && x.Equals(q.x) && y.Equals(q.y) && z.Equals(q.z) && w.Equals(q.w); }
+		public override bool Equals(object o)
+		{
+			if (!(o is Quaternion))
+				return false;
+			Quaternion q = (Quaternion)o;
+			return x.Equals(q.x) && y.Equals(q.y) && z.Equals(q.z) && w.Equals(q.w);
+		}
 		public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2) ^ (w.GetHashCode() >> 1); }
 		public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w); }
 	}
@@ -356,7 +433,12 @@ namespace UnityEngine
 
 		public static Matrix4x4 identity
 		{
-			get { Matrix4x4 m = new Matrix4x4(); m.m00 = m.m11 = m.m22 = m.m33 = 1f; return m; }
+			get
+			{
+				Matrix4x4 m = new Matrix4x4();
+				m.m00 = m.m11 = m.m22 = m.m33 = 1f;
+				return m;
+			}
 		}
 
 		// Column-major index, as Unity's.
@@ -366,10 +448,22 @@ namespace UnityEngine
 			{
 				switch (i)
 				{
-					case 0: return m00; case 1: return m10; case 2: return m20; case 3: return m30;
-					case 4: return m01; case 5: return m11; case 6: return m21; case 7: return m31;
-					case 8: return m02; case 9: return m12; case 10: return m22; case 11: return m32;
-					case 12: return m03; case 13: return m13; case 14: return m23; case 15: return m33;
+					case 0: return m00;
+					case 1: return m10;
+					case 2: return m20;
+					case 3: return m30;
+					case 4: return m01;
+					case 5: return m11;
+					case 6: return m21;
+					case 7: return m31;
+					case 8: return m02;
+					case 9: return m12;
+					case 10: return m22;
+					case 11: return m32;
+					case 12: return m03;
+					case 13: return m13;
+					case 14: return m23;
+					case 15: return m33;
 				}
 				throw new IndexOutOfRangeException("Invalid matrix index!");
 			}
@@ -377,10 +471,54 @@ namespace UnityEngine
 			{
 				switch (i)
 				{
-					case 0: m00 = value; break; case 1: m10 = value; break; case 2: m20 = value; break; case 3: m30 = value; break;
-					case 4: m01 = value; break; case 5: m11 = value; break; case 6: m21 = value; break; case 7: m31 = value; break;
-					case 8: m02 = value; break; case 9: m12 = value; break; case 10: m22 = value; break; case 11: m32 = value; break;
-					case 12: m03 = value; break; case 13: m13 = value; break; case 14: m23 = value; break; case 15: m33 = value; break;
+					case 0:
+						m00 = value;
+						break;
+					case 1:
+						m10 = value;
+						break;
+					case 2:
+						m20 = value;
+						break;
+					case 3:
+						m30 = value;
+						break;
+					case 4:
+						m01 = value;
+						break;
+					case 5:
+						m11 = value;
+						break;
+					case 6:
+						m21 = value;
+						break;
+					case 7:
+						m31 = value;
+						break;
+					case 8:
+						m02 = value;
+						break;
+					case 9:
+						m12 = value;
+						break;
+					case 10:
+						m22 = value;
+						break;
+					case 11:
+						m32 = value;
+						break;
+					case 12:
+						m03 = value;
+						break;
+					case 13:
+						m13 = value;
+						break;
+					case 14:
+						m23 = value;
+						break;
+					case 15:
+						m33 = value;
+						break;
 					default: throw new IndexOutOfRangeException("Invalid matrix index!");
 				}
 			}
@@ -393,8 +531,20 @@ namespace UnityEngine
 		}
 
 		public Vector4 GetRow(int i) { return new Vector4(this[i, 0], this[i, 1], this[i, 2], this[i, 3]); }
-		public void SetColumn(int i, Vector4 v) { this[0, i] = v.x; this[1, i] = v.y; this[2, i] = v.z; this[3, i] = v.w; }
-		public void SetRow(int i, Vector4 v) { this[i, 0] = v.x; this[i, 1] = v.y; this[i, 2] = v.z; this[i, 3] = v.w; }
+		public void SetColumn(int i, Vector4 v)
+		{
+			this[0, i] = v.x;
+			this[1, i] = v.y;
+			this[2, i] = v.z;
+			this[3, i] = v.w;
+		}
+		public void SetRow(int i, Vector4 v)
+		{
+			this[i, 0] = v.x;
+			this[i, 1] = v.y;
+			this[i, 2] = v.z;
+			this[i, 3] = v.w;
+		}
 
 		// Gauss-Jordan elimination with partial pivoting, in doubles; zero if singular.
 		public Matrix4x4 inverse
@@ -418,7 +568,9 @@ namespace UnityEngine
 						return new Matrix4x4();
 					for (int j = 0; j < 8; j++)
 					{
-						double t = a[c, j]; a[c, j] = a[p, j]; a[p, j] = t;
+						double t = a[c, j];
+						a[c, j] = a[p, j];
+						a[p, j] = t;
 					}
 					double d = a[c, c];
 					for (int j = 0; j < 8; j++)
@@ -508,7 +660,13 @@ namespace UnityEngine
 	{
 		public float r, g, b, a;
 
-		public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+		public Color(float r, float g, float b, float a)
+		{
+			this.r = r;
+			this.g = g;
+			this.b = b;
+			this.a = a;
+		}
 		public Color(float r, float g, float b) : this(r, g, b, 1f) { }
 
 		public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
@@ -525,7 +683,13 @@ namespace UnityEngine
 		public float this[int i]
 		{
 			get { return i == 0 ? r : i == 1 ? g : i == 2 ? b : a; }
-			set { if (i == 0) r = value; else if (i == 1) g = value; else if (i == 2) b = value; else a = value; }
+			set
+			{
+				if (i == 0) r = value;
+				else if (i == 1) g = value;
+				else if (i == 2) b = value;
+				else a = value;
+			}
 		}
 
 		public static Color Lerp(Color x, Color y, float t)
@@ -539,7 +703,7 @@ namespace UnityEngine
 		public static bool operator ==(Color x, Color y) { return x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a; }
 		public static bool operator !=(Color x, Color y) { return !(x == y); }
 
-		public override bool Equals(object o) { return o is Color c && this == c; }
+		public override bool Equals(object o) { return o is Color && this == (Color)o; }
 		public override int GetHashCode() { return r.GetHashCode() ^ (g.GetHashCode() << 2) ^ (b.GetHashCode() >> 2) ^ (a.GetHashCode() >> 1); }
 		public override string ToString() { return string.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a); }
 	}
@@ -548,7 +712,13 @@ namespace UnityEngine
 	{
 		public float x, y, width, height;
 
-		public Rect(float left, float top, float width, float height) { x = left; y = top; this.width = width; this.height = height; }
+		public Rect(float left, float top, float width, float height)
+		{
+			x = left;
+			y = top;
+			this.width = width;
+			this.height = height;
+		}
 
 		public float xMin { get { return x; } }
 		public float yMin { get { return y; } }
@@ -560,7 +730,7 @@ namespace UnityEngine
 
 		public static bool operator ==(Rect a, Rect b) { return a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height; }
 		public static bool operator !=(Rect a, Rect b) { return !(a == b); }
-		public override bool Equals(object o) { return o is Rect r && this == r; }
+		public override bool Equals(object o) { return o is Rect && this == (Rect)o; }
 		public override int GetHashCode() { return x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1); }
 		public override string ToString() { return string.Format("(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height); }
 	}
@@ -569,9 +739,17 @@ namespace UnityEngine
 	{
 		public Vector3 center, extents;
 
-		public Bounds(Vector3 center, Vector3 size) { this.center = center; extents = size * 0.5f; }
+		public Bounds(Vector3 center, Vector3 size)
+		{
+			this.center = center;
+			extents = size * 0.5f;
+		}
 
-		public void SetMinMax(Vector3 min, Vector3 max) { extents = (max - min) * 0.5f; center = min + extents; }
+		public void SetMinMax(Vector3 min, Vector3 max)
+		{
+			extents = (max - min) * 0.5f;
+			center = min + extents;
+		}
 		public override string ToString() { return "Center: " + center + ", Extents: " + extents; }
 	}
 
@@ -580,7 +758,15 @@ namespace UnityEngine
 		static System.Random _random = new System.Random(0);
 		static int _seed;
 
-		public static int seed { get { return _seed; } set { _seed = value; _random = new System.Random(value); } }
+		public static int seed
+		{
+			get { return _seed; }
+			set
+			{
+				_seed = value;
+				_random = new System.Random(value);
+			}
+		}
 		public static float value { get { return (float)_random.NextDouble(); } }
 		public static float Range(float min, float max) { return min + (float)_random.NextDouble() * (max - min); }
 		public static int Range(int min, int max) { return max <= min ? min : _random.Next(min, max); }

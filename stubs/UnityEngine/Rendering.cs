@@ -91,7 +91,11 @@ namespace UnityEngine
 		public void Apply() { }
 
 		// As Unity's, the pixels are undefined (blank here) after a resize.
-		public bool Resize(int width, int height) { Init(width, height); return true; }
+		public bool Resize(int width, int height)
+		{
+			Init(width, height);
+			return true;
+		}
 
 		// Decodes a PNG or JPG; the texture takes the image's size.
 		public bool LoadImage(byte[] data)
@@ -140,7 +144,11 @@ namespace UnityEngine
 	{
 		readonly Dictionary<string, object> _properties = new Dictionary<string, object>();
 
-		public Material(Shader shader) { this.shader = shader; name = ""; }
+		public Material(Shader shader)
+		{
+			this.shader = shader;
+			name = "";
+		}
 		public Material(Material source)
 		{
 			shader = source.shader;
@@ -163,7 +171,11 @@ namespace UnityEngine
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
 
-		T Get<T>(string key, T otherwise) { object v; return _properties.TryGetValue(key, out v) ? (T)v : otherwise; }
+		T Get<T>(string key, T otherwise)
+		{
+			object v;
+			return _properties.TryGetValue(key, out v) ? (T)v : otherwise;
+		}
 
 		public bool HasProperty(string propertyName) { return _properties.ContainsKey(propertyName); }
 		public void SetColor(string propertyName, Color color) { _properties[propertyName] = color; }
@@ -206,16 +218,36 @@ namespace UnityEngine
 		public int subMeshCount
 		{
 			get { return _triangles.Length; }
-			set { Array.Resize(ref _triangles, value); for (int i = 0; i < value; i++) _triangles[i] ??= new int[0]; }
+			set
+			{
+				Array.Resize(ref _triangles, value);
+				for (int i = 0; i < value; i++)
+					if (_triangles[i] == null)
+						_triangles[i] = new int[0];
+			}
 		}
 
 		// Setting triangles recalculates the bounds, as Unity's does.
 		public int[] triangles
 		{
-			get { List<int> all = new List<int>(); foreach (int[] t in _triangles) all.AddRange(t); return all.ToArray(); }
-			set { _triangles = new[] { C(value) }; RecalculateBounds(); }
+			get
+			{
+				List<int> all = new List<int>();
+				foreach (int[] t in _triangles)
+					all.AddRange(t);
+				return all.ToArray();
+			}
+			set
+			{
+				_triangles = new[] { C(value) };
+				RecalculateBounds();
+			}
 		}
-		public void SetTriangles(int[] triangles, int submesh) { _triangles[submesh] = C(triangles); RecalculateBounds(); }
+		public void SetTriangles(int[] triangles, int submesh)
+		{
+			_triangles[submesh] = C(triangles);
+			RecalculateBounds();
+		}
 
 		public void Clear()
 		{
@@ -284,7 +316,12 @@ namespace UnityEngine
 		public Material sharedMaterial
 		{
 			get { return _materials.Length > 0 ? _materials[0] : null; }
-			set { if (_materials.Length == 0) _materials = new Material[1]; _materials[0] = value; }
+			set
+			{
+				if (_materials.Length == 0)
+					_materials = new Material[1];
+				_materials[0] = value;
+			}
 		}
 
 		// As Unity's, asking for the materials gives the renderer its own copies; with none set, a default one.
@@ -354,7 +391,12 @@ namespace UnityEngine
 		public static Matrix4x4 modelview { get; set; } = Matrix4x4.identity;
 
 		public static void PushMatrix() { _matrices.Push(new[] { modelview, _projection }); }
-		public static void PopMatrix() { Matrix4x4[] m = _matrices.Pop(); modelview = m[0]; _projection = m[1]; }
+		public static void PopMatrix()
+		{
+			Matrix4x4[] m = _matrices.Pop();
+			modelview = m[0];
+			_projection = m[1];
+		}
 		public static void LoadProjectionMatrix(Matrix4x4 mat) { _projection = mat; }
 		public static void Begin(int mode) { }
 		public static void End() { }

@@ -57,7 +57,7 @@ namespace UnityEngine
 		}
 		public static bool operator !=(Object x, Object y) { return !(x == y); }
 
-		public override bool Equals(object o) { return o is Object u ? this == u : o == null && destroyed; }
+		public override bool Equals(object o) { return o is Object ? this == (Object)o : o == null && destroyed; }
 		public override int GetHashCode() { return _id; }
 		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 	}
@@ -97,8 +97,8 @@ namespace UnityEngine
 		static void AwakeAll(GameObject g)
 		{
 			foreach (Component c in g.components.ToArray())
-				if (c is MonoBehaviour m)
-					m.AwakeOnce();
+				if (c is MonoBehaviour)
+					((MonoBehaviour)c).AwakeOnce();
 			foreach (Transform child in g.transform.children.ToArray())
 				if (child.gameObject._activeSelf)
 					AwakeAll(child.gameObject);
@@ -116,8 +116,8 @@ namespace UnityEngine
 		{
 			Component c = (Component)Activator.CreateInstance(type, true);
 			Attach(c);
-			if (c is MonoBehaviour m && activeInHierarchy)
-				m.AwakeOnce();
+			if (c is MonoBehaviour && activeInHierarchy)
+				((MonoBehaviour)c).AwakeOnce();
 			return c;
 		}
 
@@ -217,8 +217,12 @@ namespace UnityEngine
 				if (c is Transform)
 					continue;
 				Component cc = (Component)c.Copy();
-				if (cc is MonoBehaviour m)
-					m.awoken = m.started = false;
+				MonoBehaviour m = cc as MonoBehaviour;
+				if (m != null)
+				{
+					m.awoken = false;
+					m.started = false;
+				}
 				copy.Attach(cc);
 			}
 			foreach (Transform child in transform.children)
@@ -227,8 +231,8 @@ namespace UnityEngine
 				cg.transform.SetParentLocal(t);
 			}
 			foreach (Component c in copy.components.ToArray())
-				if (c is MonoBehaviour m && copy.activeInHierarchy)
-					m.AwakeOnce();
+				if (c is MonoBehaviour && copy.activeInHierarchy)
+					((MonoBehaviour)c).AwakeOnce();
 			return copy;
 		}
 	}
