@@ -1,3 +1,5 @@
+using Double3x3 = Ranger.Matrix3x3;
+
 namespace Precise
 {
     /// <summary>
