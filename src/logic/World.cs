@@ -165,6 +165,7 @@ namespace Precise
                             {
                                 frame.Evaluate(0);
                                 this._definitionList.Add(frame);
+                                this._definitionListIsDirty = true;
                             }
                             break;
                         }
@@ -175,6 +176,7 @@ namespace Precise
                             {
                                 pose.Evaluate(0);
                                 this._definitionList.Add(pose);
+                                this._definitionListIsDirty = true;
                             }
                             break;
                         }

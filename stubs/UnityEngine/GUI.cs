@@ -143,15 +143,19 @@ namespace UnityEngine
 		public GUIStyle verticalScrollbarThumb { get; set; } = new GUIStyle { name = "verticalscrollbarthumb" };
 		public GUIStyle verticalScrollbarUpButton { get; set; } = new GUIStyle { name = "verticalscrollbarupbutton" };
 		public GUIStyle verticalScrollbarDownButton { get; set; } = new GUIStyle { name = "verticalscrollbardownbutton" };
+		readonly Dictionary<string, GUIStyle> _blank = new Dictionary<string, GUIStyle>(StringComparer.OrdinalIgnoreCase);
 
+		// A placeholder skin (no art): a blank style for each other name asked.
 		public GUIStyle GetStyle(string styleName)
 		{
 			foreach (GUIStyle s in new[] { scrollView, horizontalScrollbar, horizontalScrollbarThumb, horizontalScrollbarLeftButton, horizontalScrollbarRightButton,
 				verticalScrollbar, verticalScrollbarThumb, verticalScrollbarUpButton, verticalScrollbarDownButton })
 				if (string.Equals(s.name, styleName, StringComparison.OrdinalIgnoreCase))
 					return s;
-			Debug.LogWarning("Unable to find style '" + styleName + "' in skin '" + name + "' " + Event.current.type);
-			return GUIStyle.none;
+			GUIStyle blank;
+			if (!_blank.TryGetValue(styleName, out blank))
+				_blank[styleName] = blank = new GUIStyle { name = styleName };
+			return blank;
 		}
 	}
 

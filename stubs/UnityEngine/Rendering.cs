@@ -435,7 +435,13 @@ namespace UnityEngine
 		public string text { get; set; } = "";
 		public Font font { get; set; }
 		public int fontSize { get; set; }
-		public Material material { get; set; }
+		Material _material;
+		// As Unity's, each GUIText draws with its own instance of the material set on it.
+		public Material material
+		{
+			get { if (_material != null && _material.owner != this) _material = new Material(_material) { name = _material.name + " (Instance)", owner = this }; return _material; }
+			set { _material = value; }
+		}
 		public Vector2 pixelOffset { get; set; }
 	}
 

@@ -167,10 +167,11 @@ namespace UnityEngine
 	public enum AudioType { UNKNOWN = 0, ACC = 1, AIFF = 2, IT = 10, MOD = 12, MPEG = 13, OGGVORBIS = 14, S3M = 17, WAV = 20, XM = 21 }
 	public enum AudioRolloffMode { Logarithmic, Linear, Custom }
 
-	// A blank clip: no samples.
+	// A blank clip: no samples; one from a download is ready once the download ended without error.
 	public sealed class AudioClip : Object
 	{
-		public bool isReadyToPlay { get { return true; } }
+		internal WWW www;
+		public bool isReadyToPlay { get { return www == null || (www.isDone && www.error == null); } }
 	}
 
 	public sealed class AudioSource : Behaviour

@@ -109,7 +109,7 @@ namespace UnityEngine
 		public void LoadImageIntoTexture(Texture2D tex) { tex.LoadImage(bytes); }
 
 		public AssetBundle assetBundle { get { return _assetBundle ?? (_assetBundle = new AssetBundle { name = url }); } }
-		public AudioClip audioClip { get { return _audioClip ?? (_audioClip = new AudioClip { name = url }); } }
+		public AudioClip audioClip { get { return _audioClip ?? (_audioClip = new AudioClip { name = url, www = this }); } }
 		public AudioClip GetAudioClip(bool threeD, bool stream, AudioType audioType) { return audioClip; }
 
 		public static string EscapeURL(string s) { return System.Web.HttpUtility.UrlEncode(s); }

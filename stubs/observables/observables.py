@@ -5,14 +5,14 @@
 # right ascension and declination (degrees) and range (km) at <start>; an unknown object or a time outside the table
 # answers a line starting with "Error".
 # The answers come from a table file of lines "object,utc,ra,dec,range", linearly between the object's times.
-# usage: python3 stubs/observables/observables.py PORT TABLE   (listens on 127.0.0.1:PORT)
+# usage: python3 stubs/observables/observables.py TABLE [PORT]   (port 0 or none: a free one; the first line printed gives the address)
 import sys, datetime, http.server
 
 def utc(text):
 	return datetime.datetime.fromisoformat(text)
 
 table = {}
-for line in open(sys.argv[2]):
+for line in open(sys.argv[1]):
 	if line.strip():
 		name, time, *values = [field.strip() for field in line.split(',')]
 		table.setdefault(name, []).append((utc(time), [float(value) for value in values]))
@@ -46,4 +46,6 @@ class Handler(http.server.BaseHTTPRequestHandler):
 		self.end_headers()
 		self.wfile.write(body)
 
-http.server.HTTPServer(("127.0.0.1", int(sys.argv[1])), Handler).serve_forever()
+server = http.server.HTTPServer(("127.0.0.1", int(sys.argv[2]) if len(sys.argv) > 2 else 0), Handler)
+print("listening on http://127.0.0.1:%d/" % server.server_port, flush=True)
+server.serve_forever()

@@ -1,7 +1,5 @@
 using System;
-using System.Diagnostics;
 using System.IO;
-using System.Net.Sockets;
 using Common.Animation;
 using Common.Xml;
 using Explorer.Animation;
@@ -285,22 +283,14 @@ namespace Explorer.Tests
 			string url;
 			string table = Path.Combine(TestProgram.NewFolder(out url), "observables.csv");
 			File.WriteAllText(table, "ltsProbe,2012-08-06T05:00:00,80,0,1000000\nltsProbe,2012-08-06T06:00:00,100,0,1000000\n");
-			string stub = AppContext.BaseDirectory;
-			while (!File.Exists(Path.Combine(stub, "stubs", "observables", "observables.py")))
-			{
-				stub = Path.GetDirectoryName(stub.TrimEnd('/'));
-			}
-			TcpListener free = new TcpListener(System.Net.IPAddress.Loopback, 0);
-			free.Start();
-			int port = ((System.Net.IPEndPoint)free.LocalEndpoint).Port;
-			free.Stop();
-			Process server = Process.Start("python3", new string[] { Path.Combine(stub, "stubs", "observables", "observables.py"), port.ToString(), table });
+			// started on port 0: the first line it prints gives its address
+			ServiceTests.Stub server = new ServiceTests.Stub("observables", table);
 			double oldTime = TimeManager.Get().time, oldRate = TimeManager.Get().timeRate;
 			bool ownEarth = Get("earth") == null;
 			try
 			{
 				Load((ownEarth ? "<object id=\"earth\" position=\"0,0,5e7\"/>" : "") + "<object id=\"ltsProbe\" neverSuppress=\"true\">" +
-					"<lightTimeServer objectName=\"ltsProbe\" observablesUrl=\"http://127.0.0.1:" + port + "/\"/></object>");
+					"<lightTimeServer objectName=\"ltsProbe\" observablesUrl=\"" + server.url + "\"/></object>");
 				LightTimeServer source = (LightTimeServer)Get("ltsProbe").positionAnimationSource;
 				TimeManager.Get().timeRate = 0;
 				// half way between the table's lines: right ascension 90 degrees, declination 0, range 1e6 km
@@ -314,8 +304,7 @@ namespace Explorer.Tests
 			}
 			finally
 			{
-				server.Kill();
-				server.WaitForExit();
+				server.Dispose();
 				if (ownEarth)
 				{
 					Get("earth").Dispose();

@@ -23,7 +23,7 @@ namespace Explorer.Tests
 	public class ServiceTests
 	{
 		// A replacement service of stubs/<name>/<name>.py on a free port of 127.0.0.1; keeps the lines it prints.
-		sealed class Stub : IDisposable
+		internal sealed class Stub : IDisposable
 		{
 			public readonly string url;
 			readonly List<string> lines = new List<string>();

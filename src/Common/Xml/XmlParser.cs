@@ -107,11 +107,11 @@ namespace Common.Xml
 			return value != null ? value : defaultValue;
 		}
 
-		// An attribute written URL-encoded (%20 and the like), decoded.
+		// An attribute written URL-encoded (%20 and the like), decoded, with $SERVERURL and the located prefixes resolved.
 		public static string ParseUrlAttribute(string name, XmlElement elem, string defaultValue)
 		{
 			string value = GetValue(name, elem);
-			return value != null ? Uri.UnescapeDataString(value) : defaultValue;
+			return value != null ? Explorer.Application.Get().ProcessUrl(Uri.UnescapeDataString(value)) : defaultValue;
 		}
 
 		public static bool ParseBoolAttribute(string name, XmlElement elem, bool defaultValue)

@@ -39,7 +39,7 @@ namespace CubeSphere
 			}
 			string propertyName = XmlParser.ParseStringAttribute("targetPropertyName", elem, "_MainTex");
 			string source = XmlParser.ParseStringAttribute("source", elem, "images");
-			string urlExtension = XmlParser.ParseStringAttribute("urlExtension", elem, source == "images" ? ".png" : ".unity3d");
+			string urlExtension = XmlParser.ParseStringAttribute("urlExtension", elem, source == "assetBundle" ? ".unity3d" : ".png");
 			if (source == "progressive")
 			{
 				return new ProgressiveTextureSet(propertyName, baseUrl, urlExtension);

@@ -218,6 +218,7 @@ namespace Precise.DefinitionNodes
 		public string dataPointType = string.Empty;
 		public string uri = string.Empty;
 		public Precise.Animation.AnimationBlob animationBlob;
+		private bool prepared = false;
 		
 		public AnimationBlobItem(string dataPointType, string uri)
 		{
@@ -232,8 +233,9 @@ namespace Precise.DefinitionNodes
 		
 		public void Prepare()
 		{
-			if (animationBlob == null)
+			if (animationBlob == null && !prepared)
 			{
+				prepared = true;
 				DownloadManager.Get().AddDownload(DownloadQueueLocation.Immediate, DownloadPriority.Urgent, uri, null, OnAnimationBlobDownloadDone, null, 3, false);
 			}
 		}
@@ -276,6 +278,7 @@ namespace Precise.DefinitionNodes
 		
 		public override object Evaluate(double time)
 		{
+			Prepare();
 			if (animationBlob != null)
 			{
 				switch(dataPointType)
