@@ -160,6 +160,41 @@ namespace Explorer.Tests
 		}
 
 		[Fact]
+		public void ProgressiveCubeMapLoadsItsLevels()
+		{
+			int maxSize = ProgressiveTextureSet.maxSize;
+			ProgressiveTextureSet.maxSize = 256;
+			try
+			{
+				using (TestScene s = new TestScene("bt_progressive"))
+				{
+					// as the README says: <baseUrl>/<size>_<face>.png, a grey of size / 2 + face
+					Directory.CreateDirectory(Path.Combine(s.dir, "prog"));
+					foreach (int size in new[] { 128, 256 })
+					{
+						for (int f = 0; f < 6; f++)
+						{
+							s.Png("prog/" + size + "_" + f + ".png", 2, 2, (x, y) => Grey(size / 2 + f));
+						}
+					}
+					s.Load(@"<object id='bt_progressive' objectRadius='10' position='2e8,0,-9000'><spheroidBody segments='2' downloadImmediately='true'>
+						<textureSet source='progressive' baseUrl='$F/prog'/></spheroidBody></object>");
+					SpheroidBody body = Get("bt_progressive").GetRealSpheroidBody();
+					TestProgram.FramesUntil(() => body.isDownloadDone);
+					TestProgram.Frames(1);
+					for (int f = 0; f < 6; f++)
+					{
+						Assert.Equal(128 + f, Mathf.RoundToInt(((Texture2D)body.objectSet.meshRenderers[f].sharedMaterial.mainTexture).GetPixel(0, 0).r * 255));
+					}
+				}
+			}
+			finally
+			{
+				ProgressiveTextureSet.maxSize = maxSize;
+			}
+		}
+
+		[Fact]
 		public void IrregularBodyTakesItsHeightMapWithClosedSeams()
 		{
 			using (TestScene s = new TestScene("bt_rock"))

@@ -246,15 +246,68 @@ namespace Explorer.Tests
 			}
 		}
 
+		// A 1x1 PNG pic.png and a sound beep.wav.
+		static void WritePictureAndSound(string path)
+		{
+			File.WriteAllBytes(Path.Combine(path, "pic.png"), Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg=="));
+			File.WriteAllBytes(Path.Combine(path, "beep.wav"), new byte[] { 82, 73, 70, 70 });
+		}
+
+		[Fact]
+		public void ContentUrlsWrittenWithTheServerUrlLoad()
+		{
+			string url;
+			string path = TestProgram.NewFolder(out url);
+			WritePictureAndSound(path);
+			File.WriteAllText(Path.Combine(path, "feed.xml"), "<rss><channel><item><title>News</title><link>http://127.0.0.1/news</link></item></channel></rss>");
+			TestProgram.Start();
+			string server = Application.Get().serverUrl;
+			Application.Get().serverUrl = url;
+			Application.Get().LoadSceneDefinition(XmlParser.Parse("<scene><object id='docUrlBody' objectRadius='1000' position='-3e12, 0, 0'><spheroidBody/></object></scene>", "test", false));
+			Document doc = Launch("docUrls", "<document><audio id='beep' url='$SERVERURL/beep.wav'/><audio id='gone' url='$SERVERURL/no-such.wav'/>"
+				+ "<contentList id='contents'><content><name>Tour</name><thumbnail url='$SERVERURL/pic.png'/><document id='docUrlTour' url='$SERVERURL/a.xml'/></content>"
+				+ "<rss url='$SERVERURL/feed.xml'/></contentList><object id='docUrlObject' parent='docUrlBody'><descriptions><thumbnail url='$SERVERURL/pic.png'/></descriptions></object>"
+				+ "<dataset id='ds' targetBody='docUrlBody' dataTexUrl='$SERVERURL/pic.png'><textureSet baseUrl='$SERVERURL/ds'/></dataset>"
+				+ "<dataPatch id='docUrlPatch' targetBody='docUrlBody' date='2012-03-04' upperLeft='10,20' lowerLeft='0,20' upperRight='10,30' lowerRight='0,30'"
+				+ " texUrl='$SERVERURL/pic.png' thumbnailUrl='$SERVERURL/pic.png'/></document>");
+			Audio beep = (Audio)doc.GetIdentifier("beep"), gone = (Audio)doc.GetIdentifier("gone");
+			ContentList contents = (ContentList)doc.GetIdentifier("contents");
+			Explorer.Objects.SystemObjectContent content = Application.Get().GetObjectById("docUrlObject").content;
+			Dataset dataset = (Dataset)doc.GetIdentifier("ds");
+			DataPatch patch = (DataPatch)doc.GetIdentifier("docUrlPatch");
+			try
+			{
+				patch.NewGenerateMesh();
+				TestProgram.FramesUntil(() => beep.isReady && !DownloadManager.Get().IsDownloadRequested(gone.url) && contents.count == 2
+					&& contents.contentList[0].thumbnailImage != null && content.thumbnailImage != null && dataset.dataMap.dataTex != null
+					&& patch.thumbnail != null && GameObject.Find("docUrlPatch") != null);
+				Assert.True(beep.isReady);
+				Assert.False(gone.isReady);
+				Assert.Equal(url + "/a.xml", contents.contentList[0].url);
+				Assert.Equal("News", contents.contentList[1].name);
+				Assert.Equal(1, contents.contentList[0].thumbnailImage.width);
+				Assert.Equal(1, content.thumbnailImage.width);
+				Assert.Equal(1, dataset.dataMap.dataTex.width);
+				Assert.Equal(1, patch.thumbnail.width);
+				Assert.Equal(1, GameObject.Find("docUrlPatch").renderer.material.mainTexture.width);
+			}
+			finally
+			{
+				Application.Get().serverUrl = server;
+				Close(doc);
+				Application.Get().GetObjectById("docUrlBody").Dispose();
+			}
+		}
+
 		[Fact]
 		public void EveryElementAndContentTypeLoadsAndRuns()
 		{
 			string url;
 			string path = TestProgram.NewFolder(out url);
-			File.WriteAllBytes(Path.Combine(path, "pic.png"), Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mNkYPhfDwAChwGA60e6kgAAAABJRU5ErkJggg=="));
-			File.WriteAllBytes(Path.Combine(path, "beep.wav"), new byte[] { 82, 73, 70, 70 });
+			WritePictureAndSound(path);
 			File.WriteAllText(Path.Combine(path, "part.xml"), "<document><label id='imported' text='part' width='10' height='10'/></document>");
 			Document doc = null;
+			TestProgram.Start();
 			string output = TestProgram.Output(() =>
 			{
 				doc = Launch("docAll", "<document onLoad='snd.Play();'><image id='img' url='" + url + "/pic.png'/><audio id='snd' url='" + url + "/beep.wav'/>"
@@ -275,6 +328,7 @@ namespace Explorer.Tests
 			});
 			try
 			{
+				// no warnings either: the calendar's placeholder skin has a blank style for each name it is asked
 				Assert.Equal("", output);
 				Assert.NotNull(doc.GetElementById("imported"));
 				Texture2D texture = doc.GetImageById("img").texture;

@@ -128,8 +128,8 @@ namespace Explorer.Tests
 			double km = 2000 * Math.Tan(camera.fieldOfView * Math.PI / 360) / camera.pixelViewport.height;
 			float height = FontManager.Get().CalculateScreenSize(SystemObjectLabel.defaultFont, "Aaaa").y;
 			Func<string, double, double, string> labelled = (name, x, y) => "<object id='lb" + name + "' displayName='" + name
-				+ "' objectRadius='0.1' layers='Planets' position='" + F(x * km) + ", " + F(y * km) + ", 1000'><label/></object>";
-			ObjectTests.Load("<object id='lbRoot' position='8e9, 0, 0'>" + labelled("Eeee", 0, 200) + labelled("Aaaa", -300, 0)
+				+ "' objectRadius='0.1' layers='" + (name == "Ffff" ? "Major Moons" : "Planets") + "' position='" + F(x * km) + ", " + F(y * km) + ", 1000'><label/></object>";
+			ObjectTests.Load("<object id='lbRoot' position='8e9, 0, 0'>" + labelled("Ffff", 0, -200) + labelled("Eeee", 0, 200) + labelled("Aaaa", -300, 0)
 				+ labelled("Bbbb", -300, 2) + labelled("Cccc", 300, 0) + labelled("Dddd", 300, 0.6 * height) + "</object>");
 			Func<string, Label> label = name => ((SystemObjectLabel)Array.Find(ObjectTests.Components(Get("lb" + name)), c => c is SystemObjectLabel)).label;
 			try
@@ -148,7 +148,13 @@ namespace Explorer.Tests
 				Assert.EndsWith(" + 1", (a.guiText.enabled ? a : b).guiText.text);
 				Assert.True(c.guiText.enabled && d.guiText.enabled);
 				Assert.NotEqual(c.conflictoffset, d.conflictoffset);
-				Assert.True(alone.guiText.enabled);
+				Assert.True(alone.guiText.enabled && label("Ffff").guiText.enabled);
+
+				// a label fading out leaves the others as they were
+				TestProgram.Exec("LayerManager.DisableLayer(\"Major Moons\");");
+				TestProgram.Frames(40);
+				Assert.False(label("Ffff").guiText.enabled);
+				Assert.True(alone.guiText.enabled && c.guiText.enabled && d.guiText.enabled && a.guiText.enabled != b.guiText.enabled);
 
 				TestProgram.Exec("LayerManager.DisableLayer(\"Planets\");");
 				TestProgram.Frames(2);
@@ -157,7 +163,7 @@ namespace Explorer.Tests
 			}
 			finally
 			{
-				TestProgram.Exec("LabelConflictManager.manageConflicts = false; LayerManager.EnableLayer(\"Planets\");");
+				TestProgram.Exec("LabelConflictManager.manageConflicts = false; LayerManager.EnableLayer(\"Planets\"); LayerManager.EnableLayer(\"Major Moons\");");
 				ObjectTests.Dispose("lbRoot");
 			}
 		}

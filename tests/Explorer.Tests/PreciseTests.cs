@@ -80,6 +80,27 @@ namespace Explorer.Tests
 		}
 
 		[Fact]
+		public void ALazyBlobIsFetchedWhenEvaluatedAndGivesTheMslVelocity()
+		{
+			string url;
+			string folder = TestProgram.NewFolder(out url);
+			// the descent stage moves at (6, 8, 0) m/s, from 0 at t=0 to (600, 800, 0) at t=100
+			File.WriteAllBytes(Path.Combine(folder, "stage.pv"), Blob(0, 100, 7, 0, 0, 0, 0, 6, 8, 0, 100, 600, 800, 0, 6, 8, 0));
+			TestProgram.Start();
+			Application.Get().LoadSceneDefinition(XmlParser.Parse("<scene><precise><uriReplace search=\"test://\" replace=\"" + url + "/\"/>" +
+				"<pose x=\"mars,descentstage_origin\" s=\"j2000\" y=\"ssb\"><animBlob dataPointType=\"positionvelocity\" uri=\"test://stage.pv\"/></pose>" +
+				"</precise></scene>", url + "/scene.xml", false));
+			ExplorerApplication precise = Application.Get().preciseApplication;
+			TestProgram.FramesUntil(() => precise.mslVelocity != 0);
+			AnimationTests.AtTime(100, () =>
+			{
+				Near(10, precise.mslVelocity);
+				Ranger.Vector3 stage = Precise.PoseDB.Get().Get("mars,descentstage_origin");
+				Near(600, stage.x); Near(800, stage.y); Near(0, stage.z);
+			});
+		}
+
+		[Fact]
 		public void BlobsGiveStoredValuesAtSamplesAndInterpolateBetween()
 		{
 			Precise.Animation.PositionVelocityAnimationBlob pv = new Precise.Animation.PositionVelocityAnimationBlob(new MemoryStream(

@@ -64,13 +64,14 @@ namespace Explorer.Tests
 			return Output(() => Explorer.Console.Get().Remote(line));
 		}
 
-		// What the program writes to the console while the action runs (its own thread's lines: the lines that socket
-		// threads and finalizers write meanwhile go on to the real console).
+		// What the program writes to the console and its warnings while the action runs (its own thread's lines: the
+		// lines that socket threads and finalizers write meanwhile go on to the real console).
 		public static string Output(Action action)
 		{
-			TextWriter original = System.Console.Out;
+			TextWriter original = System.Console.Out, originalError = System.Console.Error;
 			ThreadWriter output = new ThreadWriter(original);
 			System.Console.SetOut(output);
+			System.Console.SetError(output);
 			try
 			{
 				action();
@@ -78,6 +79,7 @@ namespace Explorer.Tests
 			finally
 			{
 				System.Console.SetOut(original);
+				System.Console.SetError(originalError);
 			}
 			return output.ToString();
 		}
