@@ -166,6 +166,17 @@ namespace UnityEngine
 
 		internal Object owner;
 
+		// The material as the owner's own instance: a copy unless the owner holds it already (Unity's instancing).
+		internal static Material InstanceFor(Material material, Object owner)
+		{
+			if (material == null || material.owner == owner)
+				return material;
+			Material instance = new Material(material);
+			instance.name = material.name + " (Instance)";
+			instance.owner = owner;
+			return instance;
+		}
+
 		public Shader shader { get; set; }
 
 		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
@@ -340,8 +351,7 @@ namespace UnityEngine
 			get
 			{
 				for (int i = 0; i < _materials.Length; i++)
-					if (_materials[i] != null && _materials[i].owner != this)
-						_materials[i] = new Material(_materials[i]) { name = _materials[i].name + " (Instance)", owner = this };
+					_materials[i] = Material.InstanceFor(_materials[i], this);
 				return (Material[])_materials.Clone();
 			}
 			set { _materials = (Material[])value.Clone(); }
@@ -481,7 +491,11 @@ namespace UnityEngine
 		// As Unity's, each GUIText draws with its own instance of the material set on it.
 		public Material material
 		{
-			get { if (_material != null && _material.owner != this) _material = new Material(_material) { name = _material.name + " (Instance)", owner = this }; return _material; }
+			get
+			{
+				_material = Material.InstanceFor(_material, this);
+				return _material;
+			}
 			set { _material = value; }
 		}
 		public Vector2 pixelOffset { get; set; }
