@@ -1,23 +1,14 @@
 # Stands for the analytics event collector that Explorer.Utility.Analytics reports to (its baseURL).
 # GET <path>?start=<client id> opens a session and answers its token; GET <path>?event=<name>&seq=<n>&value=<v>&session=<token>
 # records the event (printed, one line each). usage: python3 analytics.py [port]   (0 or none: a free port)
-import hashlib, threading, sys
-from http.server import BaseHTTPRequestHandler, ThreadingHTTPServer
+import hashlib, os, sys
 from urllib.parse import urlsplit, parse_qs
-
-printing = threading.Lock()
-
-def say(*parts):  # one whole line at a time from the serving threads
-    with printing:
-        print(*parts, flush=True)
+sys.path.insert(0, os.path.dirname(os.path.dirname(os.path.abspath(__file__))))
+from service import say, Handler, start
 
 sessions = set()
 
-class Handler(BaseHTTPRequestHandler):
-    def end_headers(self):  # each answer closes its connection, and says so, so that no client reuses it
-        self.send_header("Connection", "close")
-        super().end_headers()
-
+class Analytics(Handler):
     def do_GET(self):
         query = parse_qs(urlsplit(self.path).query, keep_blank_values=True)
         if "start" in query:
@@ -31,17 +22,4 @@ class Handler(BaseHTTPRequestHandler):
         self.answer(200, "OK")
         say("event", session, query.get("seq", [""])[0], repr(query["event"][0]), query.get("value", [""])[0])
 
-    def answer(self, status, text):
-        body = text.encode()
-        self.send_response(status)
-        self.send_header("Content-Type", "text/plain")
-        self.send_header("Content-Length", str(len(body)))
-        self.end_headers()
-        self.wfile.write(body)
-
-    def log_message(self, *args):
-        pass
-
-server = ThreadingHTTPServer(("127.0.0.1", int(sys.argv[1]) if len(sys.argv) > 1 else 0), Handler)
-print("listening on http://127.0.0.1:%d/" % server.server_port, flush=True)
-server.serve_forever()
+start(Analytics, 0).serve_forever()

@@ -6,7 +6,9 @@
 # answers a line starting with "Error".
 # The answers come from a table file of lines "object,utc,ra,dec,range", linearly between the object's times.
 # usage: python3 stubs/observables/observables.py TABLE [PORT]   (port 0 or none: a free one; the first line printed gives the address)
-import sys, datetime, http.server
+import datetime, os, sys
+sys.path.insert(0, os.path.dirname(os.path.dirname(os.path.abspath(__file__))))
+from service import Handler, start
 
 def utc(text):
 	return datetime.datetime.fromisoformat(text)
@@ -25,14 +27,7 @@ def observe(name, time):
 			return [a + (b - a) * f for a, b in zip(v0, v1)]
 	return None
 
-class Handler(http.server.BaseHTTPRequestHandler):
-	def end_headers(self):  # each answer closes its connection, and says so, so that no client reuses it
-		self.send_header("Connection", "close")
-		super().end_headers()
-
-	def log_message(self, *args):
-		pass
-
+class Observables(Handler):
 	def do_GET(self):
 		station, name, _, start, stop, step = self.path.split('?')[0].strip('/').split('/')[-6:]
 		values = observe(name, utc(start))
@@ -40,12 +35,6 @@ class Handler(http.server.BaseHTTPRequestHandler):
 			answer = "Error: no observables of %s at %s" % (name, start)
 		else:
 			answer = ",".join([start, stop, step, station, name, station, "0"] + ["%.10f" % v for v in values])
-		body = (answer + "\n").encode()
-		self.send_response(200)
-		self.send_header("Content-Length", str(len(body)))
-		self.end_headers()
-		self.wfile.write(body)
+		self.answer(200, answer + "\n")
 
-server = http.server.HTTPServer(("127.0.0.1", int(sys.argv[2]) if len(sys.argv) > 2 else 0), Handler)
-print("listening on http://127.0.0.1:%d/" % server.server_port, flush=True)
-server.serve_forever()
+start(Observables, 1).serve_forever()
