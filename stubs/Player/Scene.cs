@@ -1,7 +1,10 @@
 // Part of the Unity player stand-in: the app's one scene and the player's frame loop.
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
+using System.IO;
 using System.Reflection;
 using System.Threading;
 using UnityEngine;
@@ -19,6 +22,10 @@ namespace Player
 		double _lastFrame = -1;
 
 		public GameObject gameObject { get; private set; }
+
+		// Device input lines waiting for their frame: each frame applies the first one (ApplyInputLine).
+		public readonly ConcurrentQueue<string> inputLines = new ConcurrentQueue<string>();
+		bool _scrolled;
 
 		// Adds the components that compile into the Explorer assembly; Awake runs as each is added.
 		public void Build()
@@ -97,6 +104,9 @@ namespace Player
 		// LateUpdate, and OnGUI for each input event of the frame and for a repaint.
 		public void Frame(float seconds)
 		{
+			string line;
+			if (inputLines.TryDequeue(out line))
+				ApplyInputLine(line);
 			Time.deltaTime = seconds * Time.timeScale;
 			Time.smoothDeltaTime = Time.frameCount == 0 ? Time.deltaTime : Time.smoothDeltaTime * 0.8f + Time.deltaTime * 0.2f;
 			Time.time += Time.deltaTime;
@@ -133,6 +143,44 @@ namespace Player
 				}
 			}
 			Input.EndFrame();
+			if (_scrolled)
+				Input.SetAxis("Mouse ScrollWheel", 0f);
+			_scrolled = false;
+		}
+
+		// Queues the reader's lines (the player's standard input) from a background thread until it ends.
+		public void ReadInputLines(TextReader reader)
+		{
+			Thread thread = new Thread(() =>
+			{
+				string line;
+				while ((line = reader.ReadLine()) != null)
+					inputLines.Enqueue(line);
+			});
+			thread.IsBackground = true;
+			thread.Start();
+		}
+
+		// One device input line, as the Unity player took them from the mouse and keyboard: "mouse X Y" (screen pixels,
+		// y up), "press KEY" / "release KEY" (a KeyCode name: W, Return, Mouse0 ...), "scroll V" (for this frame),
+		// "type TEXT". Anything else is reported and skipped.
+		public void ApplyInputLine(string line)
+		{
+			string[] words = line.Split(' ');
+			float x, y;
+			if (line.StartsWith("type "))
+				Input.Type(line.Substring(5));
+			else if (words.Length == 3 && words[0] == "mouse" && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out x) && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+				Input.mousePosition = new Vector3(x, y, 0f);
+			else if (words.Length == 2 && words[0] == "scroll" && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out x))
+			{
+				Input.SetAxis("Mouse ScrollWheel", x);
+				_scrolled = true;
+			}
+			else if (words.Length == 2 && (words[0] == "press" || words[0] == "release") && Enum.IsDefined(typeof(KeyCode), words[1]))
+				Input.SetKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1]), words[0] == "press");
+			else
+				UnityEngine.Debug.LogError("Unknown input line: " + line);
 		}
 
 		public bool quitRequested { get { return UnityEngine.Application.quitRequested; } }
