@@ -170,7 +170,8 @@ namespace Player
 			float x, y;
 			if (line.StartsWith("type "))
 				Input.Type(line.Substring(5));
-			else if (words.Length == 3 && words[0] == "mouse" && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out x) && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+			else if (words.Length == 3 && words[0] == "mouse" && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+				&& float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
 				Input.mousePosition = new Vector3(x, y, 0f);
 			else if (words.Length == 2 && words[0] == "scroll" && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out x))
 			{

@@ -37,6 +37,31 @@ namespace Explorer.Tests
 		}
 
 		[Fact]
+		public void LaunchStateAndStarBrightnessReadBackAsGiven()
+		{
+			// sent after the first frame, as the player sends its arguments: the camera (A, flying at 1000, 2000, 3000), the
+			// clock (B, 5000 s at rate 2), the layers (C, Planets alone), the settings (D, labels off), then the star brightness
+			Player.Scene scene = TestProgram.Start();
+			string before = LayerManager.Get().EncodeState() + SettingsManager.Get().EncodeState();
+			scene.Send("SetApplicationState=Anull,null,0,null,b,AAAAAABAj0A=AAAAAABAn0A=AAAAAABwp0A=,AAAAAA==AAAAAA==AAAAAA==AACAPw==,BAAAAA==null,BAAAAA==null!" +
+				"BAAAAAACIs0A=AAAAAAAAAEA=!C,Planets!DAAQAAA==0111AACAPg==AACAPg==10!");
+			scene.Send("SetMinimumStarBrightness=0.4");
+			TestProgram.Frames(2);
+			try
+			{
+				Assert.EndsWith(";\n(1000, 2000, 3000)\n2\n5000\nC,Planets!\nDAAQAAA==0111AACAPg==zczMPg==10!\n", TestProgram.Exec("Print(Application.mainCamera.position); " +
+					"Print(Application.clock.timeRate); Print(Math.Floor(Application.clock.time)); Print(LayerManager.EncodeState()); Print(Application.settings.EncodeState())"));
+			}
+			finally
+			{
+				Application.Get().SetApplicationState(before);
+				TimeManager.Get().timeRate = 1;
+				TimeManager.Get().time = Common.Time.TimeUtil.GetNowAsJ2000();
+				Application.Get().mainCamera.ResetCamera();
+			}
+		}
+
+		[Fact]
 		public void SocketVerbsReachTheirSettings()
 		{
 			TestProgram.Start();

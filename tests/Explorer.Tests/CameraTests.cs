@@ -275,6 +275,32 @@ namespace Explorer.Tests
 		}
 
 		[Fact]
+		public void InputLinesDragScrollAndFly()
+		{
+			using (new Scene())
+			{
+				// a left drag of 20 pixels turns the orbit about camA, a scroll of 0.5 zooms in for its one frame, W flies
+				Camera("OrbitToObjectAtDistance(O(camA), 4)");
+				Vector3d before = From("camA");
+				TestProgram.Lines("mouse 512 384", "press Mouse0", "mouse 532 384", "release Mouse0");
+				TestProgram.Frames(60);
+				Near(8000, From("camA").magnitude, 0.1);
+				Assert.InRange(Vector3.Angle((Vector3)before, (Vector3)From("camA")), 1f, 90f);
+				TestProgram.Lines("scroll 0.5");
+				TestProgram.Frames(90);
+				Near(5000, From("camA").magnitude, 1);
+
+				Camera("SetFreeFly()");
+				Vector3d start = main.position;
+				TestProgram.Lines("press W");
+				TestProgram.Frames(20);
+				TestProgram.Lines("release W");
+				Assert.InRange(Vector3.Angle(main.rotation * Vector3.forward, (Vector3)(main.position - start)), 0f, 1f);
+				Assert.InRange((main.position - start).magnitude, 100, 4000);
+			}
+		}
+
+		[Fact]
 		public void RadialConstraintKeepsTheCameraOutside()
 		{
 			using (new Scene())
@@ -451,6 +477,33 @@ namespace Explorer.Tests
 				{
 					SelectionManager.Get().Select(null);
 					document.isDone = true;
+					TestProgram.Frames(1);
+				}
+			}
+		}
+
+		[Fact]
+		public void InputLinesClickAnObject()
+		{
+			string url;
+			string folder = TestProgram.NewFolder(out url);
+			File.WriteAllText(Path.Combine(folder, "camLineClick.xml"), "<document onObjectLeftClicked='Print(\"clicked \" + clickedObject.id);'/>");
+			new DocumentDescription("camLineClick", url + "/camLineClick.xml", "").Launch();
+			TestProgram.FramesUntil(() => Array.Exists(DocumentManager.Get().activeDocuments, d => d.id == "camLineClick"));
+			using (new Scene())
+			{
+				try
+				{
+					// the planet in the middle of the view
+					main.SetPositionAndOrientation(Get("camP").worldPosition + new Vector3d(0, 0, -20000), Quaternion.identity);
+					TestProgram.Frames(2);
+					Assert.Contains("clicked camP", TestProgram.Output(() => TestProgram.Lines("mouse 512 384", "press Mouse0", "release Mouse0")));
+					Assert.Same(Get("camP"), SelectionManager.Get().selected);
+				}
+				finally
+				{
+					SelectionManager.Get().Select(null);
+					DocumentManager.Get().GetDocumentById("camLineClick").isDone = true;
 					TestProgram.Frames(1);
 				}
 			}

@@ -148,6 +148,30 @@ namespace Explorer.Tests
 		}
 
 		[Fact]
+		public void InputLinesPressAButtonAndDragASlider()
+		{
+			Document doc = Launch("docLines", "<document><window id='lw' width='300' height='100' offset='100, 100' isDraggable='false'>"
+				+ "<button id='go' text='Go' width='80' height='30' offset='10, 10' onClick='Print(\"pressed \" + element.id);'/>"
+				+ "<horizontalSlider id='rate' width='200' height='20' offset='10, 60' leftValue='-10' rightValue='10' dataSource='timeRateLinearSlider'/>"
+				+ "</window></document>");
+			double timeRate = TimeManager.Get().timeRate;
+			try
+			{
+				// lines are in screen pixels, y up: the button at (150, 125) of the GUI, the slider dragged from its middle
+				// (210, 170) to 9/10 of its width (290, 170)
+				Has(TestProgram.Output(() => TestProgram.Lines("mouse 150 643", "press Mouse0", "release Mouse0")), "pressed go");
+				TestProgram.Lines("mouse 210 598", "press Mouse0", "mouse 250 598", "mouse 290 598", "release Mouse0");
+				Assert.Equal(8.0, TimeManager.Get().timeRate, 3);
+			}
+			finally
+			{
+				Input.mousePosition = Vector3.zero;
+				TimeManager.Get().timeRate = timeRate;
+				Close(doc);
+			}
+		}
+
+		[Fact]
 		public void ListViewRepeatsItsTemplateOverASearch()
 		{
 			TestProgram.Start();

@@ -45,6 +45,17 @@ namespace Explorer.Tests
 			}
 		}
 
+		// Device input lines, as the player takes them from its standard input: one a frame.
+		public static void Lines(params string[] lines)
+		{
+			Start();
+			foreach (string line in lines)
+			{
+				scene.inputLines.Enqueue(line);
+				scene.Frame(1f / 60f);
+			}
+		}
+
 		// Runs frames until the condition holds (downloads finish in the background), at most about ten seconds.
 		public static void FramesUntil(Func<bool> condition)
 		{
