@@ -45,7 +45,8 @@ namespace Player
 		public void Send(string arg)
 		{
 			int eq = arg.IndexOf('=');
-			string methodName = eq < 0 ? arg : arg.Substring(0, eq), value = eq < 0 ? "" : arg.Substring(eq + 1);
+			string methodName = eq < 0 ? arg : arg.Substring(0, eq);
+			string value = eq < 0 ? "" : arg.Substring(eq + 1);
 			bool received = false;
 			foreach (MonoBehaviour behaviour in gameObject.GetComponents<MonoBehaviour>())
 			{
@@ -84,8 +85,8 @@ namespace Player
 			foreach (GameObject g in GameObject.all.ToArray())
 				if (g.activeInHierarchy)
 					foreach (Component c in g.components.ToArray())
-						if (c is MonoBehaviour m && m.enabled)
-							list.Add(m);
+						if (c is MonoBehaviour && ((MonoBehaviour)c).enabled)
+							list.Add((MonoBehaviour)c);
 			return list;
 		}
 
