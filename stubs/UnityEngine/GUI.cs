@@ -261,11 +261,7 @@ namespace UnityEngine
 			Hover(position, content);
 			return Click(position, NextId());
 		}
-		public static bool Button(Rect position, GUIContent content, GUIStyle style)
-		{
-			Hover(position, content);
-			return Click(position, NextId());
-		}
+		public static bool Button(Rect position, GUIContent content, GUIStyle style) { return Button(position, content); }
 
 		// True while the mouse, gone down on it, is held over it.
 		public static bool RepeatButton(Rect position, GUIContent content)
@@ -273,11 +269,7 @@ namespace UnityEngine
 			Hover(position, content);
 			return Repeat(position, NextId());
 		}
-		public static bool RepeatButton(Rect position, GUIContent content, GUIStyle style)
-		{
-			Hover(position, content);
-			return Repeat(position, NextId());
-		}
+		public static bool RepeatButton(Rect position, GUIContent content, GUIStyle style) { return RepeatButton(position, content); }
 
 		static bool Repeat(Rect rect, int id)
 		{
@@ -290,11 +282,7 @@ namespace UnityEngine
 			Hover(position, content);
 			return Click(position, NextId()) ? !value : value;
 		}
-		public static bool Toggle(Rect position, bool value, GUIContent content, GUIStyle style)
-		{
-			Hover(position, content);
-			return Click(position, NextId()) ? !value : value;
-		}
+		public static bool Toggle(Rect position, bool value, GUIContent content, GUIStyle style) { return Toggle(position, value, content); }
 
 		public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue)
 		{
@@ -389,11 +377,7 @@ namespace UnityEngine
 			Hover(position, content);
 			BeginGroup(position);
 		}
-		public static void BeginGroup(Rect position, GUIContent content, GUIStyle style)
-		{
-			Hover(position, content);
-			BeginGroup(position);
-		}
+		public static void BeginGroup(Rect position, GUIContent content, GUIStyle style) { BeginGroup(position, content); }
 		public static void EndGroup() { _offset = _offsets.Pop(); }
 
 		static void Push(float x, float y)
