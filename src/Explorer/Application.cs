@@ -161,7 +161,7 @@ namespace Explorer
 							SystemObject.Parse(elem, true);
 							break;
 						case "stars":
-							stars = new Explorer.Environment.Stars(XmlParser.ParseStringAttribute("id", elem, "stars"), ProcessUrl(XmlParser.ParseUrlAttribute("url", elem, string.Empty)));
+							stars = new Explorer.Environment.Stars(XmlParser.ParseStringAttribute("id", elem, "stars"), XmlParser.ParseUrlAttribute("url", elem, string.Empty));
 							break;
 						case "precise":
 							break;

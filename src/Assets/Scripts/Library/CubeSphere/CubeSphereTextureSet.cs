@@ -32,7 +32,7 @@ namespace CubeSphere
 		// <textureSet targetPropertyName="_MainTex" source="images|assetBundle|progressive" baseUrl="..." urlExtension=".png"/>
 		public static TextureSet Parse(XmlElement elem)
 		{
-			string baseUrl = Explorer.Application.Get().ProcessUrl(XmlParser.ParseUrlAttribute("baseUrl", elem, string.Empty));
+			string baseUrl = XmlParser.ParseUrlAttribute("baseUrl", elem, string.Empty);
 			if (baseUrl == string.Empty)
 			{
 				return null;
