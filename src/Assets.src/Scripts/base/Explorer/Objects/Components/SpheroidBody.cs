@@ -234,7 +234,7 @@ namespace Explorer.Objects
       if (parentSystemObject != null && segments > 0 && cubeMap != null)
       {
         P.C.Next("Create");
-        var newSpheroid = new SpheroidBody(parentSystemObject, id, segments, cubeMap);
+        var newSpheroid = new SpheroidBody(parentSystemObject, id, segments, cubeMap, string.IsNullOrEmpty(cubemapName));
         newSpheroid.Parse(rootElem);
         newSpheroid.downloadImmediately = downloadImmediately;
         P.C.End();
@@ -283,6 +283,7 @@ namespace Explorer.Objects
       if (activeCubeMap == null)
       {
         Console.Get().Write("WTF M8!  I'm sick of this!" + ((_defaultCubeMap == null) ? " FO SHO" : " ..."), false);
+        return;
       }
 
       activeCubeMap.doDownloadTextures = ((parent.isVisibleAtAll && parent.animationIsActive) || downloadImmediately);
@@ -300,7 +301,8 @@ namespace Explorer.Objects
 
       if (!doRender)
       {
-        lastRenderState = objectSet.areRenderersEnabled;
+        if (!notRedneredLastFrame)
+          lastRenderState = objectSet.areRenderersEnabled;
         objectSet.areRenderersEnabled = false;
         notRedneredLastFrame = true;
         return;
