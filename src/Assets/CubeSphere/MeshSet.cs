@@ -377,7 +377,7 @@ namespace CubeSphere
                     for (int x = 0; x < _segmentsPlusOne; x++)
                     {
                         var vertexIndex = GetVertexIndex(x, y);
-                        var offsetUV = mi.uvs[i][vertexIndex] + offset;
+                        var offsetUV = Helper.GetUVCoordinates(mi.unitVectors[i, x, y], i) + offset;
                         var nextPos = Helper.FaceUVToNormalizedSphere(offsetUV.x, offsetUV.y, i);
                         var tan = (nextPos - mi.unitVectors[i, x, y]).normalized;
                          
