@@ -126,7 +126,7 @@ public class OrbitCamera : CameraState, IHasCameraLookTarget
 			Vector3d constraintVectorN = -parent.constraintEscapeVector.normalized;
 			if (Vector3.Dot(orbitVector.normalized, constraintVectorN) > 0.9)
 			{
-				zoomController.targetZoomLevel *= Time.deltaTime * parent.constraintFailures;
+				zoomController.targetZoomLevel *= 1f + Time.deltaTime * parent.constraintFailures;
 				zoomController.Update(parent, ignoreUser);
 				// position will be updated later
 			}
