@@ -151,7 +151,7 @@ public class PovCamera : CameraState
 		Vector3d dirBack = (lookWorld - followWorld).normalized;
 		Vector3d proxyDir = dirBack;
 		Vector3d left = Vector3d.Cross(dirBack, rollTransform.right).normalized;
-		double shoulderAngle = System.Math.Asin(shoulderRadius / (lookWorld - followWorld).magnitude);
+		double shoulderAngle = System.Math.Asin(System.Math.Min(1.0, shoulderRadius / (lookWorld - followWorld).magnitude));
 		Vector3d proxyBackVector = proxyDir * System.Math.Cos(shoulderAngle) - left * System.Math.Sin(shoulderAngle);
 
 		Vector3d proxyUp = Vector3d.Cross(proxyBackVector, rollTransform.right);
