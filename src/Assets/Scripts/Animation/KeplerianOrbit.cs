@@ -154,10 +154,11 @@ namespace Explorer.Animation
 		private Vector3d CalculatePositionAtTime(double time)
 		{
 			double params_mu = meanMotion * (time - timeReference) + meanAnomalyReference;
-			double E = params_mu;	
+			double E = params_mu + 0.85 * eccentricity * (Math.Sin(params_mu) < 0 ? -1 : 1);	
 
 			double delta = 10000000;
-			while (Math.Abs(delta) > 0.00001)
+			int iterations = 0;
+			while (Math.Abs(delta) > 0.00001 && iterations++ < 100)
 			{
 				double f = E - eccentricity * Math.Sin(E) - params_mu;
 				double fp = 1 - eccentricity * Math.Cos(E);
