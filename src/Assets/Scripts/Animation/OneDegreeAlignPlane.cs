@@ -75,7 +75,7 @@ namespace Explorer.Animation
 				Vector3 p1 = p - Vector3.Project(p, planeNormal);
 				Vector3 p2 = p - Vector3.Project(p, rotationAxis);
 				Vector3 p3 = p1 - Vector3.Project(p1, rotationAxis);
-				float rotVector = Vector3.Angle(p2, p3);
+				float rotVector = Vector3.Angle(p2, p3) * Mathf.Sign(Vector3.Dot(rotationAxis, Vector3.Cross(p3, p2)));
 
 				Quaternion rotation = Quaternion.AngleAxis(rotVector, rotationAxisVector);
 				parent.transform.rotation *= rotation;
