@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 
 namespace Common.Time
 {
@@ -120,7 +121,7 @@ namespace Common.Time
       DateTime dt;
 
       //attempt to convert date
-      if (DateTime.TryParse(utcTimeStamp, out dt))
+      if (DateTime.TryParse(utcTimeStamp, null, DateTimeStyles.AdjustToUniversal, out dt))
       {
         return dt;
       }
@@ -134,7 +135,7 @@ namespace Common.Time
       DateTime dt;
 
       //attempt to convert date
-      if (DateTime.TryParse(utcTimeStamp, out dt))
+      if (DateTime.TryParse(utcTimeStamp, null, DateTimeStyles.AdjustToUniversal, out dt))
       {
         return DateTimeToJ2000(dt);
       }
