@@ -66,6 +66,7 @@ namespace Common.Time
       timer.endingTime = XmlParser.ParseDoubleAttribute("endingTime",
                                                         rootElem,
                                                         timer.endingTime);
+      timer.Reset();
       return timer;
     }
 
