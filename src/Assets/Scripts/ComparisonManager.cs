@@ -147,7 +147,8 @@ namespace Explorer
 		public void EoeClearCompareObject() {
 			if (currentEoeCompareObjectId != string.Empty) {
 				SystemObject compareObject = Application.Get().GetObjectById(currentEoeCompareObjectId);
-				compareObject.parent = Application.Get().GetObjectById("earth"); 
+				if (compareObject != null)
+					compareObject.parent = Application.Get().GetObjectById("earth"); 
 				currentEoeCompareObjectId = string.Empty;
 			}
 		}
