@@ -170,6 +170,15 @@ public class AnimationDataFile : IDisposable, ITouchable, IAnimationFile
 
 			return;
 		}
+		catch (System.Reflection.TargetInvocationException e)
+		{
+			Log("ERROR: Data point construction failed! Data probably corrupt. Resetting download status. message = '" + (e.InnerException != null ? e.InnerException.Message : e.Message) + "'");
+			binReader.Close();
+			memStream.Close();
+			_isReady = false;
+
+			return;
+		}
 		
 		_memorySize = memStream.Length;
 		MemoryManager.Get ().AddFile (this);
