@@ -131,6 +131,7 @@ public class SpiceOrientation : AnimationSource
 			
 			_orientationData.bufferCount = XmlParser.ParseIntAttribute ("bufferCount", rootElem, _orientationData.bufferCount);
 			_orientationData.loopData = XmlParser.ParseBoolAttribute ("loopData", rootElem, _orientationData.loopData);
+			timeOffset = XmlParser.ParseDoubleAttribute ("timeOffset", rootElem, timeOffset);
 			_orientationData.isWatched = XmlParser.ParseBoolAttribute ("watch", rootElem, _orientationData.isWatched);
 			
 			// Set the download queue location
