@@ -453,10 +453,10 @@ namespace Explorer
                                 switch (filter.compare)
                                 {
                                     case Filter.Comparison.CONTAINS:
-                                        flag = comp.Contains(filter.toString);
+                                        flag = comp != null && comp.Contains(filter.toString);
                                         break;
                                     case Filter.Comparison.ENDS:
-                                        flag = comp.EndsWith(filter.toString);
+                                        flag = comp != null && comp.EndsWith(filter.toString);
                                         break;
                                     case Filter.Comparison.EQUALS:
                                         flag = comp == filter.toString;
@@ -465,7 +465,7 @@ namespace Explorer
                                         flag = comp != filter.toString;
                                         break;
                                     case Filter.Comparison.STARTS:
-                                        flag = comp.StartsWith(filter.toString);
+                                        flag = comp != null && comp.StartsWith(filter.toString);
                                         break;
                                 }
                                 if (flag == true)
