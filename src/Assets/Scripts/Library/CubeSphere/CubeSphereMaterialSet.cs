@@ -14,11 +14,15 @@ namespace CubeSphere {
 
         private bool disposed = false;
 
+        private bool _ownsMaterials = true;
+
 
 
         public MaterialSet(Material material, bool doMakeCopies) {
 
             Initialize();
+
+            _ownsMaterials = doMakeCopies;
 
             for(int x = 0; x < 6; x++) {
 
@@ -108,7 +112,8 @@ namespace CubeSphere {
 
                 for(int x = 0; x < 6; x++) {
 
-                    UnityEngine.Object.Destroy(_materials[x]);
+                    if(_ownsMaterials)
+                        UnityEngine.Object.Destroy(_materials[x]);
 
                   }
 
