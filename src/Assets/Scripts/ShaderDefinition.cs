@@ -135,9 +135,9 @@ public class ShaderDefinition : IDisposable {
   protected void Dispose(bool disposing) {
     //changement only on non-disposed object
     if (!disposed) {
-      //destroy the shader object
+      //release the reference to the shared shader object
       if (shader != null) {
-        UnityEngine.Object.DestroyObject(shader);
+        _shader = null;
       }
 			
       if (disposing) {
