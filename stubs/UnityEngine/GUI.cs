@@ -143,6 +143,8 @@ namespace UnityEngine
 		public GUIStyle verticalScrollbarThumb { get; set; } = new GUIStyle { name = "verticalscrollbarthumb" };
 		public GUIStyle verticalScrollbarUpButton { get; set; } = new GUIStyle { name = "verticalscrollbarupbutton" };
 		public GUIStyle verticalScrollbarDownButton { get; set; } = new GUIStyle { name = "verticalscrollbardownbutton" };
+		public GUIStyle verticalSlider { get; set; } = new GUIStyle { name = "verticalslider" };
+		public GUIStyle verticalSliderThumb { get; set; } = new GUIStyle { name = "verticalsliderthumb" };
 		readonly Dictionary<string, GUIStyle> _blank = new Dictionary<string, GUIStyle>(StringComparer.OrdinalIgnoreCase);
 
 		// A placeholder skin (no art): a blank style for each other name asked.
