@@ -91,7 +91,7 @@ namespace Explorer.Document.Interface.Floating
 					}
 					else
 					{
-						scrollPosition = GUI.VerticalSlider(_rectComponent.rect, scrollPosition, bottomValue, topValue, style, thumbStyle);
+						scrollPosition = GUI.VerticalSlider(_rectComponent.rect, scrollPosition, bottomValue, topValue, style ?? GUI.skin.verticalSlider, thumbStyle ?? GUI.skin.verticalSliderThumb);
 					}
 					if (Input.GetMouseButton(0))
 					{
