@@ -21,6 +21,8 @@ namespace Common.Animation
         {
 			writer.Write(string.Empty.PadLeft(depth, '\t'));
 			writer.Write("<transform type=\"CatmullRomTangent\"");
+			if (multiplier != 1.0)
+				writer.Write(" multiplier=\"" + multiplier.ToString("R", System.Globalization.CultureInfo.InvariantCulture) + "\"");
 
 			writer.Write("/>");
 			writer.WriteLine();
