@@ -168,7 +168,7 @@ namespace Common.Animation
 				SpatialKey key = _keyFrames.Values[i];
 
 				writer.Write(padding + "\t");
-				writer.Write("<keyFrame time=\"" + keyTime + "\">");
+				writer.Write("<keyFrame time=\"" + keyTime.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\">");
 				writer.WriteLine();
 
 				if (key != null)
