@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.IO;
+using System.Globalization;
 using Common.Xml;
 
 using EcmaScript;
@@ -34,7 +35,7 @@ namespace Common.Animation
 			string padding = string.Empty.PadLeft(depth, '\t');
 
 			writer.Write(padding);
-			writer.Write("<time j2000=\"" + time + "\"/>");
+			writer.Write("<time j2000=\"" + time.ToString(CultureInfo.InvariantCulture) + "\"/>");
 			writer.WriteLine();
 		}
 	}
