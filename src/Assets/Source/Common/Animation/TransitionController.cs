@@ -67,7 +67,7 @@ namespace Common.Animation
         [ExposedFunction]
         public bool IsNotSettledAt(T value)
         {
-            return (!this.GetValue().Equals(value) && !this.isTransitioning) || !this.nextValue.Equals(value);
+            return (!this.GetValue().Equals(value) && !this.isTransitioning) || (this.isTransitioning && !this.nextValue.Equals(value));
         }
         
         private T CalculateValue()
