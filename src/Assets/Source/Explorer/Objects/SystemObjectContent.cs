@@ -479,7 +479,8 @@ public class SystemObjectContent : IDisposable, IIdentifiable, IEnumerable
 					
 					itemContent.name = itemElem.GetFirstElemContentSafe("title").Trim();
 										
-					string rawDateTime = itemElem.GetFirstElemContentSafe("pubDate").Trim().Substring(0, 16) + " 00:00:00 GMT";
+					string rawPubDate = itemElem.GetFirstElemContentSafe("pubDate").Trim();
+					string rawDateTime = rawPubDate.Substring(0, Math.Min(16, rawPubDate.Length)) + " 00:00:00 GMT";
 					
 					DateTime parsedDateTime;
 					
@@ -496,9 +497,12 @@ public class SystemObjectContent : IDisposable, IIdentifiable, IEnumerable
 					
 					description = itemElem.GetFirstElemContentSafe("description");
 					
-					description       = description.Substring(description.IndexOf("<img src="), description.IndexOf("\" ") - description.IndexOf("<img src="));
+					int imgStart = description.IndexOf("<img src=");
+					int imgEnd = imgStart >= 0 ? description.IndexOf("\" ", imgStart) : -1;
+					description       = imgEnd >= 0 ? description.Substring(imgStart, imgEnd - imgStart) : string.Empty;
 						
-					itemContent.thumbnailUrl = description.Replace("<img src=\"", string.Empty);
+					if (description != string.Empty)
+						itemContent.thumbnailUrl = description.Replace("<img src=\"", string.Empty);
 					
 					if (i < rssFeaturedCutoff && rssFeaturedCutoff > 0)
 					{
@@ -536,7 +540,7 @@ public class SystemObjectContent : IDisposable, IIdentifiable, IEnumerable
 						searchMatched = 	searchMatched || trimmedTag.Contains(searchString);
 						searchMatched = 	searchMatched || trimmedTag.Contains(searchString.Replace("_", string.Empty));
 						searchMatched = 	searchMatched || trimmedTag.Contains(systemObject.displayName.ToLower());
-						searchMatched = 	searchMatched || trimmedTag.Contains(name.ToLower());
+						searchMatched = 	searchMatched || (!string.IsNullOrEmpty(systemObject.content.name) && trimmedTag.Contains(systemObject.content.name.ToLower()));
 						
 						foreach (string layer in systemObject.layers)
 						{
