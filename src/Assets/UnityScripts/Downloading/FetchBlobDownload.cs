@@ -42,7 +42,8 @@ public class FetchBlobDownload : BlobDownload
 		FetchBlobDownload cont = (FetchBlobDownload)ar.AsyncState;
 		try
 		{
-			HttpWebResponse response = (HttpWebResponse)cont.blobIdRequest.EndGetResponse(ar);
+			using (HttpWebResponse response = (HttpWebResponse)cont.blobIdRequest.EndGetResponse(ar))
+			{
 			
 			if (response.StatusCode == HttpStatusCode.OK)
 			{
@@ -65,6 +66,7 @@ public class FetchBlobDownload : BlobDownload
 				}
 				
 				return;
+			}
 			}
 		}
 		catch (Exception e)
