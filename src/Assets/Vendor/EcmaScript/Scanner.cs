@@ -224,7 +224,9 @@ namespace EcmaScript
 
             if (ParseSingleLineCommentChar(ref index, ref accumulator))
             {
-                ParseSingleLineCommentChars(ref index, ref accumulator);
+                while (ParseSingleLineCommentChar(ref index, ref accumulator))
+                {
+                }
                 return true;
             }
 
@@ -708,7 +710,18 @@ namespace EcmaScript
             }
             if (ParseStringLiteralChar(ref index, ref accumulator))
             {
-                ParseStringLiteralChars(ref index, ref accumulator);
+                while (true)
+                {
+                    if (index >= contents.Length)
+                    {
+                        errors.Add("Unterminated string literal at end of document. " + this.positionMap[contents.Length - 1]);
+                        break;
+                    }
+                    if (!ParseStringLiteralChar(ref index, ref accumulator))
+                    {
+                        break;
+                    }
+                }
                 return true;
             }
 
