@@ -65,7 +65,7 @@ namespace Explorer.Document.Content
 				foreach (string animatableContentId in animatableContentIds)
 				{
 					IAnimatableContent animatableContent = parentDocument.GetAnimatableContentById(animatableContentId);
-					if(!animatableContent.isReady) return false;
+					if(animatableContent == null || !animatableContent.isReady) return false;
 				}
 
 				return true;
@@ -320,8 +320,8 @@ namespace Explorer.Document.Content
 
 				foreach (string contentId in animatableContentIds)
 				{
-					IDownloadProgress pInterface = (IDownloadProgress)parentDocument.GetAnimatableContentById(contentId);
-					sum += pInterface.downloadProgress;
+					IDownloadProgress pInterface = parentDocument.GetAnimatableContentById(contentId) as IDownloadProgress;
+					if (pInterface != null) sum += pInterface.downloadProgress;
 				}
 
 				return sum / numFrames;
