@@ -1,4 +1,5 @@
 using System;
+using System.Reflection;
 
 namespace EcmaScript
 {
@@ -274,7 +275,7 @@ namespace EcmaScript
             NativeCallableProperty Floor_Method = new NativeCallableProperty(type.GetMethod("Floor", new Type[] { typeof(double) }));
             definition.PutIdentifier("Floor", Floor_Method);
 
-            NativeCallableProperty Fmod_Method = new NativeCallableProperty(type.GetMethod("IEEERemainder", new Type[] { typeof(double), typeof(double) }));
+            NativeCallableProperty Fmod_Method = new NativeCallableProperty(typeof(GlobalEnvironment).GetMethod("Fmod", BindingFlags.NonPublic | BindingFlags.Static));
             definition.PutIdentifier("Fmod", Fmod_Method);
 
             NativeCallableProperty Lerp_Method = new NativeCallableProperty(typeof(DoubleUtil).GetMethod("Lerp", new Type[] { typeof(double), typeof(double), typeof(double) }));
@@ -326,6 +327,11 @@ namespace EcmaScript
             definition.PutIdentifier("Clamp01", Clamp01_Method);
 
             return definition;
+        }
+
+        private static double Fmod(double x, double y)
+        {
+            return x % y;
         }
 
         IdentifierEnvironment CreateDateTimeDefinition(string environmentName, Type type)
