@@ -134,7 +134,7 @@ namespace Explorer.Tests
 			Assert.Contains("\n-12.5 -45.25 12.50° S 45.25° E 3.00 N 3.00 W\n", output);
 			output = TestProgram.Exec("Print(MoonKAM.ValidLatLon(\"12.50° S\", \"45.25° W\") + \" \" + MoonKAM.ValidLatLon(\"95° N\", \"10° E\") + \" \""
 				+ " + MoonKAM.ValidLatLon(\"10° N\", \"181° E\") + \" \" + MoonKAM.ValidLatLon(\"10° X\", \"10° E\") + \" \" + MoonKAM.ValidLatLon(\"N\", \"10 E\"))");
-			Assert.Contains("\nTrue False False False False\n", output);
+			Assert.Contains("\ntrue false false false false\n", output);
 
 			// a week of orbit files from the server, 2012-03-08 on: GRAIL A on the first four days, GRAIL B after
 			string url;

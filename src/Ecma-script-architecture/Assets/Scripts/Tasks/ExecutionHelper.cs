@@ -239,10 +239,10 @@ namespace EcmaScript
 		
         public static object LessThanCompare(object left, object right)
         {
-			if (left.GetType() == typeof(int) && right.GetType() == typeof(int))
+			if (left is int && right is int)
 				return ((int)left < (int)right);
 
-            if (left.GetType() == typeof(DateTime) && right.GetType() == typeof(DateTime))
+            if (left is DateTime && right is DateTime)
                 return ((DateTime)left < (DateTime)right);
 
             double leftDouble = ExecutionHelper.ToDouble(left);
@@ -279,13 +279,16 @@ namespace EcmaScript
         {
 			if (symbol == "++")
 			{
-				IdentifierEnvironment typeEnvLeft = TypeLibrary.Get().GetTypeDefinition(oldValue.GetType());
+				IdentifierEnvironment typeEnvLeft = oldValue == null ? null : TypeLibrary.Get().GetTypeDefinition(oldValue.GetType());
 
 				if (typeEnvLeft != null && typeEnvLeft.HasIdentifier("op_Increment"))
 				{
 					object operatorFunction = typeEnvLeft.GetIdentifier("op_Increment");
 
-					return ExecutionHelper.CallObject(null, operatorFunction, new object[] {oldValue}, script, characterPosition);
+					object operatorResult = ExecutionHelper.CallObject(null, operatorFunction, new object[] {oldValue}, script, characterPosition);
+					ExecutionHelper.PutValue(lastRef, operatorResult, characterPosition);
+
+					return operatorResult;
 				}
 				if(oldValue != null && oldValue.GetType() == typeof(int))
 				{
@@ -301,13 +304,16 @@ namespace EcmaScript
 			}
 			if (symbol == "--")
 			{
-				IdentifierEnvironment typeEnvLeft = TypeLibrary.Get().GetTypeDefinition(oldValue.GetType());
+				IdentifierEnvironment typeEnvLeft = oldValue == null ? null : TypeLibrary.Get().GetTypeDefinition(oldValue.GetType());
 
 				if (typeEnvLeft != null && typeEnvLeft.HasIdentifier("op_Decrement"))
 				{
 					object operatorFunction = typeEnvLeft.GetIdentifier("op_Decrement");
 
-					return ExecutionHelper.CallObject(null, operatorFunction, new object[] {oldValue}, script, characterPosition);
+					object operatorResult = ExecutionHelper.CallObject(null, operatorFunction, new object[] {oldValue}, script, characterPosition);
+					ExecutionHelper.PutValue(lastRef, operatorResult, characterPosition);
+
+					return operatorResult;
 				}
 				if(oldValue != null && oldValue.GetType() == typeof(int))
 				{
@@ -323,7 +329,7 @@ namespace EcmaScript
 			}
 			if (symbol == "+")
 			{
-				IdentifierEnvironment typeEnvLeft = TypeLibrary.Get().GetTypeDefinition(oldValue.GetType());
+				IdentifierEnvironment typeEnvLeft = oldValue == null ? null : TypeLibrary.Get().GetTypeDefinition(oldValue.GetType());
 
 				if (typeEnvLeft != null && typeEnvLeft.HasIdentifier("op_UnaryPlus"))
 				{
@@ -341,7 +347,7 @@ namespace EcmaScript
 			}
 			if (symbol == "-")
 			{
-				IdentifierEnvironment typeEnvLeft = TypeLibrary.Get().GetTypeDefinition(oldValue.GetType());
+				IdentifierEnvironment typeEnvLeft = oldValue == null ? null : TypeLibrary.Get().GetTypeDefinition(oldValue.GetType());
 
 				if (typeEnvLeft != null && typeEnvLeft.HasIdentifier("op_UnaryNegation"))
 				{
@@ -359,7 +365,7 @@ namespace EcmaScript
 			}
 			if (symbol == "~")
 			{
-				IdentifierEnvironment typeEnvLeft = TypeLibrary.Get().GetTypeDefinition(oldValue.GetType());
+				IdentifierEnvironment typeEnvLeft = oldValue == null ? null : TypeLibrary.Get().GetTypeDefinition(oldValue.GetType());
 
 				if (typeEnvLeft != null && typeEnvLeft.HasIdentifier("op_OnesComplement"))
 				{
@@ -372,7 +378,7 @@ namespace EcmaScript
 			}
 			if (symbol == "!")
 			{
-				IdentifierEnvironment typeEnvLeft = TypeLibrary.Get().GetTypeDefinition(oldValue.GetType());
+				IdentifierEnvironment typeEnvLeft = oldValue == null ? null : TypeLibrary.Get().GetTypeDefinition(oldValue.GetType());
 
 				if (typeEnvLeft != null && typeEnvLeft.HasIdentifier("op_LogicalNot"))
 				{
@@ -572,7 +578,7 @@ namespace EcmaScript
 				// string
 				if (leftValue.GetType() == typeof(string) || rightValue.GetType() == typeof(string))
 				{
-					return leftValue.ToString() + rightValue.ToString();
+					return ExecutionHelper.ToString(leftValue) + ExecutionHelper.ToString(rightValue);
 				}
 				
 				// op_Addition
@@ -705,7 +711,7 @@ namespace EcmaScript
 				double leftDouble = ExecutionHelper.ToDouble(leftValue);
 				double rightDouble = ExecutionHelper.ToDouble(rightValue);
 
-				return Math.IEEERemainder(leftDouble, rightDouble);
+				return leftDouble % rightDouble;
 			}
 
 			throw new EcmaException(characterPosition + " Unknown multiplicative operator '" + symbol + "'.");
