@@ -14,8 +14,8 @@ public static class CameraUtil {
     float fov = camera.fov * Mathf.Deg2Rad;
     float aspect = camera.aspect;
     float cornerCorrection = new Vector3(
-      Mathf.Sin(fov) * aspect,
-      Mathf.Sin(fov),
+      Mathf.Tan(fov * 0.5f) * aspect,
+      Mathf.Tan(fov * 0.5f),
       1
       ).normalized.z;
     return cornerCorrection;
@@ -25,8 +25,8 @@ public static class CameraUtil {
   {
     fov = fov * Mathf.Deg2Rad;
     float cornerCorrection = new Vector3(
-      Mathf.Sin(fov) * aspectRatio,
-      Mathf.Sin(fov),
+      Mathf.Tan(fov * 0.5f) * aspectRatio,
+      Mathf.Tan(fov * 0.5f),
       1
       ).normalized.z;
     return cornerCorrection;
