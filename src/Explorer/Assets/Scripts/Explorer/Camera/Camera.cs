@@ -2325,6 +2325,7 @@ namespace Explorer.Camera
                     //Since we're shutting down, let the controlling left eye camera shut off the right eye camera:
                     if (isUsingStereoscopic && isLeftEye)
                     {
+                        _isUsingAnaglyphic = false;
                         isUsingStereoscopic = false;
                     }
 
