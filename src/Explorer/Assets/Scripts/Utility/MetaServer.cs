@@ -58,6 +58,10 @@ public static class metaserver {
         natname = uri.Substring(off);
       }
     }
+    if (natname.Contains("..")) {
+      if (fail_fn != null) fail_fn(null);
+      return;
+    }
     string local_path = cachepath + natname;
 
     if (File.Exists(local_path)) {
@@ -69,8 +73,10 @@ public static class metaserver {
         var data = loader.bytes;
         if (loader.error != null) {
           Explorer.Console.Log(loader.error + " " + natname);
+          if (fail_fn != null) fail_fn(download);
         } else if (data.Length < 1) {
           Explorer.Console.Log("zero length file " + natname);
+          if (fail_fn != null) fail_fn(download);
         } else {
           FileStream wf = null;
           try {
