@@ -105,7 +105,7 @@ public static class P
 	
 	public static void InitReceiver()
 	{
-		if(!enabled && !A.enabled && !B.enabled && !C.enabled && !D.enabled && !E.enabled && !F.enabled && !G.enabled)
+		if(!enabled && !A.enabled && !B.enabled && !C.enabled && !D.enabled && !E.enabled && !F.enabled && !G.enabled && !X.enabled)
 			return;
 		
 		InitBuffers();
@@ -202,7 +202,7 @@ public static class P
 	// Called at end of frame to actually send the current frame of profile data
 	public static void Frame()
 	{
-		if(!enabled && !A.enabled && !B.enabled && !C.enabled && !D.enabled && !E.enabled && !F.enabled && !G.enabled)
+		if(!enabled && !A.enabled && !B.enabled && !C.enabled && !D.enabled && !E.enabled && !F.enabled && !G.enabled && !X.enabled)
 			return;
 
 		CommitBuffer();
@@ -226,6 +226,8 @@ public static class P
 			Explorer.Console.Get().Write ("Warning: Profiler P.F had a non-zero count: "+F.count);
 		if(G.count!=0)
 			Explorer.Console.Get().Write ("Warning: Profiler P.G had a non-zero count: "+G.count);
+		if(X.count!=0)
+			Explorer.Console.Get().Write ("Warning: Profiler P.X had a non-zero count: "+X.count);
 
 		count = 0;
 		A.count = 0;
@@ -235,12 +237,13 @@ public static class P
 		E.count = 0;
 		F.count = 0;
 		G.count = 0;
+		X.count = 0;
 	}
 			
 	static long totalWritten = 0;
 	public static void Dump()
 	{
-		if(!enabled && !A.enabled && !B.enabled && !C.enabled && !D.enabled && !E.enabled && !F.enabled && !G.enabled)
+		if(!enabled && !A.enabled && !B.enabled && !C.enabled && !D.enabled && !E.enabled && !F.enabled && !G.enabled && !X.enabled)
 			return;
 
 		EmitString( "__dump" );
