@@ -66,7 +66,7 @@ namespace Explorer.Document.Interface.Custom
 
             if (_isEnabled)
             {
-                labelSize = style.CalcSize(_contentComponent.content);
+                labelSize = (style ?? GUIStyle.none).CalcSize(_contentComponent.content);
 
                 if (labelSize.x > _rectComponent.width)
                 {
