@@ -122,7 +122,7 @@ namespace Explorer.Document.Interface.Custom
                     GUI.BeginGroup(_rectComponent.rect, _contentComponent.content, style);
                 }
                 bool flag = true;
-                IEnumerable IEnumerable = dataSourceDescription.GetDataSource();
+                IEnumerable IEnumerable = dataSourceDescription != null ? dataSourceDescription.GetDataSource() : null;
                 if (IEnumerable != null)
                 {
                     UpdateItemCount(IEnumerable);
@@ -194,7 +194,7 @@ namespace Explorer.Document.Interface.Custom
         {
             if (!disposed && disposing)
             {
-                dataSourceDescription.Dispose();
+                if (dataSourceDescription != null) dataSourceDescription.Dispose();
                 fadeAlpha = null;
             }
             base.Dispose(disposing);
