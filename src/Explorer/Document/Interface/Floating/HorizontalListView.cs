@@ -214,7 +214,7 @@ namespace Explorer.Document.Interface.Floating
 
 				Boolean emptyList = true;
 
-                IEnumerable whichSource = dataSourceDescription.GetDataSource();
+                IEnumerable whichSource = dataSourceDescription != null ? dataSourceDescription.GetDataSource() : null;
 
 				Helper.AddNotSoLocalVariable("listView", this);	
 				
@@ -325,7 +325,10 @@ namespace Explorer.Document.Interface.Floating
             {
 				if(disposing)
 				{
-					dataSourceDescription.Dispose();
+					if(dataSourceDescription != null)
+					{
+						dataSourceDescription.Dispose();
+					}
 				}
             }
 
