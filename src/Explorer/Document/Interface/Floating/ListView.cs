@@ -217,7 +217,7 @@ namespace Explorer.Document.Interface.Floating
 
 				Boolean emptyList = true;
 
-                IEnumerable whichSource = dataSourceDescription.GetDataSource();
+                IEnumerable whichSource = dataSourceDescription != null ? dataSourceDescription.GetDataSource() : null;
 
 				Helper.AddNotSoLocalVariable("listView" + (itemName ?? String.Empty), this);	
 				
@@ -284,8 +284,8 @@ namespace Explorer.Document.Interface.Floating
 							if (doCreateEncapsulatingGroup)
 							{
 								InterfaceManager.Get().PopOffset();
-								GUI.EndGroup();
 							}
+							GUI.EndGroup();
 							
 							Helper.RemoveNotSoLocalVariable("item" + (itemName ?? String.Empty));
 							
