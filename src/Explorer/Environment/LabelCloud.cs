@@ -683,7 +683,7 @@ namespace Explorer.Environment
 				}
 				if(tmpStar.HasAttribute("vis_naked"))
 				{
-					if(((tmpStar.HasAttribute("vis_naked").ToString() == string.Empty) && 
+					if(((tmpStar.GetAttribute("vis_naked").ToString() == string.Empty) && 
 						(System.Convert.ToInt32(tmpStar.GetAttribute("magnitude")) < 6) &&
 						(System.Convert.ToInt32(tmpStar.GetAttribute("magnitude")) > 0)))
 					{
