@@ -213,6 +213,8 @@ namespace Explorer.Objects
 				SystemObject frame = (cube.frame == cube.origin) ?
 										origin :
 										Application.Get().GetObjectById(cube.frame);
+				if (frame == null)
+					continue;
 
 				Vector3 camera_ff = frame.transform.InverseTransformDirection(camera_oo);
 
@@ -486,7 +488,7 @@ namespace Explorer.Objects
 			
 			current = new int[6 * p * p];
 			for (int n = 0; n < 6 * p * p; n++)
-				current[n] = 1;
+				current[n] = 0;
 
 			inprogress = new bool[6 * p * p];
 			for (int n = 0; n < 6 * p * p; n++)
