@@ -103,6 +103,8 @@ namespace Explorer
           builder = new StringBuilder();
         }
 
+        lock (NetworkManager.Get().networkCommands)
+        {
         foreach (string part in parts)
         {
           if (part == "recv")
@@ -132,8 +134,6 @@ namespace Explorer
           }
         }
 
-        lock (NetworkManager.Get().networkCommands)
-        {
           NetworkManager.Get().networkCommands.AddRange(parts);
         }
 
@@ -160,6 +160,8 @@ namespace Explorer
           socket.Shutdown(SocketShutdown.Both);
           socket.Close();
         }
+        lock (NetworkManager.Get().networkCommands)
+        {
         if (NetworkManager.Get().receivers.Contains(this))
         {
           NetworkManager.Get().receivers.Remove(this);
@@ -171,6 +173,7 @@ namespace Explorer
         if (NetworkManager.Get().allSockets.Contains(this))
         {
           NetworkManager.Get().allSockets.Remove(this);
+        }
         }
         Console.Log("Socket closed!");
       }
@@ -186,8 +189,8 @@ namespace Explorer
         try
         {
           SocketState state = new SocketState();
-          state.socket = ((Socket)result.AsyncState).EndAccept(result);
           NetworkManager.Get().listeners--;
+          state.socket = ((Socket)result.AsyncState).EndAccept(result);
           state.socket.BeginReceive(state.buffer, 0, MaxBuffer, 0, new AsyncCallback(ReadCallback), state);
         }
         catch (Exception e)
@@ -249,7 +252,12 @@ namespace Explorer
       {
         port = newPort;
       }
-      bool ret = IPAddress.TryParse(arr[0], out listen);
+      IPAddress parsed;
+      bool ret = IPAddress.TryParse(arr[0], out parsed);
+      if (ret)
+      {
+        listen = parsed;
+      }
       if (!ret)
       {
         if (arr[0].ToLower() == "any")
@@ -290,7 +298,11 @@ namespace Explorer
 
     private void CheckReceivers()
     {
-      List<SocketState> test = new List<SocketState>(this.receivers);
+      List<SocketState> test;
+      lock (networkCommands)
+      {
+        test = new List<SocketState>(this.receivers);
+      }
       foreach (var element in test)
       {
         if (!element.socket.Connected)
@@ -501,10 +513,13 @@ namespace Explorer
     public bool ExternalCall(string name, string argument)
     {
       bool called = false;
-      foreach (SocketState socketState in receivers)
+      lock (networkCommands)
       {
-        socketState.Send("extcall/" + name + "/" + argument + "\n");
-        called = true;
+        foreach (SocketState socketState in receivers)
+        {
+          socketState.Send("extcall/" + name + "/" + argument + "\n");
+          called = true;
+        }
       }
       return called;
     }
@@ -523,9 +538,12 @@ namespace Explorer
     [EcmaScript.ExposedFunction]
     public void Rcon(string message)
     {
-      foreach (SocketState rcon in rcons)
+      lock (networkCommands)
       {
-        rcon.Send(message + '\n');
+        foreach (SocketState rcon in rcons)
+        {
+          rcon.Send(message + '\n');
+        }
       }
     }
   }
