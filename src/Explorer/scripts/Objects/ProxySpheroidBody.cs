@@ -184,7 +184,7 @@ namespace Explorer.Objects
 			if (parentSystemObject != null && cubeMap != null)
 			{
 				P.C.Next("Create");
-				ProxySpheroidBody obj = new ProxySpheroidBody(parentSystemObject, id, cubeMap);
+				ProxySpheroidBody obj = new ProxySpheroidBody(parentSystemObject, id, cubeMap, string.IsNullOrEmpty(cubemapName));
 				obj.Parse(rootElem);
 				obj.downloadImmediately = downloadImmediately;
 				P.C.End();
