@@ -121,7 +121,7 @@ namespace Explorer.Objects
 			{
 				return;
 			}
-			base.Update();
+			base.PostCameraUpdate(explorerCamera);
 		}
 		#endregion
 		#region Assign and Unassign
