@@ -256,7 +256,7 @@ namespace Explorer.Unique
         [EcmaScript.ExposedFunction]
         public bool CheckIfDataInventoryExists(string url)
         {
-            return this.dataInventoriesByUrl.ContainsKey(url);
+            return this.dataInventoriesByUrl.ContainsKey(Application.Get().ProcessUrl(url));
         }
 
         [EcmaScript.ExposedFunction]
@@ -376,7 +376,7 @@ namespace Explorer.Unique
         {
             DataInventory di = this.GetDataInventoryByUrl(url);
             int numDates = 0;
-            for (DateTime offsetDateTime = di.rangeEnd; offsetDateTime >di.rangeStart; offsetDateTime = offsetDateTime.AddDays(-1))
+            for (DateTime offsetDateTime = di.rangeEnd; offsetDateTime >= di.rangeStart; offsetDateTime = offsetDateTime.AddDays(-1))
             {
                 if (!di.IsDateMissing(offsetDateTime))
                 {
