@@ -153,7 +153,7 @@ namespace Explorer.Camera
         {
             lookTargetDuringTransition = null;
 
-            if (lookTarget == null)
+            if (lookTarget == null && freeLook != null)
                 freeLook.SetFrameParent(null);
 
             if (!ignoreUser)
