@@ -136,7 +136,7 @@ namespace Explorer.Camera
             {
                 if (newInheritRotation)
                 {
-                    _relativePosition = Vector3d.InverseTransformAsDirection(frameParent.transform, GetPosition() - frameParent.worldPosition);
+                    _relativePosition = Vector3d.InverseTransformAsDirection(newFrameParent.transform, GetPosition() - newFrameParent.worldPosition);
                     return;
                 }
                 _relativePosition = GetPosition() - newFrameParent.worldPosition;
@@ -172,7 +172,7 @@ namespace Explorer.Camera
 
             //Integrate position using a Riemann sum
             if (!ignoreUser)
-                _relativePosition += velocityToStore * (double)deltaTime;
+                _relativePosition += _velocity * (double)deltaTime;
             else
             {
                 if (frameParent != null && inheritRotation)
@@ -199,10 +199,7 @@ namespace Explorer.Camera
         {
 			double deltaTime = Common.Time.DeltaTimeManager.dtAsDouble;
             _velocity = Vector3d.Lerp(_velocity, Vector3d.zero, explorerCamera.accelerationSpeed * (double)deltaTime);
-            Vector3d velocityToStore = _velocity;
-            if (frameParent != null && _inheritRotation)
-                velocityToStore = Vector3d.TransformAsDirection(frameParent.transform, velocityToStore);
-            _relativePosition += velocityToStore * deltaTime;
+            _relativePosition += _velocity * deltaTime;
         }
 
         /// <summary>
