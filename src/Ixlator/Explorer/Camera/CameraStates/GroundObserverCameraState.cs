@@ -55,7 +55,7 @@ namespace Explorer.Camera
             if (this.target == null)
                 throw new System.ApplicationException("Error: Cannot create a ground observer camera with a null target!");
             BaseSpheroidBody sb = this.target.GetSpheroidBody();
-            _targetLocalPosition = sb.CentricVectorToWorldVector(sb.referenceEllipsoid.CentricLatLonAltToCentricVector(new Vector3d(_latitude * 180.0 / System.Math.PI, _longitude * 180.0 / System.Math.PI, _altitude)));
+            _targetLocalPosition = sb.CentricVectorToWorldVector(sb.referenceEllipsoid.CentricLatLonAltToCentricVector(new Vector3d(_latitude, _longitude, _altitude)));
             position = this.target.worldPosition + _targetLocalPosition;
             Vector3d right = _targetLocalPosition.normalized;
             Vector3d up = Vector3d.Cross((Vector3d)this.target.transform.up, right);
