@@ -77,7 +77,7 @@ namespace PoseDB
 			{
 				this.G[x] = python32.dict();
 			}
-			((Hashtable)(this.G[x]))[y] = new origintuple(y, x_sy);
+			((Hashtable)(this.G[x]))[y] = new origintuple(s, x_sy);
 			if (!this.D.Contains(y))
 			{
 				this.D[y] = python32.set();
@@ -182,7 +182,7 @@ namespace PoseDB
 				object _5_o = ((Hashtable)(this.G[y]))[x];
 				origintuple o = (origintuple)_5_o;
 				s = o.s;
-				x_sy = o.x_sy is x_sy_fn ? obrarel.negate_vec3(((x_sy_fn)o.x_sy)(x, o.s, y)) : obrarel.negate_vec3((double[])(o.x_sy));
+				x_sy = o.x_sy is x_sy_fn ? obrarel.negate_vec3(((x_sy_fn)o.x_sy)(y, o.s, x)) : obrarel.negate_vec3((double[])(o.x_sy));
 			}
 		}
 		public void S_inbox(string r)
@@ -339,7 +339,7 @@ namespace PoseDB
 		{
 			if (y == x)
 			{
-				return obrarel.zero_vec3();
+				return obrarel.mat4_from_mat3_vec3(this.fdb.frame_change(s, r), obrarel.zero_vec3());
 			}
 			double[] x_uw, y_uw;
 			this.S_get_pair(x, y, s, out x_uw, out y_uw);
