@@ -1,5 +1,6 @@
 namespace Precise.Animation {
 
+	using System.Globalization;
 	using System.IO;
 
 	public abstract class AnimationBlob : DataBlob {
@@ -20,9 +21,9 @@ namespace Precise.Animation {
 				else if (str.StartsWith("'data_point_count',"))
 					this.dataPointCount = int.Parse(str.Remove(0, "'data_point_count',".Length));
 				else if (str.StartsWith("'start_time_j2000',"))
-					this.startTime = double.Parse(str.Remove(0, "'start_time_j2000',".Length));
+					this.startTime = double.Parse(str.Remove(0, "'start_time_j2000',".Length), CultureInfo.InvariantCulture);
 				else if (str.StartsWith("'end_time_j2000',"))
-					this.endTime = double.Parse(str.Remove(0, "'end_time_j2000',".Length));
+					this.endTime = double.Parse(str.Remove(0, "'end_time_j2000',".Length), CultureInfo.InvariantCulture);
 			}
 			this.dataPoints = new DataPoint[this.dataPointCount];
 			MemoryStream input = new MemoryStream(this.data);
