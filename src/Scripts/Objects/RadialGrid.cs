@@ -382,7 +382,6 @@ namespace Explorer.Objects
                 {
                     for (int i = 0; i < meshes.Length; ++i)
                     {
-                        UnityEngine.GameObject.Destroy(renderers[i].material.mainTexture);
                         UnityEngine.GameObject.Destroy(renderers[i].material);
                         UnityEngine.GameObject.Destroy(renderers[i]);
                         UnityEngine.GameObject.Destroy(meshes[i]);
@@ -569,7 +568,6 @@ namespace Explorer.Objects
                 {
                     for (int i = 0; i < gameObjects.Length; ++i)
                     {
-                        UnityEngine.GameObject.Destroy(renderers[i].material.mainTexture);
                         UnityEngine.GameObject.Destroy(renderers[i].material);
                         UnityEngine.GameObject.Destroy(renderers[i]);
                         UnityEngine.GameObject.Destroy(meshes[i]);
