@@ -18,6 +18,7 @@ namespace Explorer.Document.Content
 		private AudioType			_audioType;
 		private TransitionController<float> _volumeControl;
 		private TransitionController<float> _pitchControl;
+		private bool				_loop;
 		
 		public Audio(string id, Document parentDocument, AudioClip audioClip) : base(id, parentDocument)
 		{
@@ -28,6 +29,8 @@ namespace Explorer.Document.Content
 		public Audio(string id, Document parentDocument, string url) : base(id, parentDocument)
 		{
 			_url = url;
+			_volumeControl = new TransitionController<float>(1.0f, new TransitionController<float>.Interpolate(TransitionFunctions.TransitionFloat));
+			_pitchControl = new TransitionController<float>(1.0f, new TransitionController<float>.Interpolate(TransitionFunctions.TransitionFloat));
 			if(this.url.ToLower().EndsWith(".wav"))
 				_audioType = AudioType.WAV;
 			else if(this.url.ToLower().EndsWith(".ogg"))
@@ -140,10 +143,12 @@ namespace Explorer.Document.Content
 		[ExposedMember]
 		public bool loop
 		{
-			get { return _audioSource.loop;
+			get { return _audioSource != null ? _audioSource.loop : _loop;
 			}
 			set { 
-				_audioSource.loop = value;
+				_loop = value;
+				if(_audioSource != null)
+					_audioSource.loop = value;
 			}
 		}
 		#endregion
@@ -197,9 +202,12 @@ namespace Explorer.Document.Content
 				_audioSource.maxDistance = 100f;
 				_audioSource.rolloffMode = AudioRolloffMode.Logarithmic;
 				_audioSource.clip = _audioClip;		
+				_audioSource.loop = _loop;
 				
-				_volumeControl = new TransitionController<float>(1.0f, new TransitionController<float>.Interpolate(TransitionFunctions.TransitionFloat));
-				_pitchControl = new TransitionController<float>(1.0f, new TransitionController<float>.Interpolate(TransitionFunctions.TransitionFloat));
+				if(_volumeControl == null)
+					_volumeControl = new TransitionController<float>(1.0f, new TransitionController<float>.Interpolate(TransitionFunctions.TransitionFloat));
+				if(_pitchControl == null)
+					_pitchControl = new TransitionController<float>(1.0f, new TransitionController<float>.Interpolate(TransitionFunctions.TransitionFloat));
 			}
 		}
 		#endregion
