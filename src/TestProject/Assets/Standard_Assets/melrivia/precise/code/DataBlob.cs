@@ -17,22 +17,20 @@ namespace Precise
 		public DataBlob(Stream stream)
 		{
 			ArrayList headerArray = new ArrayList();
-			StreamReader reader = new StreamReader(stream);
 			
 			long bytesProcessed = 0;
 			string mode = "begintext";
 			while (true) //at this level we want to loop and read in the text and data local commands and do stuff with them
 			{
-				string line = reader.ReadLine();
+				string line = ReadRawLine(stream, ref bytesProcessed);
 				if (line == null)
 				{
 					break;
 				}
-				bytesProcessed += line.Length + 1;
 				//note that ReadLine STRIPS THE LINE ENDINGS. keep this in mind if you use stream.seek or stream.read or something.
-				if (line.Length == 0)
+				if (line.Length == 0 && mode == "begindata")
 				{
-					break;//we reached the eof so break
+					continue;//blank lines carry no header so skip them
 				}
 				else if (line.StartsWith("<begindata>"))
 				{
@@ -71,9 +69,34 @@ namespace Precise
 			string output = string.Empty;
 			for (int i = 0; i < byteArray.Length; i++)
 			{
-				output += string.Format("{0:X}", byteArray[i]);
+				output += string.Format("{0:X2}", byteArray[i]);
 			}
 			return output;
+		}
+	
+		private static string ReadRawLine(Stream stream, ref long bytesProcessed)
+		{
+			MemoryStream buffer = new MemoryStream();
+			int b;
+			while ((b = stream.ReadByte()) != -1)
+			{
+				bytesProcessed++;
+				if (b == '\n')
+				{
+					break;
+				}
+				buffer.WriteByte((byte)b);
+			}
+			if (b == -1 && buffer.Length == 0)
+			{
+				return null;
+			}
+			string line = System.Text.Encoding.UTF8.GetString(buffer.ToArray());
+			if (line.EndsWith("\r"))
+			{
+				line = line.Substring(0, line.Length - 1);
+			}
+			return line;
 		}
 	
 	}
