@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Common.Xml;
 using Ranger;
 
@@ -107,7 +108,7 @@ namespace Precise.DefinitionNodes
 				float fx;
 				float fy;
 				float fz;
-				if (elems.Length == 3 && float.TryParse(elems[0], out fx) && float.TryParse(elems[1], out fy) && float.TryParse(elems[2], out fz))
+				if (elems.Length == 3 && float.TryParse(elems[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fx) && float.TryParse(elems[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fy) && float.TryParse(elems[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fz))
 				{
 					Vector3Item output = new Vector3Item(new Ranger.Vector3(fx, fy, fz));
 					return output;					
@@ -171,9 +172,9 @@ namespace Precise.DefinitionNodes
 							float fm02;
 							float fm12;
 							float fm22;
-							if (float.TryParse(elems[0], out fm00) && float.TryParse(elems[1], out fm10) && float.TryParse(elems[2], out fm20)
-							 && float.TryParse(elems[3], out fm01) && float.TryParse(elems[4], out fm11) && float.TryParse(elems[5], out fm21)
-							 && float.TryParse(elems[6], out fm02) && float.TryParse(elems[7], out fm12) && float.TryParse(elems[8], out fm22))
+							if (float.TryParse(elems[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fm00) && float.TryParse(elems[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fm10) && float.TryParse(elems[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fm20)
+							 && float.TryParse(elems[3], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fm01) && float.TryParse(elems[4], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fm11) && float.TryParse(elems[5], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fm21)
+							 && float.TryParse(elems[6], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fm02) && float.TryParse(elems[7], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fm12) && float.TryParse(elems[8], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fm22))
 							{
 								Matrix3x3Item output = new Matrix3x3Item(new Matrix3x3(fm00, fm01, fm02, fm10, fm11, fm12, fm20, fm21, fm22));
 								return output;					
@@ -192,9 +193,9 @@ namespace Precise.DefinitionNodes
 							float fm20;
 							float fm21;
 							float fm22;
-							if (float.TryParse(elems[0], out fm00) && float.TryParse(elems[1], out fm01) && float.TryParse(elems[2], out fm02)
-							 && float.TryParse(elems[3], out fm10) && float.TryParse(elems[4], out fm11) && float.TryParse(elems[5], out fm12)
-							 && float.TryParse(elems[6], out fm20) && float.TryParse(elems[7], out fm21) && float.TryParse(elems[8], out fm22))
+							if (float.TryParse(elems[0], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fm00) && float.TryParse(elems[1], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fm01) && float.TryParse(elems[2], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fm02)
+							 && float.TryParse(elems[3], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fm10) && float.TryParse(elems[4], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fm11) && float.TryParse(elems[5], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fm12)
+							 && float.TryParse(elems[6], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fm20) && float.TryParse(elems[7], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fm21) && float.TryParse(elems[8], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out fm22))
 							{
 								Matrix3x3Item output = new Matrix3x3Item(new Matrix3x3(fm00, fm01, fm02, fm10, fm11, fm12, fm20, fm21, fm22));
 								return output;					
