@@ -290,6 +290,11 @@ namespace Explorer.Unique
 		[ExposedFunction]
 		public void PrepareDataForDay(System.DateTime captureDay)
 		{
+			if (isDataReady)
+			{
+				ResetData();
+			}
+
 			if (activeDayDataDownloads == null)
 			{
 				activeDayDataDownloads = new List<string>();
