@@ -58,6 +58,7 @@ namespace Explorer.Utility
 			if(name != "Profiler" && profiler == null && profileProfiler)
 			{
 				profiler = new DeployableProfiler("Profiler",false);
+				profiler.StartFrame();
 			}
 			allSamples = ArrayUtil<System.Collections.Hashtable>.Create(0);
 		}
