@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Precise {
 	public struct Double4 : IEquatable<Double4> {
@@ -94,13 +95,13 @@ namespace Precise {
 			
 			double[] parts = new double[4];
 			for (int i = 0; i < 4; i++) {
-				parts[i] = Double.Parse(comps[i].Trim());
+				parts[i] = Double.Parse(comps[i].Trim(), CultureInfo.InvariantCulture);
 			}
 			
 			return Double4.FromDoubleArray(parts);
 		}
 		public override string ToString() {
-			return String.Format("{0:g}, {1:g}, {2:g}, {3:g}", x, y, z, w);
+			return String.Format(CultureInfo.InvariantCulture, "{0:g}, {1:g}, {2:g}, {3:g}", x, y, z, w);
 		}
 		
 		// Methods
@@ -180,7 +181,7 @@ namespace Precise {
 
 		// Angle
 		public static double AngleBetween(Double4 a, Double4 b) {
-			return Math.Acos(Math.Min(Dot(a, b) / (Magnitude(a) * Magnitude(b)), 1));
+			return Math.Acos(Math.Max(Math.Min(Dot(a, b) / (Magnitude(a) * Magnitude(b)), 1), -1));
 		}
 		public double AngleBetween(Double4 b) {
 			return AngleBetween(this, b);
@@ -232,7 +233,7 @@ namespace Precise {
 			return FromRangerVector3(a);
 		}
 		public static implicit operator Ranger.Vector4(Double4 a) {
-			return (Ranger.Vector4)a.ToRangerVector3();
+			return a.ToRangerVector4();
 		}
 		public static implicit operator Double4(Ranger.Vector4 a) {
 			return FromRangerVector4(a);
