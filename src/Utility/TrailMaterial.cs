@@ -238,7 +238,7 @@ namespace Explorer.Utility {
 			"  vec3 tmpvar_1;\n" +
 			"  tmpvar_1 = _glesNormal;\n" +
 			"  vec4 tmpvar_2;\n" +
-			"  tmpvar_2.xyz = _glesTANGENT;\n" +
+			"  tmpvar_2 = _glesTANGENT;\n" +
 			"  lowp vec4 tmpvar_3;\n" +
 			"  highp vec3 ppos;\n" +
 			"  highp vec3 pos;\n" +
