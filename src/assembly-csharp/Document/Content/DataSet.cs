@@ -139,7 +139,8 @@ namespace Explorer.Document.Content
 					dataset._dataMap = dataMap;
 
 				DateTime associatedDate = DateTime.Today;
-				DateTime.TryParse(XmlParser.ParseStringAttribute("associatedDate", rootElem, string.Empty), out associatedDate);
+				if (!DateTime.TryParse(XmlParser.ParseStringAttribute("associatedDate", rootElem, string.Empty), out associatedDate))
+					associatedDate = DateTime.Today;
 				dataset._associatedDate = associatedDate;
 				
 				return dataset;
