@@ -40,7 +40,7 @@ namespace Explorer.Camera
       r = angle;
 
       c1 = 0.4 / Math.Pow(r, 3.0);
-      c2 = 0.6 / Math.Pow(r, 3.0);
+      c2 = 0.6 / Math.Pow(r, 2.0);
       c3 = 0;
       c4 = 0;
     }
