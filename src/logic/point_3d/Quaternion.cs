@@ -155,7 +155,7 @@ namespace Precise
             double[] arr = new double[4];
             for (int i = 0; i < 4; ++i)
             {
-                arr[i] = double.Parse(parts[i].Trim());
+                arr[i] = double.Parse(parts[i].Trim(), System.Globalization.CultureInfo.InvariantCulture);
             }
             return Quaternion.FromDoubleArray(arr);
         }
@@ -165,7 +165,7 @@ namespace Precise
         /// <returns>Returns a string in the format of "{a scalar}, {i scalar}, {j scalar}, {k scalar}".</returns>
         public override string ToString()
         {
-            return string.Format("{0:g}, {1:g}, {2:g}, {3:g}", a, i, j, k);
+            return string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0:g}, {1:g}, {2:g}, {3:g}", a, i, j, k);
         }
         /// <summary>
         /// Create a Quaternion from an Axis-Angle definition.
@@ -275,11 +275,12 @@ namespace Precise
         public static Double3 RotateDouble3(Quaternion a, Double3 b)
         {
             Quaternion ai = Quaternion.Conjugate(a);
+            Quaternion r = a * new Quaternion(0, b.x, b.y, b.z) * ai;
             return new Double3
             (
-                a.i * b.x * ai.i,
-                a.j * b.y * ai.j,
-                a.k * b.z * ai.k
+                r.i,
+                r.j,
+                r.k
             );
         }
         public static Quaternion Conjugate(Quaternion a)
@@ -304,7 +305,11 @@ namespace Precise
         }
         public static Quaternion SlerpUSC(Quaternion a, Quaternion b, double c)
         {
-            double omega = System.Math.Acos(Dot(a, b));
+            double omega = System.Math.Acos(System.Math.Max(-1.0, System.Math.Min(1.0, Dot(a, b))));
+            if (System.Math.Sin(omega) == 0)
+            {
+                return Normalized(Lerp(a, b, c));
+            }
             return Normalized(System.Math.Sin((1-c) * omega) / System.Math.Sin(omega) * a +
                     System.Math.Sin(c * omega) / System.Math.Sin(omega) * b);
         }
