@@ -169,7 +169,7 @@ namespace Precise
             {
                 Ranger.Matrix4x4 m = PoseDB.Get().GetChangeTransform("j2000", "ssb", s, y);
                 this.mx_cc_oo = m * this.mx_cc_oo;
-                this.UpdateTransformRecursively(r, x, s.Substring(0, lastComma_frameName_RxS), y.Substring(0,lastComma_poseName_xSoO));
+                this.UpdateTransformRecursively(r, x, lastComma_frameName_RxS == -1 ? s : s.Substring(0, lastComma_frameName_RxS), lastComma_poseName_xSoO == -1 ? y : y.Substring(0, lastComma_poseName_xSoO));
             }
         }
         public void UpdateTransformToFramePoseMatrix(string r, string x)
