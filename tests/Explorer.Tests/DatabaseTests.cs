@@ -192,7 +192,7 @@ namespace Explorer.Tests
 			DynamicObject kepler7 = stars.Get("KEPLER-7");
 			Assert.Equal(new Vector3d(-1.5e13, 0, 1e14), kepler7["position"]);
 			Assert.Equal(555.0, kepler7["distance"]);
-			Assert.Equal(new UnityEngine.Color(255, 255, 200), kepler7["color"]);
+			Assert.Equal(new UnityEngine.Color(1, 1, 200 / 255f), kepler7["color"]);
 			Assert.Equal(true, Application.Get().GetDatabase("planets").Get("Kepler-11 b")["transit"]);
 			Assert.Equal("Kepler-11", stars.GetFieldValueBy("alt_name", "koi-157", "displayName"));
 			Assert.Equal("KEPLER-22", stars.GetFieldValueBy("displayName", "Kepler-22", "id"));

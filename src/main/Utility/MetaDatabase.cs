@@ -12,6 +12,7 @@ using System.Collections.Generic;
 using System.Text;
 using System.IO;
 using System.Linq;
+using System.Globalization;
 
 using UnityEngine;
 
@@ -253,7 +254,7 @@ namespace Explorer.Utility {
                 }
                 // If the database does not contain minResult
                 // calculate distance again
-                if (resultCount < minResultCount) {
+                if (resultCount < minResultCount && distance < Math.Max(searchEntry.Length, LongestNameLength())) {
                    
                     results = SortObjectNames(results);
                     return SearchWithDistance(searchEntry, distance + 1, 
@@ -285,7 +286,7 @@ namespace Explorer.Utility {
             else {
                 foreach (DictionaryEntry entry in this.items) {
                     DynamicObject DynamicEntryForEarth = (DynamicObject)entry.Value;
-                    if (DynamicEntryForEarth.GetAttribute("pl_name") != null || DynamicEntryForEarth.GetAttribute("pl_name") != null) {
+                    if (DynamicEntryForEarth.GetAttribute("pl_name") != null && DynamicEntryForEarth.GetAttribute("pl_name").ToString() == objName) {
                         return true;
                     }
                 }
@@ -333,6 +334,19 @@ namespace Explorer.Utility {
       
         private List<string> SortObjectNames(List<string> listOfStrings) {
             return listOfStrings;
+        }
+
+        private int LongestNameLength() {
+            int longest = "KEPLER-16-B".Length;
+            foreach (DictionaryEntry entry in this.items) {
+                DynamicObject dyn = (DynamicObject)entry.Value;
+                longest = Math.Max(longest, entry.Key.ToString().Length);
+                foreach (string attr in new string[] { "displayName", "commonName", "alt_name" }) {
+                    object value = dyn.GetAttribute(attr);
+                    if (value != null) longest = Math.Max(longest, value.ToString().Length);
+                }
+            }
+            return longest;
         }
 
        private int Levenshtein(string a, string b) {
@@ -523,14 +537,14 @@ namespace Explorer.Utility {
             position = position.Replace(")", string.Empty);
             position = position.Replace(" ", string.Empty);
             string[] x = position.Split(',');
-            UnityEngine.Vector3 a = new UnityEngine.Vector3(float.Parse(x[0]), float.Parse(x[1]), float.Parse(x[2]));
+            UnityEngine.Vector3 a = new UnityEngine.Vector3(float.Parse(x[0], CultureInfo.InvariantCulture), float.Parse(x[1], CultureInfo.InvariantCulture), float.Parse(x[2], CultureInfo.InvariantCulture));
             // Get it's POSITION
             string position2 = doc2.GetAttribute("position").ToString();
             position2 = position2.Replace("(", string.Empty);
             position2 = position2.Replace(")", string.Empty);
             position2 = position2.Replace(" ", string.Empty);
             string[] y = position2.Split(',');
-            UnityEngine.Vector3 b = new UnityEngine.Vector3(float.Parse(y[0]), float.Parse(y[1]), float.Parse(y[2]));
+            UnityEngine.Vector3 b = new UnityEngine.Vector3(float.Parse(y[0], CultureInfo.InvariantCulture), float.Parse(y[1], CultureInfo.InvariantCulture), float.Parse(y[2], CultureInfo.InvariantCulture));
 
             return UnityEngine.Vector3.Distance(a, b).ToString();
         }
@@ -719,9 +733,9 @@ namespace Explorer.Utility {
                             break;
                         case 0x0B:
                             obj[header.name] = new Color(
-                                (float)dataReader.ReadByte(),
-                                (float)dataReader.ReadByte(),
-                                (float)dataReader.ReadByte()
+                                (float)dataReader.ReadByte() / 255f,
+                                (float)dataReader.ReadByte() / 255f,
+                                (float)dataReader.ReadByte() / 255f
                             );
                             break;
                         case 0x0C:
