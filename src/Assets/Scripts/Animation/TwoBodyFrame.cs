@@ -36,7 +36,7 @@ namespace Explorer.Animation
 		{
 			writer.Write(string.Empty.PadLeft(depth, '\t'));
 			writer.Write("<transform type=\"TwoBodyFrame\" body=\"" + bodyId + "\" target=\"" + targetId
-				+ "\" upVector=\"" + upVector.x + ", " + upVector.y + ", " + upVector.z + "\"/>");
+				+ "\" upVector=\"" + upVector.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", " + upVector.y.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", " + upVector.z.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\"/>");
 			writer.WriteLine();
 		}
 

@@ -54,7 +54,7 @@ namespace Common.Animation
 		{
 			string padding = string.Empty.PadLeft(depth, '\t');
 			writer.Write(padding);
-			writer.Write("<orientation quaternion=\"" + orientation.x + ", " + orientation.y + ", " + orientation.z + ", " + orientation.w + "\"");
+			writer.Write("<orientation quaternion=\"" + orientation.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", " + orientation.y.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", " + orientation.z.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", " + orientation.w.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\"");
 			if (transform != null)
 			{
 				writer.Write(">");

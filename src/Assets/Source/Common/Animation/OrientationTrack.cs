@@ -133,7 +133,7 @@ namespace Common.Animation
 				OrientationKey key = _keyFrames.Values[i];
 
 				writer.Write(padding + "\t");
-				writer.Write("<keyFrame time=\"" + keyTime + "\">");
+				writer.Write("<keyFrame time=\"" + keyTime.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\">");
 				writer.WriteLine();
 
 				if (key != null)

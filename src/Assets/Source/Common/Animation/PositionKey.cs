@@ -60,7 +60,7 @@ namespace Common.Animation
 			string padding = string.Empty.PadLeft(depth, '\t');
 
 			writer.Write(padding);
-			writer.Write("<position position=\"" + position.x + ", " + position.y + ", " + position.z + "\"");
+			writer.Write("<position position=\"" + position.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", " + position.y.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", " + position.z.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\"");
 			if (transform != null)
 			{
 				writer.Write(">");

@@ -56,7 +56,7 @@ namespace Common.Animation
 		{
 			string padding = string.Empty.PadLeft(depth, '\t');
 			writer.Write(padding);
-			writer.Write("<velocity velocity=\"" + velocity.x + ", " + velocity.y + ", " + velocity.z + "\"");
+			writer.Write("<velocity velocity=\"" + velocity.x.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", " + velocity.y.ToString(System.Globalization.CultureInfo.InvariantCulture) + ", " + velocity.z.ToString(System.Globalization.CultureInfo.InvariantCulture) + "\"");
 			if (transform != null)
 			{
 				writer.Write(">");
