@@ -72,7 +72,7 @@ namespace Explorer.Document.Interface.Floating
                     }
                     else
                     {
-                        scrollPosition = GUI.HorizontalSlider(_rectComponent.rect, scrollPosition, leftValue, rightValue, style, thumbStyle);
+                        scrollPosition = GUI.HorizontalSlider(_rectComponent.rect, scrollPosition, leftValue, rightValue, style ?? GUI.skin.horizontalSlider, thumbStyle ?? GUI.skin.horizontalSliderThumb);
                     }
 
 					if(Input.GetMouseButton(0))
