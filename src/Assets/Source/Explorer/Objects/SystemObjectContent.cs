@@ -484,7 +484,7 @@ public class SystemObjectContent : IDisposable, IIdentifiable, IEnumerable
 					
 					DateTime parsedDateTime;
 					
-					if (DateTime.TryParse(rawDateTime, out parsedDateTime))
+					if (DateTime.TryParse(rawDateTime, null, System.Globalization.DateTimeStyles.AdjustToUniversal, out parsedDateTime))
 					{
 						itemContent.description = parsedDateTime.ToString("MM.dd.yyyy");
 					}
