@@ -145,7 +145,7 @@ namespace Explorer.Document.Content
 		[ExposedFunction]
 		public bool BuildArrayFromDataSource()
 		{
-			IEnumerable dataSource = dataSourceDescription.GetDataSource();
+			IEnumerable dataSource = dataSourceDescription != null ? dataSourceDescription.GetDataSource() : null;
 			if (dataSource != null)
 			{
 				List<DynamicObject> arrayList = new List<DynamicObject>();
