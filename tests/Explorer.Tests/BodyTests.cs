@@ -123,7 +123,7 @@ namespace Explorer.Tests
 		[Fact]
 		public void SpheroidBodyIsItsEllipsoidTexturedFromItsCubeMap()
 		{
-			using (TestScene s = new TestScene("bt_planet", "bt_shared", "bt_bare"))
+			using (TestScene s = new TestScene("bt_planet", "bt_bare"))
 			{
 				for (int f = 0; f < 6; f++)
 				{
@@ -156,6 +156,16 @@ namespace Explorer.Tests
 				Assert.True(bare.isDownloadDone);
 				Assert.False(bare.activeCubeMap.isReady);
 				Assert.True(bare.isVisible);
+
+				// rendering switched off for some frames (as by a layer filter), then on: seen again
+				Get("bt_bare").DisableComponentRender();
+				TestProgram.Frames(3);
+				Get("bt_bare").EnableComponentRender();
+				TestProgram.Frames(2);
+				Assert.True(bare.isVisible);
+				// a body gone does not take the library's cube map with it
+				Get("bt_shared").Dispose();
+				Assert.False(Application.Get().cubemapLibrary["bt_map"].isDisposed);
 			}
 		}
 

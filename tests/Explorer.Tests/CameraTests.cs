@@ -172,6 +172,16 @@ namespace Explorer.Tests
 				Near(before.magnitude, From("camA").magnitude, 1e-3);
 				Near(0, Angle("camA"), 0.05);
 				Near(0.5 * 180 / Math.PI, Vector3.Angle((Vector3)before, (Vector3)From("camA")), 0.5);
+
+				// locked on to an object that then goes: the view goes on
+				ObjectTests.Load("<object id='camGone' objectRadius='100' position='1e6,5000,0'/>");
+				Camera("LockOnToObject(O(camGone))");
+				Get("camGone").Dispose();
+				Assert.DoesNotContain("NullReference", TestProgram.Output(() => TestProgram.Frames(3)));
+				// point of view at an object within the shoulder's radius: still a place
+				Get("camB").localPosition = Get("camA").localPosition + new Vector3d(0, 0, 1000);
+				Camera("GoToPovOfObject(O(camA), O(camB))");
+				Assert.False(double.IsNaN(main.position.magnitude));
 			}
 		}
 

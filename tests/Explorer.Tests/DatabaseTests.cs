@@ -33,12 +33,12 @@ namespace Explorer.Tests
 					new object[] { "KEPLER-11", "Kepler-11", "", "KOI-157", new Vector3d(0, 0, 1e14), 6, 613.0, new byte[] { 255, 200, 100 }, "A star with six planets." },
 					new object[] { "KEPLER-7", "Kepler-7", "", "", new Vector3d(-1.5e13, 0, 1e14), 1, 555.0, new byte[] { 255, 255, 200 }, "" },
 					new object[] { "KEPLER-22", "Kepler-22", "", "", new Vector3d(1.5e13, 0, 1e14), 1, 190.0, new byte[] { 255, 230, 150 }, "" });
-				object[] planetColumns = { 1, "displayName", 1, "commonName", 1, "alt_name", -1, "parent", 1, "planetType", 12, "transit" };
+				object[] planetColumns = { 1, "displayName", 1, "commonName", 1, "alt_name", -1, "parent", 1, "planetType", 12, "transit", 1, "pl_name" };
 				WriteDatabase("planets", 0x45584F30, planetColumns,
-					new object[] { "KEPLER-11_B", "Kepler-11 b", "", "", "KEPLER-11", "Super-Earth Terrestrial", true },
-					new object[] { "KEPLER-11_C", "Kepler-11 c", "", "", "KEPLER-11", "Hot Neptune", true },
-					new object[] { "KEPLER-7_B", "Kepler-7 b", "", "", "KEPLER-7", "Hot Jupiter", true },
-					new object[] { "KEPLER-22_B", "Kepler-22 b", "", "", "KEPLER-22", "Ice world with atmosphere", false });
+					new object[] { "KEPLER-11_B", "Kepler-11 b", "", "", "KEPLER-11", "Super-Earth Terrestrial", true, "Kepler-11 b" },
+					new object[] { "KEPLER-11_C", "Kepler-11 c", "", "", "KEPLER-11", "Hot Neptune", true, "Kepler-11 c" },
+					new object[] { "KEPLER-7_B", "Kepler-7 b", "", "", "KEPLER-7", "Hot Jupiter", true, "Kepler-7 b" },
+					new object[] { "KEPLER-22_B", "Kepler-22 b", "", "", "KEPLER-22", "Ice world with atmosphere", false, "Kepler-22 b" });
 				WriteDatabase("halfstars", 0x45584F30, new object[] { 1, "displayName" },
 					new object[] { "BIN_KEPLER-34-A", "Kepler-34 A" }, new object[] { "BIN_KEPLER-35-A", "Kepler-35 A" });
 				WriteDatabase("metaBroken", 0x30584F45, new object[] { 1, "displayName" }, new object[] { "X", "X" });
@@ -209,6 +209,11 @@ namespace Explorer.Tests
 			// a misspelt name finds the nearest names first, widening the edit distance until enough are found
 			Assert.Equal(new List<string> { "Kepler-35 A" }, Application.Get().GetDatabase("halfstars").Search("Keplr-35 A", 1, null));
 			Assert.Equal(new List<string> { "Kepler-35 A", "Kepler-34 A" }, Application.Get().GetDatabase("halfstars").Search("Keplr-35 A", 2, null));
+			// asked for more than it holds: all it has
+			Assert.Equal(new List<string> { "Kepler-35 A", "Kepler-34 A" }, Application.Get().GetDatabase("halfstars").Search("Keplr-35 A", 5, null));
+			// a planet is there by its name, and a name it lacks is not
+			Assert.True(Application.Get().GetDatabase("planets").DoesExist("Kepler-7 b"));
+			Assert.False(Application.Get().GetDatabase("planets").DoesExist("Kepler-99 b"));
 
 			// a file without the magic number is refused
 			string server = Application.Get().serverUrl;

@@ -359,7 +359,9 @@ namespace Explorer.Tests
 					+ "<proxyElement id='p' sourceElementId='l'/><externalProxyElement id='ep' sourceDocumentId='docAll' sourceElementId='b'/>"
 					+ "<collapsiblePanel id='cp' width='200' state='true'><titleElements height='20'/><permanentElements height='30'/><expandedElements height='50'/></collapsiblePanel>"
 					+ "<marquee id='mq' text='a long marquee' width='50' height='20' style='s'/><calendar id='cal' width='180' height='150'/>"
-					+ "<slideshow id='ss' width='100' height='50'><data source='nodes'/><item><label width='100' height='20'/></item></slideshow></window>"
+					+ "<slideshow id='ss' width='100' height='50'><data source='nodes'/><item><label width='100' height='20'/></item></slideshow>"
+					+ "<listView id='lv0' width='100' height='30'><item height='20'/></listView><horizontalListView id='hl0' width='100' height='30'><item width='30'/></horizontalListView>"
+					+ "<slideshow id='ss0' width='100' height='50'><item/></slideshow></window>"
 					+ "<hierarchyDataSource id='nodes'><node t='1'/><node t='2'><node t='2a'/></node></hierarchyDataSource>"
 					+ "<constantTimeStepArray id='cts' startTime='0' timeStep='10' buildImmediately='true'><data><node v='a'/><node v='b'/></data></constantTimeStepArray>"
 					+ "<datasetAnimation id='anim' interval='0.5'/><valueDefinition id='vd' scalingFactor='0.5' units='K'><color value='1, 0, 0, 1'/></valueDefinition></document>");

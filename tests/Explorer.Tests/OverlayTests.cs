@@ -361,8 +361,12 @@ namespace Explorer.Tests
 			File.WriteAllBytes(path + "/crater.tga", Tga(2, 2));
 			Write(path + "/content/descriptions/ctBody.xml", "<descriptions><name>Body</name><description>About the body</description>"
 				+ "<thumbnail url='" + url + "/thumb.tga'/><placemark latLon='10, 170'><name>Crater</name><thumbnail url='" + url + "/crater.tga'/>"
-				+ "<document id='ctCrater' url='" + url + "/crater.xml'/></placemark></descriptions>");
-			ObjectTests.Load("<object id='ctBody' objectRadius='1000' position='1.2e10, 0, 5000'><spheroidBody/></object>");
+				+ "<document id='ctCrater' url='" + url + "/crater.xml'/></placemark><rss url='" + url + "/feed.xml'/></descriptions>");
+			// a news item about the body (its name), then one with a short date and no picture
+			Write(path + "/feed.xml", "<rss><channel><item><title>A</title><link>http://127.0.0.1/a</link><pubDate>Tue, 10 Jun 2003 04:00:00 GMT</pubDate>"
+				+ "<description>&lt;img src=\"" + url + "/thumb.tga\" /&gt;</description><category>Body</category></item>"
+				+ "<item><title>B</title><link>http://127.0.0.1/b</link><pubDate>today</pubDate></item></channel></rss>");
+			ObjectTests.Load("<object id='ctBody' objectRadius='1000' position='1.2e10, 0, 5000'><spheroidBody/></object><object id='ctOther' position='1.2e10, 0, 9000'/>");
 			string server = Application.Get().serverUrl;
 			Application.Get().serverUrl = url;
 			try
@@ -381,11 +385,16 @@ namespace Explorer.Tests
 				Vector3 expected = Application.Get().primaryCamera.WorldToViewportPoint(body.position + placemark.localPos * body.localScale.x);
 				Assert.True(Vector3.Distance(expected, placemark.imageLabel.normalizedScreenPosition) < 1e-4f);
 				Assert.True(placemark.imageLabel.isActive);
+
+				// both items listed, the one naming the body once more as news about it; other objects get none
+				TestProgram.FramesUntil(() => content.GetFilterItemCount("news") == 3);
+				Assert.Equal(3, content.GetFilterItemCount("news"));
+				Assert.Equal(0, Get("ctOther").content.GetFilterItemCount("news"));
 			}
 			finally
 			{
 				Application.Get().serverUrl = server;
-				ObjectTests.Dispose("ctBody");
+				ObjectTests.Dispose("ctBody", "ctOther");
 			}
 		}
 

@@ -197,8 +197,9 @@ namespace Explorer.Tests
 				"<transformPreProcess><bifurcatedFramePoseDefinition bifurcationTime=\"1000\" frameA=\"ptProbeFrame\" poseA=\"ptNear\"" +
 				" frameB=\"ptProbeFrame\" poseB=\"ptFar\"/></transformPreProcess>" +
 				"<transformPostProcess><cameraDistanceDependentVisibility distance=\"5000\"/></transformPostProcess>" +
-				"</unityObject></precise></scene>", "file:///precise.xml", false));
+				"</unityObject><unityObject name=\"ptChained\" pose=\"ptNear,ptStep\"/></precise></scene>", "file:///precise.xml", false));
 			UnityObject probe = Application.Get().preciseApplication.world.GetObjectByName("ptProbe");
+			UnityObject chained = Application.Get().preciseApplication.world.GetObjectByName("ptChained");
 
 			// load time: a unit cube, its normals turned inward, a white mesh renderer
 			Mesh cube = probe.gameObject.GetComponent<MeshFilter>().mesh;
@@ -219,6 +220,8 @@ namespace Explorer.Tests
 				UnityEngine.Quaternion turn = probe.gameObject.transform.localRotation;
 				Assert.True((turn * UnityEngine.Vector3.right - UnityEngine.Vector3.right).magnitude + (turn * UnityEngine.Vector3.up - UnityEngine.Vector3.up).magnitude < 1e-3f);
 				Assert.True(probe.gameObject.activeInHierarchy);
+				// a pose chain in the default frame j2000: at the pose it is chained to (ptStep is not set)
+				Assert.True((chained.gameObject.transform.localPosition - new UnityEngine.Vector3(2000, 0, 0)).magnitude < 0.01f);
 			});
 			AnimationTests.AtTime(1000, () =>
 			{

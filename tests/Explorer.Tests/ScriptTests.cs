@@ -31,6 +31,10 @@ namespace Explorer.Tests
 			string output = TestProgram.Exec("if (b < 7) Print(1); else if (b >= 7 && a != b) Print(\"else\"); Print(0 || \"z\"); Print(1 && 0); "
 				+ "var n = 0; false && (n = 1); true || (n = 2); Print(n); Print(b > 6 ? \"big\" : \"small\"); Print(a == 2.0); Print(7 / 2 + 7 % 2 * 1.5 - -1)");
 			Assert.EndsWith(";\nelse\nz\n0\n0\nbig\nTrue\n5.5\n", output);
+			// the remainder truncates (as fmod); an unset variable compares as 0
+			Assert.EndsWith(";\n1.5\n1.5\nTrue\n", TestProgram.Exec("Print(7.5 % 2); Print(Math.Fmod(7.5, 2)); var u = null; Print(u < 1)"));
+			// a very long comment is read through
+			Assert.EndsWith(";\n3\n", TestProgram.Exec("// " + new string('x', 1000000) + "\nPrint(1 + 2)"));
 		}
 
 		[Fact]
