@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Explorer.Tests
 {
-	// Issue 7: animation sources driven by the clock, SPICE data channels, keyframe tracks and time.
+	// Animation sources driven by the clock, SPICE data channels, keyframe tracks and time.
 	public class AnimationTests
 	{
 		public static void Load(string objects)

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Explorer.Tests
 {
-	// Issue 5: the launch parameters, the socket's Set verbs, the clock and the application state.
+	// The launch parameters, the socket's Set verbs, the clock and the application state.
 	public class ApplicationTests
 	{
 		[Fact]

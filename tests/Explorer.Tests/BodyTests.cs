@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Explorer.Tests
 {
-	// Issue 11: bodies from scene definitions (cube-sphere planets, terrain, proxies, sprites, prefabs, atmosphere)
+	// Bodies from scene definitions (cube-sphere planets, terrain, proxies, sprites, prefabs, atmosphere)
 	// and datasets from documents, with PNG textures made here.
 	public class BodyTests
 	{

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Explorer.Tests
 {
-	// Issue 8: the main camera's states, transitions, mouse and keys, constraints, motion recording, state string,
+	// The main camera's states, transitions, mouse and keys, constraints, motion recording, state string,
 	// picking and stereo, driven by scripts and input as a user drives them.
 	public class CameraTests
 	{

@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Explorer.Tests
 {
-	// Issue 13: meta databases, the label cloud, layers and filters, search, tours, exoplanet shaders, size comparison.
+	// Meta databases, the label cloud, layers and filters, search, tours, exoplanet shaders, size comparison.
 	public class DatabaseTests
 	{
 		private static string folder = null;

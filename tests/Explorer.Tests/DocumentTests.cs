@@ -11,7 +11,7 @@ namespace Explorer.Tests
 {
 	using Document = Explorer.Document.Document;
 
-	// Issue 9: documents launched as the program launches them, run, laid out, clicked and typed into.
+	// Documents launched as the program launches them, run, laid out, clicked and typed into.
 	public class DocumentTests
 	{
 		// Writes the document into a new folder, launches it through a DocumentDescription, runs frames until it is active.

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Explorer.Tests
 {
-	// Issue 2: downloads through DownloadManager (pumped by the scene's DownloadManagerAgent), XML, parameters.
+	// Downloads through DownloadManager (pumped by the scene's DownloadManagerAgent), XML, parameters.
 	public class FoundationTests
 	{
 		[Fact]

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Explorer.Tests
 {
-	// Issue 6: scene objects loaded from the scene definition, their hierarchy, components and per-camera values.
+	// Scene objects loaded from the scene definition, their hierarchy, components and per-camera values.
 	public class ObjectTests
 	{
 		// Loads <scene> elements as the program loads its scene definition; returns what the console wrote.

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Explorer.Tests
 {
-	// Issue 12: orbit lines, trails, labels, stars, rings, grids, comet tails, sky tiles, content and data fins, made
+	// Orbit lines, trails, labels, stars, rings, grids, comet tails, sky tiles, content and data fins, made
 	// from the scene definition and driven by the program's frames.
 	public class OverlayTests
 	{

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Explorer.Tests
 {
-	// Issue 10: the Precise frame/pose library and its scene (the <precise> part of the scene definition), its blobs,
+	// The Precise frame/pose library and its scene (the <precise> part of the scene definition), its blobs,
 	// its operators, and src/PoseDB.cs.
 	public class PreciseTests
 	{

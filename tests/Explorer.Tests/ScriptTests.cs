@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Explorer.Tests
 {
-	// Issue 4: scripts run by the console (the socket's exec and the on-screen console) against the program.
+	// Scripts run by the console (the socket's exec and the on-screen console) against the program.
 	public class ScriptTests
 	{
 		// Lets the program take in what earlier tests left (closed connections ...) before a test's output is read.

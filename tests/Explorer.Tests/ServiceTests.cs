@@ -18,7 +18,7 @@ namespace Explorer.Tests
 {
 	using Document = Explorer.Document.Document;
 
-	// Issue 14: Eyes on the Earth, MoonKAM, DSN sync, analytics, the profiler, the download overlay, the streaming
+	// Eyes on the Earth, MoonKAM, DSN sync, analytics, the profiler, the download overlay, the streaming
 	// texture, the blob store and metaserver, each against the local replacements of stubs/.
 	public class ServiceTests
 	{

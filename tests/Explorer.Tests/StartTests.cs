@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Explorer.Tests
 {
-	// Issue 3: the player starts the program through ApplicationAgent; NetworkManager takes the launcher's lines.
+	// The player starts the program through ApplicationAgent; NetworkManager takes the launcher's lines.
 	public class StartTests
 	{
 		[Fact]
