@@ -344,8 +344,8 @@ namespace Explorer.Tests
 					DownloadManagerDebug.ResetCounter(0);
 					TestProgram.Frames(30);
 					Assert.Equal(30, DownloadManagerDebug._frames[0]);
-					Assert.Equal(1f / 60f, DownloadManagerDebug._mins[0], 5);
-					Assert.Equal(1f / 60f, DownloadManagerDebug._maxs[0], 5);
+					Assert.Equal(1f / Player.Scene.frameRate, DownloadManagerDebug._mins[0], 5);
+					Assert.Equal(1f / Player.Scene.frameRate, DownloadManagerDebug._maxs[0], 5);
 					TestProgram.Exec("Application.analytics.OnBenchmark(12.5, -77); Application.analytics.EndSession();");
 					string counters = "30," + DownloadManagerDebug._avgs[0] + "," + DownloadManagerDebug._mins[0] + "," + DownloadManagerDebug._maxs[0];
 					string[] events = { "'Platform: ", "'CPU: ", "'GPU: ", "'Caps: ", "'benchmarkHash_77' ", "'benchmarkStart' 12.5",

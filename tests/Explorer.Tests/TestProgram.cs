@@ -31,7 +31,7 @@ namespace Explorer.Tests
 				Explorer.NetworkManager.port = port;
 				scene = new Player.Scene();
 				scene.Build();
-				scene.Frame(1f / 60f);
+				scene.Frame(1f / Player.Scene.frameRate);
 			}
 			return scene;
 		}
@@ -41,7 +41,7 @@ namespace Explorer.Tests
 			Start();
 			for (int i = 0; i < count; i++)
 			{
-				scene.Frame(1f / 60f);
+				scene.Frame(1f / Player.Scene.frameRate);
 			}
 		}
 
@@ -52,7 +52,7 @@ namespace Explorer.Tests
 			foreach (string line in lines)
 			{
 				scene.inputLines.Enqueue(line);
-				scene.Frame(1f / 60f);
+				scene.Frame(1f / Player.Scene.frameRate);
 			}
 		}
 
@@ -63,7 +63,7 @@ namespace Explorer.Tests
 			DateTime end = DateTime.Now.AddSeconds(10);
 			while (!condition() && DateTime.Now < end)
 			{
-				scene.Frame(1f / 60f);
+				scene.Frame(1f / Player.Scene.frameRate);
 				System.Threading.Thread.Sleep(1);
 			}
 		}
