@@ -25,7 +25,7 @@ namespace PoseDB
 
 		public void G_declare(string s, string r, mx_s_r_fn mx_s_r)
 		{
-			this.graph.G_declare(r, s, s, (object)mx_s_r);
+			this.graph.G_declare(r, s, s, mx_s_r);
 		}
 
 		public void G_set(string s, string r, object mx_s_r)

@@ -163,7 +163,7 @@ namespace Precise {
 
 		// Normalized
 		public static Double4 Normalized(Double3 a) {
-			return (Double4)((Double3)a / ((Double3)a).magnitude);
+			return (Double4)(a / a.magnitude);
 		}
 		public Double4 normalized {
 			get {
