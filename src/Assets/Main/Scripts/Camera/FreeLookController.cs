@@ -27,7 +27,7 @@ public class FreeLookController : IDisposable, IMouseLookController
 
 	public void SetFrameParent(SystemObject newFrameParent)
 	{
-		if ((object)frameParent != (object)newFrameParent)
+		if (frameParent != newFrameParent)
 		{
 			Quaternion change = Quaternion.Inverse(FrameRotation(newFrameParent)) * FrameRotation(frameParent);
 			targetTransform.rotation = change * targetTransform.rotation;

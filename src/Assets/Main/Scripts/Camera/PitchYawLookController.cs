@@ -28,7 +28,7 @@ public class PitchYawLookController : IDisposable
 
 	public void SetFrameParent(SystemObject newFrameParent)
 	{
-		if ((object)frameParent != (object)newFrameParent)
+		if (frameParent != newFrameParent)
 		{
 			Quaternion change = Quaternion.Inverse(FreeLookController.FrameRotation(newFrameParent)) * FreeLookController.FrameRotation(frameParent);
 			SetAngles(change * targetOrientation);
