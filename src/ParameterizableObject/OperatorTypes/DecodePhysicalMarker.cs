@@ -156,18 +156,18 @@ public class DecodePhysicalMarker : OnceOperator
 		Vector3[] vertices = mesh.vertices;
 		
 		for (int i=0;i<vertices.Length;i++) {
-			Vector3 foo = vertices[i]*prescale - origin;
-			float x = Vector3.Dot(foo, ihat) * postscale;
-			float y = Vector3.Dot(foo, jhat) * postscale;
-			float z = Vector3.Dot(foo, khat) * postscale;
+			Vector3 offset = vertices[i]*prescale - origin;
+			float x = Vector3.Dot(offset, ihat) * postscale;
+			float y = Vector3.Dot(offset, jhat) * postscale;
+			float z = Vector3.Dot(offset, khat) * postscale;
 			vertices[i] = new Vector3(x,y,z);
 		}
 		mesh.vertices = vertices;
 		
 		Vector3[] normals = mesh.normals;
 		for (int i=0;i<normals.Length;i++) {
-			Vector3 foo = normals[i];
-			normals[i] = new Vector3(Vector3.Dot(foo, ihat), Vector3.Dot(foo, jhat), Vector3.Dot(foo, khat)).normalized;
+			Vector3 normal = normals[i];
+			normals[i] = new Vector3(Vector3.Dot(normal, ihat), Vector3.Dot(normal, jhat), Vector3.Dot(normal, khat)).normalized;
 		}
 		mesh.normals = normals;
 		mesh.RecalculateBounds();
