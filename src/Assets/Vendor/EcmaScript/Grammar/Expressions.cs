@@ -283,7 +283,7 @@ namespace EcmaScript.Grammar
 		{
 			Reference reference = ToReference(leftHandSideExpression.Evaluate(script, thisRef), characterPosition);
 			object oldValue = ExecutionHelper.GetValue(reference, characterPosition);
-			ExecutionHelper.PutValue(reference, ExecutionHelper.UnaryOperator(reference, oldValue, operation.symbol, script, characterPosition), characterPosition);
+			ExecutionHelper.UnaryOperator(reference, oldValue, operation.symbol, script, characterPosition);
 			return oldValue;
 		}
 	}
@@ -306,9 +306,7 @@ namespace EcmaScript.Grammar
 			if (symbol == "++" || symbol == "--")
 			{
 				Reference reference = ToReference(result, characterPosition);
-				object value = ExecutionHelper.UnaryOperator(reference, ExecutionHelper.GetValue(reference, characterPosition), symbol, script, characterPosition);
-				ExecutionHelper.PutValue(reference, value, characterPosition);
-				return value;
+				return ExecutionHelper.UnaryOperator(reference, ExecutionHelper.GetValue(reference, characterPosition), symbol, script, characterPosition);
 			}
 			object operand = Value(result, characterPosition);
 			if (operand == null && symbol == "!")
