@@ -16,8 +16,8 @@ namespace Explorer.Document.Content
 		private AudioClip			_audioClip;
 		private AudioSource			_audioSource;
 		private AudioType			_audioType;
-		private TransitionController<float> _volumeControl;
-		private TransitionController<float> _pitchControl;
+		private TransitionController<float> _volumeControl = new TransitionController<float>(1.0f, new TransitionController<float>.Interpolate(TransitionFunctions.TransitionFloat));
+		private TransitionController<float> _pitchControl = new TransitionController<float>(1.0f, new TransitionController<float>.Interpolate(TransitionFunctions.TransitionFloat));
 		private bool				_loop;
 		
 		public Audio(string id, Document parentDocument, AudioClip audioClip) : base(id, parentDocument)
@@ -29,8 +29,6 @@ namespace Explorer.Document.Content
 		public Audio(string id, Document parentDocument, string url) : base(id, parentDocument)
 		{
 			_url = url;
-			_volumeControl = new TransitionController<float>(1.0f, new TransitionController<float>.Interpolate(TransitionFunctions.TransitionFloat));
-			_pitchControl = new TransitionController<float>(1.0f, new TransitionController<float>.Interpolate(TransitionFunctions.TransitionFloat));
 			if(this.url.ToLower().EndsWith(".wav"))
 				_audioType = AudioType.WAV;
 			else if(this.url.ToLower().EndsWith(".ogg"))
@@ -203,11 +201,6 @@ namespace Explorer.Document.Content
 				_audioSource.rolloffMode = AudioRolloffMode.Logarithmic;
 				_audioSource.clip = _audioClip;		
 				_audioSource.loop = _loop;
-				
-				if(_volumeControl == null)
-					_volumeControl = new TransitionController<float>(1.0f, new TransitionController<float>.Interpolate(TransitionFunctions.TransitionFloat));
-				if(_pitchControl == null)
-					_pitchControl = new TransitionController<float>(1.0f, new TransitionController<float>.Interpolate(TransitionFunctions.TransitionFloat));
 			}
 		}
 		#endregion
