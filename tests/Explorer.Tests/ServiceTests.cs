@@ -525,6 +525,14 @@ namespace Explorer.Tests
 					}
 					Assert.Equal(tile, File.ReadAllText(cache + tileName));
 					Assert.Equal(1, store.Count("sent /file/" + tileName));
+					// bytes that do not match their name fail and are not cached
+					string wrongName = "sha256z" + Sha256("other bytes");
+					File.WriteAllText(Path.Combine(files, wrongName), "changed bytes");
+					bool failed = false;
+					metaserver.get_file(DownloadQueueLocation.Front, DownloadPriority.High, "file://" + files + "/" + wrongName, null, null, download => failed = true);
+					TestProgram.FramesUntil(() => failed);
+					Assert.True(failed);
+					Assert.False(File.Exists(cache + wrongName));
 				}
 				finally
 				{

@@ -77,6 +77,9 @@ public static class metaserver {
         } else if (data.Length < 1) {
           Explorer.Console.Log("zero length file " + natname);
           if (fail_fn != null) fail_fn(download);
+        } else if (!natname.StartsWith("sha256z" + BitConverter.ToString(System.Security.Cryptography.SHA256.Create().ComputeHash(data)).Replace("-", "").ToLower())) {
+          Explorer.Console.Log("content does not match its hash " + natname);
+          if (fail_fn != null) fail_fn(download);
         } else {
           FileStream wf = null;
           try {
