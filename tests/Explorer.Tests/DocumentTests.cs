@@ -137,6 +137,7 @@ namespace Explorer.Tests
 				+ "<toggleButton id='tog' width='20' height='20' offset='10, 50' onClick='flip'/>"
 				+ "<textField id='field' width='100' height='20' offset='10, 80' onChange='typed = element.text;'/>"
 				+ "<horizontalSlider id='rate' width='100' height='20' offset='10, 110' leftValue='-10' rightValue='10' dataSource='timeRateLinearSlider'/>"
+				+ "<textArea id='area' width='100' height='40' offset='10, 140' onChange='typed = element.text;'/>"
 				+ "</window></document>");
 			TestProgram.Frames(1);
 			double timeRate = TimeManager.Get().timeRate;
@@ -151,6 +152,10 @@ namespace Explorer.Tests
 				Input.Type("ab");
 				TestProgram.Frames(1);
 				Assert.Equal("ab", doc.GetIdentifier("typed"));
+				Click(115, 255);
+				Input.Type("cd");
+				TestProgram.Frames(1);
+				Assert.Equal("cd", doc.GetIdentifier("typed"));
 				Click(185, 215);
 				Assert.Equal(5.0, TimeManager.Get().timeRate, 3);
 			}

@@ -55,8 +55,11 @@ namespace Explorer.Document.Interface.Floating
 						tempText = GUI.TextArea(_rectComponent.rect, _text, style);
 					}
 				}
-				if (isEditable)
+				if (isEditable && tempText != _text)
+				{
 					_text = tempText;
+					Helper.ExecuteScriptWithVariable(onChangeScriptId, _parentDocument, "element", this);
+				}
 			} // END if enabled
 		} // END Render
 	}
