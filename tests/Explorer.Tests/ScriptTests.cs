@@ -58,6 +58,10 @@ namespace Explorer.Tests
 				+ "Print(Math.Clamp01(2)); Print(DateTime.MinValue.AddDays(40).Month); var o = CreateObject(); o.size = 5; Print(o.size + 1); "
 				+ "Print(o.HasAttribute(\"size\")); Print(o.GetAttribute(\"size\")); Print(o.other)");
 			Assert.EndsWith(";\na-b-c\n2\n13\n3\nnull\nTrue\n6.5\n1\n2\n6\nTrue\n5\nnull\n", output);
+			// the clock is read each time it is asked for
+			TestProgram.Exec("var t0 = DateTime.UtcNow;");
+			System.Threading.Thread.Sleep(50);
+			Assert.EndsWith(";\nTrue\n", TestProgram.Exec("Print(DateTime.UtcNow.Subtract(t0).TotalMilliseconds >= 40)"));
 		}
 
 		[Fact]

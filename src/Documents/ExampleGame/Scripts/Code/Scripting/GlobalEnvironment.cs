@@ -342,9 +342,9 @@ namespace EcmaScript
             TypeLibrary.Get().AddTypeDefinition(type, definition);
 
             // Properties
-            definition.PutIdentifier("Today", DateTime.Today);
-            definition.PutIdentifier("UtcNow", DateTime.UtcNow);
-            definition.PutIdentifier("Now", DateTime.Now);
+            definition.PutIdentifier("Today", new PropertyProperty(type.GetProperty("Today")));
+            definition.PutIdentifier("UtcNow", new PropertyProperty(type.GetProperty("UtcNow")));
+            definition.PutIdentifier("Now", new PropertyProperty(type.GetProperty("Now")));
             definition.PutIdentifier("MaxValue", DateTime.MaxValue);
             definition.PutIdentifier("MinValue", DateTime.MinValue);
 
