@@ -533,6 +533,16 @@ namespace Explorer.Tests
 					TestProgram.FramesUntil(() => failed);
 					Assert.True(failed);
 					Assert.False(File.Exists(cache + wrongName));
+					// a manifest that failed to come is fetched again when asked for again
+					string laterName = "sha256z" + Sha256(manifest + "\n"), later = "file://" + files + "/" + laterName;
+					failed = false;
+					metaserver.get_manifest(later, null, () => failed = true);
+					TestProgram.FramesUntil(() => failed);
+					File.WriteAllText(Path.Combine(files, laterName), manifest + "\n");
+					listed = false;
+					metaserver.get_manifest(later, () => listed = true, null);
+					TestProgram.FramesUntil(() => listed);
+					Assert.Equal(tileName, metaserver.get_manifest_file_natname(later, "output-0-0-0.jpg"));
 				}
 				finally
 				{

@@ -123,6 +123,7 @@ public static class metaserver {
     DownloadDoneDelegate done_fn = delegate(Download download, WWW loader) {
       if (loader.error != null) {
         Explorer.Console.Log(loader.error + " " + natname);
+        manifests.Remove(natname);
         if (fail_fn0 != null) {
           fail_fn0();
         }
@@ -147,6 +148,7 @@ public static class metaserver {
       }
     };
     DownloadFailDelegate fail_fn = delegate(Download failed_download) {
+      manifests.Remove(natname);
       if (fail_fn0 != null) fail_fn0();
     };
 
