@@ -287,7 +287,11 @@ namespace Explorer.Tests
 				clock.time = 10;
 				clock.timeRate = 0;
 				Explorer.Camera.Camera camera = ObjectTests.Look(new Vector3d(1e10, 0, -10000), 1);
-				TestProgram.FramesUntil(() => Get("trProbe").localPosition.y > 9.9 && Get("trRover").localPosition.x > 99.9);
+				TestProgram.FramesUntil(() => Get("trProbe").localPosition.y > 9.9 && Get("trRover").localPosition.x > 99.9 && Get("trFrame").orientationAnimationSource.isReady);
+				// points laid down before the frame's orientation came hold no frame: the rover's trail starts again
+				foreach (Explorer.Objects.Component component in (Explorer.Objects.Component[])typeof(SystemObject).GetField("_components", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Get("trRover")))
+					if (component is LocalFrameTrail)
+						((LocalFrameTrail)component).ResetTrail();
 				clock.timeRate = 30;
 				TestProgram.Frames(80);
 				Vector3[] vertices = Vertices("trProbe Trail");
@@ -343,7 +347,7 @@ namespace Explorer.Tests
 				Assert.Equal(new[] { 1, 1, 1, 1, 1, 1 }, Array.ConvertAll(new[] { 0, 1, 2, 3, 4, 5 }, tile));
 				// near, in front of face 0 (explorer +z): that tile at full detail, the side tiles low, the far one empty
 				ObjectTests.Look(new Vector3d(1.1e10, 0, 7000), 1);
-				TestProgram.FramesUntil(() => tile(0) == 4);
+				TestProgram.FramesUntil(() => tile(0) == 4 && Array.TrueForAll(new[] { 2, 3, 4, 5 }, face => tile(face) == 2));
 				Assert.Equal(new[] { 4, 1, 2, 2, 2, 2 }, Array.ConvertAll(new[] { 0, 1, 2, 3, 4, 5 }, tile));
 			}
 			finally
