@@ -77,7 +77,7 @@ public static class metaserver {
         } else if (data.Length < 1) {
           Explorer.Console.Log("zero length file " + natname);
           if (fail_fn != null) fail_fn(download);
-        } else if (!natname.StartsWith("sha256z" + BitConverter.ToString(System.Security.Cryptography.SHA256.Create().ComputeHash(data)).Replace("-", "").ToLower())) {
+        } else if (!natname.StartsWith("sha256z" + Precise.DataBlob.ByteArrayToHexString(System.Security.Cryptography.SHA256.Create().ComputeHash(data)).ToLower())) {
           Explorer.Console.Log("content does not match its hash " + natname);
           if (fail_fn != null) fail_fn(download);
         } else {
